@@ -1,0 +1,25 @@
+using Braveren.AppFramework.WPF;
+
+namespace Braveren.NGStudio.EditorComponents.Import.Device.Wpd
+{
+    public class WpdViewFactory : IViewFactory
+    {
+        #region IViewFactory Members
+
+        public IView Create(IModel model, MvViewHint hint)
+        {
+            return new WpdView();
+        }
+
+        public MvRanking GetRanking(IModel model, MvViewHint hint)
+        {
+            // Only WpdModel and its subclasses get this view; every other model gets None.
+            if (!typeof(WpdModel).IsAssignableFrom(model.GetType()))
+                return MvRanking.None;
+
+            return MvRanking.Best;
+        }
+
+        #endregion
+    }
+}
