@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.EditorComponents.Import.Common;
 namespace Braveren.NGStudio.EditorComponents.Import
 {
     /// <summary>
@@ -42,9 +41,11 @@ namespace Braveren.NGStudio.EditorComponents.Import
             this.DialogResult = true;
         }
 
-        public static void Run()
+        public static void Run(bool isImportCompleted)
         {
             ImportFinishWindow window = new ImportFinishWindow();
+            // Browse is offered only when the import completed.
+            window.ImportBtn.Visibility = isImportCompleted ? Visibility.Visible : Visibility.Collapsed;
             window.ShowDialog();
         }
     }

@@ -10,7 +10,7 @@ using Braveren.AppFramework;
 
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.CyriRel;
-using Braveren.NGStudio.Api.Import.CaptureManagement;
+using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 
@@ -24,7 +24,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.CaptureManagement
     /// </summary>
     public class CaptureManager : ITaskManager, IPublicInterface
     {
-        private ElrenoDevice _elrenoDevice = null;
+        private PinnacleDevice _elrenoDevice = null;
         private CaptureSettings _settings = new CaptureSettings();
         private bool _isRunning = false;
         private Dispatcher _dispatcher = null;
@@ -63,7 +63,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.CaptureManagement
         #endregion
 
         // Set the device from the device manager
-        public ElrenoDevice Device
+        public PinnacleDevice Device
         {
             get { return _elrenoDevice; }
             set
@@ -325,9 +325,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.CaptureManagement
 
             Trace(DebugLog.EventLevel, "Done.\n");
 
-            // Any result other than NotImported counts as already imported, so partial or
+            // Any result other than Pass counts as already imported, so partial or
             // ambiguous results block a re-import.
-            return (result != FileImportCheckResult.NotImported);
+            return (result != FileImportCheckResult.Pass);
         }
 
         // Start preparing a file for import.
@@ -431,9 +431,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.CaptureManagement
                 if (controllableDevice != null)
                 {
                     DurationCaptureType type = controllableDevice.DurationType;
-                    // In Automatic mode the device is only told to play. An Unknown duration type
+                    // In Manual mode the device is only told to play. An Unknown duration type
                     // aborts Start before any state is changed.
-                    if (type == DurationCaptureType.Automatic)
+                    if (type == DurationCaptureType.Manual)
                     {
                         _durationCaptureManager = null;
 
@@ -476,7 +476,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.CaptureManagement
                 // The size is -1 because the file does not exist yet; the real size is reported in
                 // EndDBImportJob.
                 metaData.FileSize = -1;
-                metaData.DetectScenes = Device.CanDetectScenes ? (Device.SceneDetectionSettings.Method != SceneDetectMethod.Disabled) : false;
+                metaData.DetectScenes = Device.CanDetectScenes ? (Device.SceneDetectionSettings.Method != SceneDetectMethod.None) : false;
                 StartDBImportJob(destFilePath, metaData);
 
                 // Suspend background activity while capturing is in progress.

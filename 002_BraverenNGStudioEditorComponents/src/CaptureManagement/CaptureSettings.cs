@@ -6,9 +6,7 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.AppFramework;
 
-using Braveren.NGStudio.EditorComponents.Import.ImportLogic;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
-using Braveren.NGStudio.EditorComponents.Import.ItemManagement;
 
 using Braveren.NGStudio.Api.CyriRel;
 

@@ -36,7 +36,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.CaptureManagement
 
         /// <summary>
         /// Keeps the requested method if supported, otherwise falls back to the first supported
-        /// one, and to Disabled when the list is empty.
+        /// one, and to None when the list is empty.
         /// </summary>
         public SceneDetectMethod GetDefaultSupportedMethod(SceneDetectMethod method)
         {
@@ -50,11 +50,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.CaptureManagement
                 return _supportedMethods[0];
             }
 
-            return SceneDetectMethod.Disabled;
+            return SceneDetectMethod.None;
         }
 
         /// <summary>
-        /// The first entry in the supported list acts as the default; an empty list gives Disabled.
+        /// The first entry in the supported list acts as the default; an empty list gives None.
         /// </summary>
         public SceneDetectMethod DefaultMethod
         {
@@ -65,7 +65,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.CaptureManagement
                     return _supportedMethods[0];
                 }
 
-                return SceneDetectMethod.Disabled;
+                return SceneDetectMethod.None;
             }
         }
     }

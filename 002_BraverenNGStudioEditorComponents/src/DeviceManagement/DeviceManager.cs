@@ -7,6 +7,8 @@ using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.CancelAutoplay;
 using System.Linq;
 using System.Diagnostics;
 using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
+using CyriRel;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.AppFramework;
 

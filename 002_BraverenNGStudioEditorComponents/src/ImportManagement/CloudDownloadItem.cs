@@ -6,7 +6,6 @@ using System.Windows;
 using Braveren.AppFramework;
 using Braveren.ULServices;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Api.AssetDb;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;

@@ -218,16 +218,16 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
             string folderPath = Settings.VideoFolder;
             switch (fileType)
             {
-                case MediaType.PICTURE:
+                case Braveren.ULServices.MediaType.PICTURE:
                     folderPath = Settings.PictureFolder;
                     break;
-                case MediaType.AUDIO:
+                case Braveren.ULServices.MediaType.AUDIO:
                     folderPath = Settings.AudioFolder;
                     break;
-                case MediaType.PROJECT:
+                case Braveren.ULServices.MediaType.PROJECT:
                     folderPath = Settings.ProjectFolder;
                     break;
-                case MediaType.FOOTAGE:
+                case Braveren.ULServices.MediaType.FOOTAGE:
                     folderPath = Settings.VideoFolder;
                     break;
             }

@@ -235,8 +235,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
             string dstFile = this.GetDestinationFilePath();
 
             // access right test.
-            DirectorySecurity destDirectorySecurity = Directory.GetAccessControl(Path.GetDirectoryName(dstFile));
-            AuthorizationRuleCollection accessRules = destDirectorySecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));
+            // Only Windows has these access rules; elsewhere no rule denies the copy.
+            System.Collections.IEnumerable accessRules = Environment.OSVersion.Platform != PlatformID.Win32NT ? new FileSystemAccessRule[0] :
+                (System.Collections.IEnumerable)Directory.GetAccessControl(Path.GetDirectoryName(dstFile)).GetAccessRules(true, true, typeof(SecurityIdentifier));
 
             // if the dst folder is not denied accessed.
             foreach (FileSystemAccessRule rule in accessRules)

@@ -413,7 +413,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
                     // sequence file is created in it.
                     string temp = documents.TempDocumentsFolder.Replace("\\", "/").ToLower();
 
-                    string sequenceFilePath = CreateAnimationDescriptionFile(temp, kvp.Key.Name, kvp.Value.ItemIndexes.First().Value.GetSourceFilePath(), importItem.Settings.AnimationFrameRate.Rate, importItem.Settings.AnimationFrameRate.Scale);
+                    string sequenceFilePath = CreateAnimationDescriptionFile(temp, Path.GetFileName(kvp.Key.Name), kvp.Value.ItemIndexes.First().Value.GetSourceFilePath(), importItem.Settings.AnimationFrameRate.Rate, importItem.Settings.AnimationFrameRate.Scale);
                     ImportItem pictureItem = new FileItem(sequenceFilePath, importItem.Device, importItem.Settings);
                     // The sequence file sits in the temp folder, so it is always copied and the
                     // original is never deleted. These settings are the same object the source

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 
 using Braveren.AppFramework;
 using Braveren.AppFramework.InterOp;
-using Braveren.AppFramework.Exceptions;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.Import;
 using Braveren.NGStudio.EditorComponents.Import.Utils;
@@ -17,7 +16,6 @@ using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using System.Drawing.Imaging;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
-using Braveren.NGStudio.Api.Import.MultiCamEditor;
 using Braveren.NGStudio;
 
 namespace Braveren.NGStudio.EditorComponents.Import.ItemDuplicationManagement
@@ -43,8 +41,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.ItemDuplicationManagement
 
             _duplicationContainers = new List<DeviceDuplicationContainer>();
 
-            _supportedDeviceTypes = new DeviceType[]{ DeviceType.WIA,
-                                                      DeviceType.SDCard
+            _supportedDeviceTypes = new DeviceType[]{ DeviceType.Wia,
+                                                      DeviceType.Hdd
             };
 
             // Update duplication containers on start 

@@ -8,7 +8,6 @@ using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 
 using Braveren.NGStudio.Api.CyriRel;
-using Braveren.NGStudio.Api.Import.CaptureManagement;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.LocalizationTools;
 

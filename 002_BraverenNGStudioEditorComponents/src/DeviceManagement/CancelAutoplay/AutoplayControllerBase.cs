@@ -33,7 +33,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.CancelAutop
             out IRunningObjectTable pprot);
 
         /// <summary>
-        /// Does nothing if already registered. A COMException from registration is swallowed and
+        /// Does nothing if already registered. A COMException from registration, or a system without
+        /// the COM libraries (DllNotFoundException), is swallowed and
         /// leaves IsRegisteredInROT false, so a later call tries again.
         /// </summary>
         public virtual void RegisterAutoplayMonitor()
@@ -45,7 +46,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.CancelAutop
                 this.RegisterAutoplayMonitorCore();
                 this.IsRegisteredInROT = true;
             }
-            catch (COMException)
+            catch (Exception e) when (e is COMException || e is DllNotFoundException)
             {
             }
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Braveren.LocalizationTools;
-using Braveren.NGStudio.Api.Core;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 

@@ -10,7 +10,6 @@ using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
 using Braveren.AppFramework.InterOp;
-using Braveren.NGStudio.EditorComponents.Import.BrowserLogic;
 namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
 {
     /// <summary>

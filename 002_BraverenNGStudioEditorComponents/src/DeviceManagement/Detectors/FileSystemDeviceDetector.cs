@@ -28,7 +28,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
 		{
 			get
 			{
-				return Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.HardDriveContainer;
+				return Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.FileSystem;
 			}
 		}
 

@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Threading;
 using Braveren.AppFramework.InterOp;
+using DriveType = System.IO.DriveType;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
@@ -223,7 +224,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
         private bool OnDeviceChanging(int msg, IntPtr wParam, IntPtr lParam)
         {
             var dbt = (DbtHookAction) (int) wParam;
-            if (dbt == DbtHookAction.DbtDevicearrival || dbt == DbtHookAction.DbtDeviceremovecomplete)
+            if (dbt == DbtHookAction.DbtDeviceArrival || dbt == DbtHookAction.DbtDeviceRemoveComplete)
             {
                 // Reads the device-type field that follows the 4-byte size field of the broadcast
                 // header.
@@ -237,7 +238,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
                     // Interfaces of the class with this GUID are ignored and start no rescan.
                     if (devInterface.dbcc_classguid != new Guid("65E8773D-8F56-11D0-A3B9-00A0C9223196"))
                     {
-                        StartDeviceChangedThread(dbt == DbtHookAction.DbtDevicearrival);
+                        StartDeviceChangedThread(dbt == DbtHookAction.DbtDeviceArrival);
                     }
                 }
             }

@@ -32,6 +32,30 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
 		}
 
 		/// <summary>
+		/// Listens for WIA devices being connected or disconnected.
+		/// </summary>
+		public override void Register()
+		{
+			this.UnRegister();
+			this._deviceManager.RegisterEvent(WiaEventDeviceConnected, "*");
+			this._deviceManager.RegisterEvent(WiaEventDeviceDisconnected, "*");
+			this._deviceManager.OnEvent += this.OnDeviceManagerEvent;
+			this._isRegistered = true;
+		}
+
+		public override void UnRegister()
+		{
+			if (!this._isRegistered)
+			{
+				return;
+			}
+			this._deviceManager.OnEvent -= this.OnDeviceManagerEvent;
+			this._deviceManager.UnregisterEvent(WiaEventDeviceConnected, "*");
+			this._deviceManager.UnregisterEvent(WiaEventDeviceDisconnected, "*");
+			this._isRegistered = false;
+		}
+
+		/// <summary>
 		/// Refresh the detector.
 		/// </summary>
 		public override void Refresh()
@@ -86,13 +110,16 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
 		/// </summary>
 		public override Api.Import.DeviceManagement.DeviceType DeviceType
 		{
-			get { return Api.Import.DeviceManagement.DeviceType.WIA; }
+			get { return Api.Import.DeviceManagement.DeviceType.Wia; }
 		}
 
 		#endregion
 
 		#region Variables
 		WIA.DeviceManagerClass _deviceManager;
+		bool _isRegistered;
+		const string WiaEventDeviceConnected = "{A28BBADE-64B6-11D2-A231-00C04FA31809}";
+		const string WiaEventDeviceDisconnected = "{143E4E83-6497-11D2-A231-00C04FA31809}";
 		#endregion
 	}
 }

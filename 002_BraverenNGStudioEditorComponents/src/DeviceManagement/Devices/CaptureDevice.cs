@@ -1,6 +1,3 @@
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Transports;
-
-
 namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
 {
     /// <summary> Base class for capture devices </summary>

@@ -1,7 +1,6 @@
 using System;
 
 using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.CaptureControl;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.ElromexTools;
 using CyriRel;
@@ -370,8 +369,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
 			
 			if (_startTimeCode != null)
 			{
-				// A TimeCode is cast to TimeCodeVisual, so these fields must hold TimeCodeVisual
-				// objects for this cast to work.
+				// The cast copies the time shown at the old rate; FillTimeCode below sets it again
+				// at the new rate.
 				TimeCodeVisual TC = (TimeCodeVisual)_startTimeCode;
 				// Rounds to the nearest whole rate, for example 29.97 gives 30 and 25.0 gives 25.
 				_startTimeCode.Framerate = (int)(Framerate + 0.5);

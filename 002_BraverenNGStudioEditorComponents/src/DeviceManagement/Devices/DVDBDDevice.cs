@@ -6,12 +6,9 @@ using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using System.Collections;
 using System.Windows.Threading;
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors.CloudService;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using System.Threading;
-using Braveren.WPF.Common;
-using Braveren.NGStudio.EditorComponents.Import.Windows;
 using System.Windows;
 using Braveren.NGStudio.ElromexTools;
 using DiscImporter;
@@ -84,13 +81,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
 
 		public override bool OnlyItemsWorkable => false;
 
-		public override Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType Type => Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.DVDBRDriveContainer;
+		public override Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType Type => Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.DVDBD;
 
 		public override ItemActions[] ItemActions
 		{
 			get
 			{
-				return new ItemActions[] { Braveren.NGStudio.Api.Import.DeviceManagement.ItemActions.MoveImport };
+				return new ItemActions[] { Braveren.NGStudio.Api.Import.DeviceManagement.ItemActions.Copy };
 			}
 		}
 

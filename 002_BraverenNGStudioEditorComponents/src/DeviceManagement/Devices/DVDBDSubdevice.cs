@@ -5,7 +5,6 @@ using System.Windows;
 using DiscImporter;
 using Braveren.LocalizationTools;
 using System.IO;
-using Braveren.NGStudio.EditorComponents.Import.Windows;
 using Braveren.NGStudio.ElromexTools;
 
 namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
@@ -59,7 +58,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
 		{
 			get
 			{
-				return Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.DVDBRDriveContainer;
+				return Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.DVDBD;
 			}
 		}
 
@@ -128,7 +127,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
 			{
 				// Reading DVD and Blu-ray titles requires a registration; without it the result is
 				// Purchase and the disc is not opened.
-				if (!BraverenStudio.GetIPPRegistration())
+				if (!JohanssonTools.BraverenStudio.GetIPPRegistration())
 				{
 					_readResult = DVDBDReadResult.Purchase;
 					_isActivated = false;

@@ -1,7 +1,6 @@
 using System;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.AppFramework.InterOp;
-using Braveren.AppFramework.IOTools;
 using System.IO;
 
 namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
@@ -214,7 +213,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         {
             get
             {
-                return new ItemActions[] { ItemActions.CopyToWorkspace };              
+                return new ItemActions[] { Api.Import.DeviceManagement.ItemActions.Copy };              
             }
         }
 
@@ -230,7 +229,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         {
             get
             {
-                return DeviceType.HDDDevice;
+                return DeviceType.Hdd;
             }
         }
 

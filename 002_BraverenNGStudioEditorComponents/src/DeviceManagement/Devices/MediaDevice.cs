@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Braveren.AppFramework;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 
@@ -31,6 +32,114 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
     Manual = 0,
     Started = 1,
     Ended = 2
+  }
+
+  /// <summary>
+  /// A source the importer shows: it has a name, an identifier, a list of items (sources,
+  /// sub-devices, files) and the item selected in it.
+  /// </summary>
+  public abstract class MediaDevice
+  {
+    protected string _name;
+    protected string _identifier;
+    protected bool _isActivated;
+    protected List<object> _items = new List<object>();
+    private object _selectedItem;
+
+    public MediaDevice(string name, string identifier)
+    {
+      _name = name;
+      _identifier = identifier;
+    }
+
+    public string Name
+    {
+      get { return _name; }
+      set { _name = value; }
+    }
+
+    public string Identifier
+    {
+      get { return _identifier; }
+    }
+
+    public abstract Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType Type { get; }
+
+    public abstract DeviceGroup Group { get; }
+
+    /// <summary>
+    /// True when only the device's items, not the device itself, can be worked with.
+    /// </summary>
+    public abstract bool OnlyItemsWorkable { get; }
+
+    public bool IsActivated
+    {
+      get { return _isActivated; }
+    }
+
+    public IList<object> Items
+    {
+      get { return _items; }
+    }
+
+    /// <summary>
+    /// Setting a new item raises SelectedItemChanging, then SelectedItemChanged.
+    /// </summary>
+    public object SelectedItem
+    {
+      get { return _selectedItem; }
+      set
+      {
+        if (_selectedItem != value)
+        {
+          SelectedItemChanging?.Invoke(this, EventArgs.Empty);
+          _selectedItem = value;
+          SelectedItemChanged?.Invoke(this, EventArgs.Empty);
+        }
+      }
+    }
+
+    public event EventHandler SelectedItemChanging;
+    public event EventHandler SelectedItemChanged;
+    public event EventHandler DeviceChanged;
+
+    public virtual void Activate()
+    {
+      _isActivated = true;
+    }
+
+    public virtual void Deactivate()
+    {
+      _isActivated = false;
+    }
+
+    public virtual void Refresh()
+    {
+    }
+
+    protected void RaiseDeviceChanged()
+    {
+      DeviceChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// Devices of one class with one identifier are the same device.
+    /// </summary>
+    public override bool Equals(object obj)
+    {
+      MediaDevice device = obj as MediaDevice;
+      return device != null && device.GetType() == GetType() && device._identifier == _identifier;
+    }
+
+    public override int GetHashCode()
+    {
+      return _identifier == null ? 0 : _identifier.GetHashCode();
+    }
+
+    public override string ToString()
+    {
+      return _name ?? base.ToString();
+    }
   }
 
 }

@@ -911,7 +911,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         {
             get
             {
-                VideoStandard standard = null;
+                VideoStandard standard;
 
                 lock (_lockObj)
                 {
@@ -1767,7 +1767,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
             lock (_lockObj)
             {
                 if (_deviceState == DeviceState.Capturing &&
-                    _captureControl.SceneDetectionMethod == (int)SceneDetectMethod.StartCapture)
+                    _captureControl.SceneDetectionMethod == (int)SceneDetectMethod.Manual)
                 {
                     _sceneDetector.ForceNextScene();
                 }

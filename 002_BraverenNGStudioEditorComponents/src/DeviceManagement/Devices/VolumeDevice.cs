@@ -1,8 +1,6 @@
 using System;
 using Braveren.AppFramework.InterOp;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
-using Braveren.NGStudio.EditorComponents.Import.Plugins;
-using Braveren.AppFramework.IOTools;
 
 namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
 {
@@ -60,7 +58,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         {
             get
             {
-                return DeviceType.VolumeDevice;
+                return DeviceType.Volume;
             }
         }
 
@@ -71,7 +69,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         {
             get
             {
-                return new ItemActions[] { ItemActions.CopyToWorkspace };
+                return new ItemActions[] { Api.Import.DeviceManagement.ItemActions.Copy };
             }
         }
 

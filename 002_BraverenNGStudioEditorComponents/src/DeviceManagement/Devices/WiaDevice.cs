@@ -23,8 +23,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         public const string ThumbnailWidthProperty = "Thumbnail Width";
 
         public const string PnPIDString = "PnP ID String";
-        private Device _device;
-        private DeviceManager _deviceManager;
+        private WIA.Device _device;
+        private WIA.DeviceManager _deviceManager;
 
         /// <summary>
         /// Static, so it serialises WIA access across every WiaDevice, not just this one. The lock

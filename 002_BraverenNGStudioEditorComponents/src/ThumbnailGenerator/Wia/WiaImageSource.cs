@@ -4,7 +4,6 @@ using Braveren.AppFramework;
 using Braveren.PinnacleServices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.Wia;
 
 namespace Braveren.NGStudio.EditorComponents.Import.ThumbnailGenerator.Wia
 {

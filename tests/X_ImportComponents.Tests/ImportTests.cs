@@ -1,0 +1,190 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Braveren.NGStudio.Api.Import.DeviceManagement;
+using Braveren.NGStudio.Api.Import.ImportManagement;
+using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
+using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
+using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
+using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
+using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
+using Braveren.NGStudio.EditorComponents.Import.ItemDuplicationManagement;
+using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
+using Xunit;
+
+namespace X_ImportComponents.Tests
+{
+	/// <summary>The import of a device's files, as the importer joins DeviceManager, TaskManager and ImportManager.</summary>
+	public class ImportTests
+	{
+		readonly DeviceManager _devices;
+		readonly ImportManager _importManager = new ImportManager();
+		readonly TaskManager _taskManager;
+		readonly MediaDevice _device;
+		readonly string _source = TestHost.Folder("card");
+		readonly string _target = TestHost.Folder("target");
+
+		public ImportTests()
+		{
+			TestHost.Init();
+			_devices = new DeviceManager(new Win32Hook());
+			new ItemDuplicationManager();
+			_taskManager = new TaskManager(_devices, new CaptureManager(), _importManager);
+			_device = _devices.Devices.First(device => device.Type == DeviceType.FileSystem);
+			_devices.CurrentDevice = _device;
+		}
+
+		ImportSettings Settings()
+		{
+			return new ImportSettings
+			{
+				VideoFolder = _target, AudioFolder = _target, PictureFolder = _target, ProjectFolder = _target,
+				ItemAction = ItemActions.Copy, IgnoreDuplication = IgnoreDuplicationMode.IgnoreDuplication
+			};
+		}
+
+		bool Import(ImportSettings settings, params string[] files)
+		{
+			ImportTask task = new ImportTask();
+			foreach (string file in files)
+			{
+				task.Enqueue(new FileItem(file, _device, settings));
+			}
+			_importManager.EnqueueTask(task);
+			bool completed = false;
+			ManualResetEvent finished = new ManualResetEvent(false);
+			_importManager.NotifyImportFinish += (action, isImportCompleted) => { completed = isImportCompleted; finished.Set(); };
+			_taskManager.Start();
+			Assert.True(finished.WaitOne(20000));
+			return completed;
+		}
+
+		[Fact]
+		public void FilesOfAFolderAreCopiedToTheirTargetFolders()
+		{
+			string[] files = TestHost.Files(_source, "clip.mp4", "photo.jpg");
+			ImportSettings settings = Settings();
+			settings.VideoSubfolderType = SubfolderType.Custom;
+			settings.VideoSubfolder = "Holiday";
+
+			Assert.Equal(TaskMode.Import, _taskManager.Mode);
+			Assert.True(Import(settings, files));
+
+			Assert.Equal("content of clip.mp4", File.ReadAllText(Path.Combine(_target, "Holiday", "clip.mp4")));
+			Assert.True(File.Exists(Path.Combine(_target, "photo.jpg")));
+			Assert.True(File.Exists(files[0]));
+			Assert.False(_taskManager.IsRunning);
+		}
+
+		[Fact]
+		public void FilesImportedBeforeAreSkippedOrCopiedAgainAsTheSettingsSay()
+		{
+			string[] files = TestHost.Files(_source, "again.jpg");
+			Import(Settings(), files);
+
+			Import(Settings(), files);
+			Assert.False(File.Exists(Path.Combine(_target, "again(1).jpg")));
+
+			ImportSettings settings = Settings();
+			settings.IgnoreDuplication = IgnoreDuplicationMode.Autorename;
+			Import(settings, files);
+			Assert.True(File.Exists(Path.Combine(_target, "again(1).jpg")));
+		}
+
+		[Fact]
+		public void OriginalsAreDeletedAfterTheCopyWhenAsked()
+		{
+			string[] files = TestHost.Files(_source, "moved.mp4");
+			ImportSettings settings = Settings();
+			settings.DeleteOriginal = DeleteOriginalType.Yes;
+
+			Import(settings, files);
+
+			Assert.False(File.Exists(files[0]));
+			Assert.True(File.Exists(Path.Combine(_target, "moved.mp4")));
+		}
+
+		[Fact]
+		public void NothingIsCopiedToADriveThatIsLowOnSpace()
+		{
+			string[] files = TestHost.Files(_source, "big.mp4");
+			TestHost.LowDiskSpace.VideoLowDiskSpace = true;
+			try
+			{
+				Import(Settings(), files);
+			}
+			finally
+			{
+				TestHost.LowDiskSpace.VideoLowDiskSpace = false;
+			}
+			Assert.False(File.Exists(Path.Combine(_target, "big.mp4")));
+		}
+
+		[Fact]
+		public void DateSubfoldersAndNameRulesBuildTheDestination()
+		{
+			string file = TestHost.Files(_source, "day.jpg")[0];
+			ImportSettings settings = Settings();
+			DateTime created = new FileItem(file, _device, settings).CreationTime;
+			settings.PictureSubfolderType = SubfolderType.DateMonthly;
+			settings.FilenameType = FilenameType.Custom;
+			settings.Filename = "Trip";
+
+			Assert.Equal(Path.Combine(_target, created.ToString("yyyy-MM"), "Trip.jpg"), new FileItem(file, _device, settings).GetDestinationFilePath());
+
+			settings.PictureSubfolderType = SubfolderType.DateDaily;
+			settings.FilenameType = FilenameType.CreationTimeStamp;
+			Assert.Equal(Path.Combine(_target, created.ToString("yyyy-MM-dd"), created.ToString("yyyy-MM-dd HH-mm-ss") + ".jpg"), new FileItem(file, _device, settings).GetDestinationFilePath());
+		}
+
+		[Fact]
+		public void ACancelledTaskLeavesNoPartCopyAndAPausedOneWaits()
+		{
+			string file = Path.Combine(_source, "long.mp4");
+			File.WriteAllBytes(file, new byte[4 * 1024 * 1024]);
+			ImportTask task = new ImportTask();
+			task.Enqueue(new FileItem(file, _device, Settings()));
+			task.PauseRun();
+			Thread run = new Thread(() => task.PerformImport());
+			run.Start();
+
+			Assert.False(run.Join(300));
+			task.Cancel();
+			Assert.True(run.Join(5000));
+
+			Assert.True(task.IsCanceled);
+			Assert.False(File.Exists(Path.Combine(_target, "long.mp4")));
+		}
+
+		[Fact]
+		public void NumberedPicturesBecomeOneAnimation()
+		{
+			string[] files = TestHost.Files(_source, "shot01.png", "shot02.png", "shot03.png", "single7.png", "clip.mp4");
+			ImportSettings settings = Settings();
+			settings.AnimationFrameRate = new Braveren.NGStudio.Api.FrameRatePreset { Rate = 25, Scale = 1 };
+
+			var items = ImportTask.GetItemsAsAnimationImport(files.Select(file => (ImportItem)new FileItem(file, _device, settings)).ToList());
+
+			Assert.Equal(new[] { "shot.axs", "clip.mp4", "single7.png" }, items.Select(item => item.FileName));
+			string sequence = items[0].GetSourceFilePath();
+			Assert.NotEqual(_source, Path.GetDirectoryName(sequence));
+			Assert.Contains("shot01.png", File.ReadAllText(sequence));
+		}
+			[Fact]
+		public void CopiedPicturesGetTheCorrectedDate()
+		{
+			string[] files = TestHost.Files(_source, "zone.JPG", "fixed.JPG");
+			ImportSettings settings = Settings();
+			DateTime created = new FileItem(files[0], _device, settings).CreationTime;
+			settings.DateCorrectionSettings = new DateCorrectionSettings { DateCorrectionType = DateCorrectionType.CorrectTimeZone, CorrectTimeZone = -3 };
+			Import(settings, files[0]);
+			settings = Settings();
+			settings.DateCorrectionSettings = new DateCorrectionSettings { DateCorrectionType = DateCorrectionType.SpecificDateTime, SpecificDateTime = new DateTime(2020, 1, 15, 10, 0, 0) };
+			Import(settings, files[1]);
+
+			Assert.Equal(created.AddHours(-3), TestHost.MetaDataAccess.DatesTaken[TestHost.MetaDataAccess.DatesTaken.Count - 2]);
+			Assert.Equal(new DateTime(2020, 1, 15, 10, 0, 0), TestHost.MetaDataAccess.DatesTaken.Last());
+		}
+	}
+}

@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Braveren.AppFramework;
+using Braveren.NGStudio.Api;
+using Braveren.NGStudio.EditorComponents.Import;
+using Braveren.NGStudio.JohanssonTools;
+using Braveren.PinnacleServices;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace X_ImportComponents.Tests
+{
+	/// <summary>What the host publishes before it loads the importer, as the host example does.</summary>
+	static class TestHost
+	{
+		public static readonly MediaImportAccess MediaImportAccess = new MediaImportAccess();
+		public static readonly LowDiskSpace LowDiskSpace = new LowDiskSpace();
+		public static readonly MetaDataAccess MetaDataAccess = new MetaDataAccess();
+		public static readonly string Root = Path.Combine(Path.GetTempPath(), "x_import_tests", Guid.NewGuid().ToString("N"));
+
+		static TestHost()
+		{
+			PublicInterface.Publish<IMediaImportAccess>(MediaImportAccess);
+			PublicInterface.Publish<ISettings>(new Settings(Folder("settings")));
+			PublicInterface.Publish<ILowDiskSpaceObserver>(LowDiskSpace);
+			PublicInterface.Publish<IFileMetaDataAccess>(MetaDataAccess);
+			PublicInterface.Publish<IPixieHandler>(new Features());
+			PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettings());
+		}
+
+		public static void Init()
+		{
+		}
+
+		public static string Folder(string name)
+		{
+			string folder = Path.Combine(Root, name + "-" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			Directory.CreateDirectory(folder);
+			return folder;
+		}
+
+		public static string[] Files(string folder, params string[] names)
+		{
+			string[] paths = new string[names.Length];
+			for (int i = 0; i < names.Length; i++)
+			{
+				paths[i] = Path.Combine(folder, names[i]);
+				File.WriteAllText(paths[i], "content of " + names[i]);
+			}
+			return paths;
+		}
+
+		class Features : IPixieHandler
+		{
+			public bool IsFeatureEnabled(PixieFeatureenum feature)
+			{
+				return true;
+			}
+		}
+
+		class FolderSettings : IFolderSettingsInspectorControlPanelModel
+		{
+			public string TempDocumentsFolder { get; } = Folder("temp");
+		}
+	}
+
+	class LowDiskSpace : ILowDiskSpaceObserver
+	{
+		public bool VideoLowDiskSpace { get; set; }
+		public bool AudioLowDiskSpace { get; set; }
+		public bool PhotoLowDiskSpace { get; set; }
+		public bool ProjectLowDiskSpace { get; set; }
+		public event EventHandler VideoLowDiskSpaceChanged;
+		public event EventHandler AudioLowDiskSpaceChanged;
+		public event EventHandler PhotoLowDiskSpaceChanged;
+		public event EventHandler ProjectLowDiskSpaceChanged;
+	}
+
+	class MetaDataAccess : IFileMetaDataAccess, IFileMetaData
+	{
+		public List<DateTime> DatesTaken = new List<DateTime>();
+
+		public IFileMetaData GetWritableMetaData(string filePath)
+		{
+			return this;
+		}
+
+		public void SetDateTaken(DateTime dateTaken)
+		{
+			DatesTaken.Add(dateTaken);
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+}
