@@ -175,6 +175,7 @@ namespace Braveren.NGStudio.Api.Import.DeviceManagement
 		Copy,
 		Move,
 		Import,
+		Link,
 		OnlyShowResult
 	}
 }

@@ -87,6 +87,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement
 		public delegate void ImportDeviceChangedEventHandler(object sender, DeviceChangeEventArgs e);
 		public event ImportDeviceChangedEventHandler DeviceChanged;
 
+		/// <summary>
+		/// Asks the import window to close.
+		/// </summary>
+		public event EventHandler ImportWindowCloseCallBack;
+
 
 		#region IDeviceViewer Methods
 		public void Refresh()

@@ -150,7 +150,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 		}
 
 		/// <summary>
-		/// Skips a duplicate when the settings ignore duplicates, copies the item (or imports it in
+		/// Skips a duplicate when the settings ignore duplicates, copies the item (or links it in
 		/// place), corrects the date of the copy, hands it to the asset database and removes the
 		/// original when the settings ask for it.
 		/// </summary>
@@ -166,7 +166,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 				return;
 			}
 
-			bool copy = this._settings.ItemAction == ItemActions.Copy || this._settings.ItemAction == ItemActions.Move;
+			// Only a link imports the item where it is; every other action copies it first.
+			bool copy = this._settings.ItemAction != ItemActions.Link;
 			string importedFilePath = copy ? this.GetDestinationFilePath() : this.GetSourceFilePath();
 
 			this._mediaImportAccess.PrepareFileImport(importedFilePath, this.FileMetaData);

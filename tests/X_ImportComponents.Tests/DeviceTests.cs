@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Braveren.NGStudio.Api.Import.DeviceManagement;
+using Braveren.NGStudio.Api.Import.ImportManagement;
+using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
+using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
+using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
+using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
+using Xunit;
+
+namespace X_ImportComponents.Tests
+{
+	/// <summary>Device detection, device settings, discs and the capture destination.</summary>
+	public class DeviceTests
+	{
+		public DeviceTests()
+		{
+			TestHost.Init();
+		}
+
+		[Fact]
+		public void TheDeviceManagerListsTheFileSystemAndNoHardware()
+		{
+			DeviceManager devices = new DeviceManager(new Win32Hook());
+			DeviceType[] types = devices.Devices.Select(device => device.Type).ToArray();
+
+			Assert.Contains(DeviceType.FileSystem, types);
+			Assert.Contains(DeviceType.ScanForMedia, types);
+			Assert.DoesNotContain(DeviceType.Wia, types);
+			Assert.DoesNotContain(DeviceType.PinnacleCaptureArray, types);
+			Assert.Equal(types.OrderBy(type => type).ToArray(), types);
+		}
+
+		[Fact]
+		public void DeviceSettingsAreStoredAndReadBack()
+		{
+			DeviceSettingsDictionary<AudioSettings> settings = new DeviceSettingsDictionary<AudioSettings>();
+			AudioSettings card = new AudioSettings { DeviceName = "Capture card", AudioSourceIndex = 2 };
+			card.Volume = new CyriRel.DeviceParameter { Value = 70, Default = 50 };
+			card.Balance = new CyriRel.DeviceParameter();
+			settings.Add(card.DeviceName, card);
+
+			DeviceSettingsDictionary<AudioSettings> read = new DeviceSettingsDictionary<AudioSettings>();
+			read.Deserialize(settings.Serialize());
+
+			Assert.Equal(2, read["Capture card"].AudioSourceIndex);
+			Assert.Equal(70, read["Capture card"].Volume.Value);
+		}
+
+		[Fact]
+		public void ADiscTitleReadNeedsTheRegistration()
+		{
+			string dvd = TestHost.Folder("dvd");
+			Directory.CreateDirectory(Path.Combine(dvd, "VIDEO_TS"));
+			DVDBDSubdevice disc = new DVDBDSubdevice("DVD", 1, dvd);
+			disc.Activate();
+			Assert.Equal(DVDBDReadResult.Purchase, disc.ReadResult);
+
+			string folder = TestHost.Folder("files");
+			TestHost.Files(folder, "movie.mpg");
+			DVDBDSubdevice files = new DVDBDSubdevice("Folder", 2, folder);
+			files.Activate();
+			Assert.Equal(DVDBDReadResult.FileSystem, files.ReadResult);
+		}
+
+		[Fact]
+		public void CapturesGoToTheFolderOfTheSubfolderRule()
+		{
+			string target = TestHost.Folder("capture");
+			CaptureManager capture = new CaptureManager();
+			capture.Settings = new CaptureSettings { FolderPath = target, SubfolderType = SubfolderType.DateDaily };
+			capture.CaptureFileName = "Capture.avi";
+			Assert.Equal(-1, capture.CaptureFileLength);
+
+			string today = Path.Combine(target, DateTime.Today.ToString("yyyy-MM-dd"));
+			Directory.CreateDirectory(today);
+			File.WriteAllText(Path.Combine(today, "Capture.avi"), "12345");
+			Assert.Equal(5, capture.CaptureFileLength);
+
+			capture.Settings = new CaptureSettings { FolderPath = target, SubfolderType = SubfolderType.Custom, Subfolder = "Tapes" };
+			Directory.CreateDirectory(Path.Combine(target, "Tapes"));
+			File.WriteAllText(Path.Combine(target, "Tapes", "Capture.avi"), "123");
+			Assert.Equal(3, capture.CaptureFileLength);
+		}
+	}
+}
