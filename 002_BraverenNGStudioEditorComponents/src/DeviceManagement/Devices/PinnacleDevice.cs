@@ -563,7 +563,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
                 {
                     if (_captureControl != null)
                     {
-                        frameRate = Util.ConvertFrameRateToDouble(_captureControl.Framerate);
+                        frameRate = CyriRel.Util.ConvertFrameRateToDouble(_captureControl.Framerate);
                     }
                     else
                     {
@@ -1691,7 +1691,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
                         // The duration is re-stamped with the control's current frame rate, so its
                         // frame count is interpreted at the rate actually being captured.
                         TimeCode tc = Duration;
-                        tc.Framerate = Util.ConvertFrameRateToInt(_captureControl.Framerate);
+                        tc.Framerate = CyriRel.Util.ConvertFrameRateToInt(_captureControl.Framerate);
                         started = _captureControl.StartCaptureDuration(tc.Timecode);
                     }
                     else
