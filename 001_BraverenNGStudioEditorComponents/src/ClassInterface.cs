@@ -6,7 +6,6 @@ using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 using Braveren.NGStudio.EditorComponents.Import.VolumeManagement;
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.Tape;
 using System.Xml.Serialization;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive;
 

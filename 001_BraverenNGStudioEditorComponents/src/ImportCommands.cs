@@ -176,7 +176,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
         private static void ImportAnalogCaptureExec(object param)
         {
-            _importTool.Open(ImportMode.Analog);
+            _importTool.Open(ImportMode.AnalogCapture);
         }
 
         private static void ImportDvCaptureExec(object param)
@@ -226,12 +226,12 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
         private static void ImportDvdExec(object param)
         {
-            _importTool.Open(ImportMode.DVD);
+            _importTool.Open(ImportMode.DvdBd);
         }
 
         private static void ImportDigiCamExec(object param)
         {
-            _importTool.Open(ImportMode.DigiCams);
+            _importTool.Open(ImportMode.DigitalCamera);
         }
 
         private static void ImportStopMotionExec(object param)
@@ -562,7 +562,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
             public MediaImportJobSummary Summary;
             public string[] Files;
             public string TargetCollection;
-            public string SystemTagsClassType;
+            public SystemTagsClass SystemTagsClassType;
         }
 
         #endregion

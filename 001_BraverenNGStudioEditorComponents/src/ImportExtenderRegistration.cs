@@ -12,7 +12,7 @@ using Braveren.NGStudio.EditorComponents.Import.Device.MCLiveCapture;
 using Braveren.NGStudio.EditorComponents.Import.Device.Preview;
 using Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia;
 using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice;
-using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice.VideoDeviceView;
+using static Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice.VideoDeviceView;
 using Braveren.NGStudio.EditorComponents.Import.Device.Wpd;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Presets;
@@ -79,7 +79,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
             // Startup media scan is registered only when the feature is on, so code resolving
             // IScanForMediaModel has to allow for it being absent.
-            if (pixieHandler.IsFeatureEnabled(PixieFeatureenum.PIXIE_IMPORT_UI_MEDIA_SCAN_AT_STARTUP))
+            if (pixieHandler.IsFeatureEnabled(PixieFeatureenum.ScanForMedia))
             {
                 ClassTypeImplementingInterface.Publish<IScanForMediaModel>(typeof(ScanForMediaModel));
 
@@ -88,7 +88,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
             // The cloud tab exists only with this flag on; otherwise ICloudModel is never
             // published.
-            if (pixieHandler.IsFeatureEnabled(PixieFeatureenum.PIXIE_CLOUD_IMPORT_UI_CLOUD_TAB_ENABLE))
+            if (pixieHandler.IsFeatureEnabled(PixieFeatureenum.Import_Cloud))
             {
                 ClassTypeImplementingInterface.Publish<ICloudModel>(typeof(CloudModel));
 
@@ -180,7 +180,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
             ModelViewManager.RegisterView(new VideoDeviceViewFactory());
 
             // Stop motion model and view exist only with this flag on.
-            if (pixieHandler.IsFeatureEnabled(PixieFeatureenum.PIXIE_IMPORT_UI_GRAB_FRAME_STOP_MOTION))
+            if (pixieHandler.IsFeatureEnabled(PixieFeatureenum.StopMotion))
             {
                 ClassTypeImplementingInterface.Publish<IStopMotionModel>(typeof(StopMotionModel));
 

@@ -10,11 +10,10 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Media3D;
 using Braveren.AppFramework;
-using Braveren.AppFramework.ProbeTools;
+using DebugLog = CyriRel.DebugLog;
 using Braveren.AppFramework.WPF;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.EditorComponents.A2BLayout;
 using Braveren.NGStudio.EditorComponents.Import.Browser;
 using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
@@ -32,26 +31,21 @@ using Braveren.NGStudio.EditorComponents.Import.Device.Wpd;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Shutdown;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.Metadata;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.ItemDuplicationManagement;
-using Braveren.NGStudio.EditorComponents.Import.JohanssonUIClosing;
 using Braveren.NGStudio.EditorComponents.Import.Source;
 using Braveren.NGStudio.EditorComponents.Import.Source.DeviceSource;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 using Braveren.NGStudio.EditorComponents.Import.VolumeManagement;
-using Braveren.NGStudio.EditorComponents.MCLiveCapture;
 using Braveren.NGStudio.JohanssonTools;
-using Braveren.NGStudio.UEIPCS;
 using MessageBox = System.Windows.MessageBox;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxImage = System.Windows.MessageBoxImage;
 using MessageBoxResult = System.Windows.MessageBoxResult;
-using Braveren.NGStudio.EditorComponents.Import.ExportManagement;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSettings;
 using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion;
 using Braveren.NGStudio.EditorComponents.Import.Utils;
@@ -339,7 +333,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 		public override void Initialize(MVCInfo info)
 		{
 			_sourceModel = ClassTypeImplementingInterface.CreateInstance<ISourceModel>();
-			AddNestedModel(_sourceModel);
+			AddNestedModel((IModel)_sourceModel);
 			AddNestedModel((IModel)ClassTypeImplementingInterface.CreateInstance<IPreviewModel>());
 			AddNestedModel((IModel)ClassTypeImplementingInterface.CreateInstance<ITargetDriveModel>());
 			AddNestedModel((IModel)ClassTypeImplementingInterface.CreateInstance<IProjectBinsTagTreeModel>());
@@ -442,22 +436,22 @@ namespace Braveren.NGStudio.EditorComponents.Import
 			Api.Import.ImportMode result = Api.Import.ImportMode.None;
 			switch (deviceType)
 			{
-				case Api.Import.DeviceManagement.DeviceType.SourceAdvancedCapture:
-				case Api.Import.DeviceManagement.DeviceType.SourceCapture:
-					result = Api.Import.ImportMode.VideoDevice;
+				case Api.Import.DeviceManagement.DeviceType.Webcam:
+				case Api.Import.DeviceManagement.DeviceType.SDigital:
+					result = Api.Import.ImportMode.Capture;
 					break;
-				case Api.Import.DeviceManagement.DeviceType.HddDevice:
-				case Api.Import.DeviceManagement.DeviceType.SourceWPD:
+				case Api.Import.DeviceManagement.DeviceType.Hdd:
+				case Api.Import.DeviceManagement.DeviceType.Wpd:
 					result = Api.Import.ImportMode.FileDevice;
 						break;
-				case Api.Import.DeviceManagement.DeviceType.DvdBdVr:
+				case Api.Import.DeviceManagement.DeviceType.DVDBD:
 					result = Api.Import.ImportMode.DvdBd;
 					break;
 				case Api.Import.DeviceManagement.DeviceType.StopMotion:
 					result = Api.Import.ImportMode.StopMotion;
 					break;
-				case Api.Import.DeviceManagement.DeviceType.SourceUsbFireWire:
-					result = Api.Import.ImportMode.External;
+				case Api.Import.DeviceManagement.DeviceType.Controllable:
+					result = Api.Import.ImportMode.DigitalVideo;
 					break;
 			}
 		
@@ -465,28 +459,28 @@ namespace Braveren.NGStudio.EditorComponents.Import
 		}
 
 		/// <summary>
-		/// Any device type not listed falls into DeviceGroup.Dummy.
+		/// Any device type not listed falls into DeviceGroup.NotExistent.
 		/// </summary>
 		public DeviceGroup GetDeviceGroup(Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType deviceType)
 		{
-			DeviceGroup result = DeviceGroup.Dummy;
+			DeviceGroup result = DeviceGroup.NotExistent;
 			switch (deviceType)
 			{
-				case Api.Import.DeviceManagement.DeviceType.SourceUsbFireWire:
-				case Api.Import.DeviceManagement.DeviceType.SourceCapture:
-				case Api.Import.DeviceManagement.DeviceType.SourceWPD:
-				case Api.Import.DeviceManagement.DeviceType.HddDevice:
-				case Api.Import.DeviceManagement.DeviceType.SourceAdvancedCapture:
-					result = DeviceGroup.RecordDevice;
+				case Api.Import.DeviceManagement.DeviceType.Controllable:
+				case Api.Import.DeviceManagement.DeviceType.SDigital:
+				case Api.Import.DeviceManagement.DeviceType.Wpd:
+				case Api.Import.DeviceManagement.DeviceType.Hdd:
+				case Api.Import.DeviceManagement.DeviceType.Webcam:
+					result = DeviceGroup.DeviceGroup;
 					break;
-				case Api.Import.DeviceManagement.DeviceType.SourceFileSystemToScan:
-				case Api.Import.DeviceManagement.DeviceType.DvdBdVr:
-					result = DeviceGroup.FileDevice;
+				case Api.Import.DeviceManagement.DeviceType.FileSystem:
+				case Api.Import.DeviceManagement.DeviceType.DVDBD:
+					result = DeviceGroup.AbstractDeviceGroup;
 					break;
-				case Api.Import.DeviceManagement.DeviceType.Snapshot:
+				case Api.Import.DeviceManagement.DeviceType.GrabFrame:
 				case Api.Import.DeviceManagement.DeviceType.StopMotion:
 				case Api.Import.DeviceManagement.DeviceType.ScanForMedia:
-					result = DeviceGroup.Logical;
+					result = DeviceGroup.VirtualDeviceGroup;
 					break;
 
 				default:
@@ -497,23 +491,23 @@ namespace Braveren.NGStudio.EditorComponents.Import
 		}
 
 		/// <summary>
-		/// Only DvdBd, StopMotion and External map to a specific device type; every other mode
-		/// gives DummyDevice.
+		/// Only DvdBd, StopMotion and DigitalVideo map to a specific device type; every other mode
+		/// gives Unknown.
 		/// </summary>
 		public Api.Import.DeviceManagement.DeviceType GetExplicitDeviceType(Api.Import.ImportMode importMode)
 		{
-			Api.Import.DeviceManagement.DeviceType result = Api.Import.DeviceManagement.DeviceType.DummyDevice;
+			Api.Import.DeviceManagement.DeviceType result = Api.Import.DeviceManagement.DeviceType.Unknown;
 
 			switch (importMode)
 			{
 				case Api.Import.ImportMode.DvdBd:
-					result = Api.Import.DeviceManagement.DeviceType.DvdBdVr;
+					result = Api.Import.DeviceManagement.DeviceType.DVDBD;
 					break;
 				case Api.Import.ImportMode.StopMotion:
 					result = Api.Import.DeviceManagement.DeviceType.StopMotion;
 					break;
-				case Api.Import.ImportMode.External:
-					result = Api.Import.DeviceManagement.DeviceType.SourceUsbFireWire;
+				case Api.Import.ImportMode.DigitalVideo:
+					result = Api.Import.DeviceManagement.DeviceType.Controllable;
 					break;
 
 				default:
@@ -555,18 +549,18 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
 				switch (model.TargetImageSubfolderType)
 				{
-					case Api.Import.ImportManagement.SubfolderType.ManualPath:
+					case Api.Import.ImportManagement.SubfolderType.Custom:
 						folder = Path.Combine(folder, model.TargetImageSubfolderPath);
 						break;
-					case Api.Import.ImportManagement.SubfolderType.YearMonthDayPath:
-					case Api.Import.ImportManagement.SubfolderType.YearMonthDayTimePath:
+					case Api.Import.ImportManagement.SubfolderType.DateDaily:
+					case Api.Import.ImportManagement.SubfolderType.BraverenConsumer:
 						DateTime time = DateTime.Today;
-						// For 2024-03-07 this gives "2024-03-07". YearMonthDayTimePath produces
+						// For 2024-03-07 this gives "2024-03-07". BraverenConsumer produces
 						// the same day-only folder name here.
 						string path = string.Format("{0:d4}-{1:d2}-{2:d2}", time.Year, time.Month, time.Day);
 						folder = Path.Combine(folder, path);
 						break;
-					case Api.Import.ImportManagement.SubfolderType.YearMonthPath:
+					case Api.Import.ImportManagement.SubfolderType.DateMonthly:
 						DateTime time2 = DateTime.Today;
 						// The format indexes are swapped to match the argument order, so month 3
 						// of 2024 gives "2024-03".
@@ -598,13 +592,13 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
 		/// <summary>
 		/// Prepares the work for the current TaskMode and returns false when nothing can run.
-		/// Import, Export, External and MCLiveCapture enqueue the device model's import task;
-		/// Capture sets up the capture manager; Sync enqueues a download task followed by an import
+		/// Import, StopMotion, ScanAndImoprt and Snapshot enqueue the device model's import task;
+		/// Capture sets up the capture manager; DownloadAndImport enqueues a download task followed by an import
 		/// task.
 		/// </summary>
 		public bool InitializeTask()
 		{
-			if (_taskManager.Mode == TaskMode.Import || (_taskManager.Mode == TaskMode.Export) || (_taskManager.Mode == TaskMode.External) || (_taskManager.Mode == TaskMode.MCLiveCapture))
+			if (_taskManager.Mode == TaskMode.Import || (_taskManager.Mode == TaskMode.StopMotion) || (_taskManager.Mode == TaskMode.ScanAndImoprt) || (_taskManager.Mode == TaskMode.Snapshot))
 			{
 				// _currentDeviceModel is dereferenced without a null check, so a device model must
 				// have been activated before a task of these modes is initialised.
@@ -638,7 +632,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 				
 				_captureManager.Settings = settings;
 			}
-			else if (_taskManager.Mode == TaskMode.Sync)
+			else if (_taskManager.Mode == TaskMode.DownloadAndImport)
 			{
 				CloudModel cloudModel = _currentDeviceModel as CloudModel;
 				if (cloudModel == null)
@@ -667,7 +661,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 		}
 
 		/// <summary>
-		/// Returns null for device types with no dedicated model, such as DummyDevice. Callers skip
+		/// Returns null for device types with no dedicated model, such as Unknown. Callers skip
 		/// the device work in that case.
 		/// </summary>
 		private IModel GetModel(Api.Import.DeviceManagement.DeviceType deviceType)
@@ -677,18 +671,18 @@ namespace Braveren.NGStudio.EditorComponents.Import
 			switch (deviceType)
 			{
 
-				case Api.Import.DeviceManagement.DeviceType.DvdBdVr:
+				case Api.Import.DeviceManagement.DeviceType.DVDBD:
 					model = FindModel(typeof(DVDBDModel), true);
 					break;
-				case Api.Import.DeviceManagement.DeviceType.SourceWPD:
+				case Api.Import.DeviceManagement.DeviceType.Wpd:
 					model = FindModel(typeof(WpdModel), true);
 					break;
-				case Api.Import.DeviceManagement.DeviceType.SourceFileSystemToScan:
+				case Api.Import.DeviceManagement.DeviceType.FileSystem:
 					model = FindModel(typeof(FileSystemModel), true);
 					break;
-				case Api.Import.DeviceManagement.DeviceType.SourceUsbFireWire:
-				case Api.Import.DeviceManagement.DeviceType.SourceAdvancedCapture:
-				case Api.Import.DeviceManagement.DeviceType.SourceCapture:
+				case Api.Import.DeviceManagement.DeviceType.Controllable:
+				case Api.Import.DeviceManagement.DeviceType.Webcam:
+				case Api.Import.DeviceManagement.DeviceType.SDigital:
 					model = FindModel(typeof(VideoDeviceModel), true);
 					break;
 				case Api.Import.DeviceManagement.DeviceType.StopMotion:
@@ -697,11 +691,11 @@ namespace Braveren.NGStudio.EditorComponents.Import
 				case Api.Import.DeviceManagement.DeviceType.MCLiveCapture:
 					model = FindModel (typeof(MCLiveCaptureModel), true);
 					break;
-				case Api.Import.DeviceManagement.DeviceType.Snapshot:{
+				case Api.Import.DeviceManagement.DeviceType.GrabFrame:{
 					model = FindModel(typeof(SnapshotModel), true);
 					break;
 				}
-				case Api.Import.DeviceManagement.DeviceType.HddDevice:{
+				case Api.Import.DeviceManagement.DeviceType.Hdd:{
 					model = FindModel(typeof(HDDDeviceModel), true);
 					break;
 				}
@@ -838,7 +832,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 							// exactly once.
 							_currentDeviceModel.ModelActionStateChanged += OnCurrentDeviceModelActionStateChanged;
 							RaiseCurrentModelActionStateChanged();
-							IsDeviceRecordType = _deviceManager.CurrentDevice.Group == DeviceGroup.RecordDevice;
+							IsDeviceRecordType = _deviceManager.CurrentDevice.Group == DeviceGroup.DeviceGroup;
 						}
 					}
 					RefreshButtonVis();
@@ -1035,9 +1029,9 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
 				
 				
-				// Sync mode does not go through InitializeTask here; the cloud model starts the
+				// DownloadAndImport mode does not go through InitializeTask here; the cloud model starts the
 				// sync through its own start-button path.
-				if(TaskManager.Mode == TaskMode.Sync)
+				if(TaskManager.Mode == TaskMode.DownloadAndImport)
 				{
 					var cloudModel = _currentDeviceModel as CloudModel;
 					if (cloudModel == null)
@@ -1052,7 +1046,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 				{
 					UEIPReportImporter();
 					CheckSelectedProjectBins();
-					if (TaskManager.Mode == TaskMode.External || TaskManager.Mode== TaskMode.Import)
+					if (TaskManager.Mode == TaskMode.ScanAndImoprt || TaskManager.Mode== TaskMode.Import)
 					{
 						//订阅不成功的文件添加事件
 						ImportManager.GotUnimportedFiles -= OnUnimportedFiles;
@@ -1155,10 +1149,10 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
 			if (args.Cancel == false)
 			{
-				// Only a SourceUsbFireWire device has its task stopped here; for other device
+				// Only a Controllable (DV) device has its task stopped here; for other device
 				// types a running task is left as it is when the screen closes.
 				if (this.TaskManager != null && this.DeviceManager.CurrentDevice != null && 
-						this.DeviceManager.CurrentDevice.Type == Api.Import.DeviceManagement.DeviceType.SourceUsbFireWire)
+						this.DeviceManager.CurrentDevice.Type == Api.Import.DeviceManagement.DeviceType.Controllable)
 				{
 					this.TaskManager.Stop();
 				}
@@ -1337,7 +1331,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 					if (base.IsActive)
 					{
 						projectBinsTagTreeModel.Activate();
-						IModel model = GetModel(_deviceManager.CurrentDevice == null ? Api.Import.DeviceManagement.DeviceType.DummyDevice : _deviceManager.CurrentDevice.Type);
+						IModel model = GetModel(_deviceManager.CurrentDevice == null ? Api.Import.DeviceManagement.DeviceType.Unknown : _deviceManager.CurrentDevice.Type);
 						if (model is IStopMotionModel && ! String.IsNullOrEmpty(StopMotionProjectFilePath)) {
 							(model as StopMotionModel).OpenProject (StopMotionProjectFilePath, true);
 							StopMotionProjectFilePath = string.Empty;

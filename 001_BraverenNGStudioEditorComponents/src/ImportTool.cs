@@ -8,6 +8,7 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using Braveren.NGStudio.JohanssonTools;
 using Braveren.AppFramework;
+using DebugLog = CyriRel.DebugLog;
 using System.Text;
 using Braveren.NGStudio.EditorComponents.Import.Browser;
 using System.IO;

@@ -11,20 +11,17 @@ using Braveren.LocalizationTools;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.Device;
-using Braveren.NGStudio.EditorComponents.Import.Device.Device;
 using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame;
 using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion;
 using Braveren.NGStudio.EditorComponents.Import.Device.Preview;
 using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
-using Braveren.AppFramework.ControlPanel.Services;
 using Braveren.NGStudio.Api.Import;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSettings;
 using Braveren.NGStudio.EditorComponents.Import.Source;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 using Braveren.NGStudio.EditorComponents.Import.Utils;
-using Braveren.AppFramework.WPF.Utils;
 
 namespace Braveren.NGStudio.EditorComponents.Import
 {
@@ -195,7 +192,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
             // Only the snapshot task locks the left panel; other task modes leave it as it is.
             if (_importModel != null
                 && _importModel.TaskManager != null
-                && _importModel.TaskManager.Mode == TaskMode.TakeSnapshot
+                && _importModel.TaskManager.Mode == TaskMode.Snapshot
                 && _userControl != null)
             {
                 // StateChanged can come from a worker thread, so the panel is updated on the
@@ -220,7 +217,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
             {
                 AsyncLoadChangePreview();
             }
-            else if (e.PropertyName == "IsActive" && (Model as ImportModel).IsActive && (Model as ImportModel).ActiveMode != ImportMode.Other)
+            else if (e.PropertyName == "IsActive" && (Model as ImportModel).IsActive && (Model as ImportModel).ActiveMode != ImportMode.None)
             {
                 this.SetCurrentImport((Model as ImportModel).ActiveMode);
             }
@@ -283,9 +280,9 @@ namespace Braveren.NGStudio.EditorComponents.Import
                     {
                         var deviceType = ImportControlPanelAdapter.Instance.LastDeviceType;
 
-                        // Audio loopback is never restored as the capture device; the search falls
+                        // The MultiCam Capture source is never restored as the capture device; the search falls
                         // back to the Unknown type instead.
-                        if (deviceType == DeviceType.AudioLoopback) //We aren't selecting Audio loopback
+                        if (deviceType == DeviceType.MCLiveCapture) //We aren't selecting the MultiCam Capture source
                         {
                             deviceType = DeviceType.Unknown;
                         }
@@ -302,11 +299,11 @@ namespace Braveren.NGStudio.EditorComponents.Import
                             device = GetFirstDevice(_importModel.GetDeviceGroup(deviceType));
 
                         if (device == null)
-                            device = GetFirstDevice(DeviceGroup.Device);
+                            device = GetFirstDevice(DeviceGroup.DeviceGroup);
 
                         //If we found nothing for the unknown device type we need a virtual device
                         if (device == null && deviceType == DeviceType.Unknown)
-                            device = GetFirstDevice(DeviceGroup.Virtual);
+                            device = GetFirstDevice(DeviceGroup.VirtualDeviceGroup);
                     }
                     break;
 
@@ -450,13 +447,13 @@ namespace Braveren.NGStudio.EditorComponents.Import
                 return device;
             }
 
-            device = GetFirstDevice(DeviceType.DvxCard, devices);
+            device = GetFirstDevice(DeviceType.SDigital, devices);
             if (device != null)
             {
                 return device;
             }
 
-            device = GetFirstDevice(DeviceType.PinnacleCamera, devices);
+            device = GetFirstDevice(DeviceType.Webcam, devices);
 
             return device;
         }
@@ -471,13 +468,13 @@ namespace Braveren.NGStudio.EditorComponents.Import
                 return device;
             }
 
-            device = GetFirstDevice(DeviceType.HardDrive, devices);
+            device = GetFirstDevice(DeviceType.Hdd, devices);
             if (device != null)
             {
                 return device;
             }
 
-            device = GetFirstDevice(DeviceType.ImageFile, devices);
+            device = GetFirstDevice(DeviceType.Wia, devices);
             if (device != null)
             {
                 return device;
@@ -492,12 +489,12 @@ namespace Braveren.NGStudio.EditorComponents.Import
         private MediaDevice GetLastDevice(ImportMode importMode, IEnumerable<MediaDevice> devices)
         {
             string id = ImportControlPanelAdapter.Instance.GetLastDeviceID(importMode);
-            return (from device in devices where (_importModel.GetImportMode(device.Type) == importMode) && device.RecognitionIdentifier.Equals(id) select device).FirstOrDefault();
+            return (from device in devices where (_importModel.GetImportMode(device.Type) == importMode) && device.Identifier.Equals(id) select device).FirstOrDefault();
         }
         private MediaDevice GetLastDevice(DeviceType deviceType, IEnumerable<MediaDevice> devices)
         {
             string id = ImportControlPanelAdapter.Instance.GetLastDeviceID(deviceType);
-            return (from device in devices where (device.Type == deviceType) && device.RecognitionIdentifier.Equals(id) select device).FirstOrDefault();
+            return (from device in devices where (device.Type == deviceType) && device.Identifier.Equals(id) select device).FirstOrDefault();
         }
         private MediaDevice GetFirstDevice(DeviceType deviceType, IEnumerable<MediaDevice> devices)
         {
@@ -510,7 +507,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
         private MediaDevice GetFirstDevice(ImportMode importMode, IEnumerable<MediaDevice> devices)
         {
             var deviceType = _importModel.GetExplicitDeviceType(importMode);
-            if (deviceType == DeviceType.MassStorage)
+            if (deviceType == DeviceType.FileSystem)
             {
                 return null;
             }
@@ -678,25 +675,25 @@ namespace Braveren.NGStudio.EditorComponents.Import
                     case DeviceType.DVDBD:
                         view = FindView("DVDBDView", false);
                         break;
-                    case DeviceType.MassStorage:
+                    case DeviceType.FileSystem:
                         view = FindView("VolumeView", false);
                         break;
-                    case DeviceType.CloudCatalog:
+                    case DeviceType.Cloud:
                         view = FindView("CloudView", false);
                         break;
-                    case DeviceType.ImageFile:
+                    case DeviceType.Wia:
                         view = FindView("ImageView", false);
                         break;
-                    case DeviceType.WdmDevice:
-                    case DeviceType.DvxCard:
-                    case DeviceType.PinnacleCamera:
+                    case DeviceType.Controllable:
+                    case DeviceType.SDigital:
+                    case DeviceType.Webcam:
                         view = FindView(VideoDeviceView.ViewId, false);
                         break;
-                    case DeviceType.Scan:
+                    case DeviceType.ScanForMedia:
                         view = FindView("ScanForMediaView", false);
                         break;
                     case DeviceType.StopMotion:
-                    case DeviceType.Snapshot:
+                    case DeviceType.GrabFrame:
                         // A grab frame device that already holds frames keeps its current preview.
                         // The method returns before touching the control, so the canvas and bottom
                         // controls are left unchanged.
@@ -707,7 +704,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
                         var device = _importModel.DeviceManager.CurrentDevice;
                         // A snapshot device with no items shows the no-devices message instead of
                         // the snapshot view.
-                        if ((device.Items.Count == 0) && (device.Type == DeviceType.Snapshot))
+                        if ((device.Items.Count == 0) && (device.Type == DeviceType.GrabFrame))
                         {
                             view = FindView("PreviewView", false);
                             PreviewView pview = view as PreviewView;
@@ -725,10 +722,10 @@ namespace Braveren.NGStudio.EditorComponents.Import
                             view = FindView("SnapshotView", false);
                         }
                         break;
-                    case DeviceType.HardDrive:
+                    case DeviceType.Hdd:
                         view = FindView("HDDDeviceView", false);
                         break;
-                    case DeviceType.AudioLoopback:
+                    case DeviceType.MCLiveCapture:
                         view = FindView("MCLiveCaptureView", false);
                         break;
                     default:
@@ -780,7 +777,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
                 {
                     str = LocalizationHelper.GetString("Import.DeviceMessages.LastDeviceDisconnected");
                 }
-                else if ((isInitialization && GetFirstDevice(DeviceGroup.Device) != null))
+                else if ((isInitialization && GetFirstDevice(DeviceGroup.DeviceGroup) != null))
                 {
                     str = LocalizationHelper.GetString("Import.DeviceMessages.SelectSource");
                 }
@@ -801,9 +798,9 @@ namespace Braveren.NGStudio.EditorComponents.Import
             var nameSettingsView = FindView("NameSettingsView", false) as Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings.NameSettingsView;
             switch (_importModel.DeviceManager.CurrentDevice.Type)
             {
-                case DeviceType.WdmDevice:
-                case DeviceType.DvxCard:
-                case DeviceType.PinnacleCamera:
+                case DeviceType.Controllable:
+                case DeviceType.SDigital:
+                case DeviceType.Webcam:
                     break;
                 default:
                     break;

@@ -10,12 +10,12 @@ namespace Braveren.NGStudio.EditorComponents.Import
         }
 
         /// <summary>
-        /// Ranks Perfect for ImportModel and any subclass, Never otherwise; a null model throws
+        /// Ranks Perfect for ImportModel and any subclass, NoMatch otherwise; a null model throws
         /// here.
         /// </summary>
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
-            return typeof(ImportModel).IsAssignableFrom(model.GetType()) ? MvRanking.Perfect : MvRanking.Never;
+            return typeof(ImportModel).IsAssignableFrom(model.GetType()) ? MvRanking.Perfect : MvRanking.NoMatch;
         }
     }
 }

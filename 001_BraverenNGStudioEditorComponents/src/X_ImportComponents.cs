@@ -281,6 +281,8 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
                 UpdateTaskButton();
                 ImportModel.TaskManager.StateChanged += OnTaskManagerStateChanged;
+                // Keys that reach the control run the editor's shortcuts.
+                KeyDown += ImportModel.ShortcutManager.OnKeyDown;
                 ImportModel.InitializeHwndSource(Application.Current.MainWindow);
                 // Clears any fixed size so the control sizes to its content.
                 this.Width = Double.NaN;
@@ -309,13 +311,13 @@ namespace Braveren.NGStudio.EditorComponents.Import
             // repeated calls leave the buttons where they are.
             if(ImportModel.DeviceManager.CurrentDevice != null)
             {
-                if(ImportModel.DeviceManager.CurrentDevice.Type == Api.Import.DeviceManagement.DeviceType.File && LeftButtonPanel.Children.Count == 3)
+                if(ImportModel.DeviceManager.CurrentDevice.Type == Api.Import.DeviceManagement.DeviceType.FileSystem && LeftButtonPanel.Children.Count == 3)
                 {
                     UIElement element = LeftButtonPanel.Children[2];
                     LeftButtonPanel.Children.RemoveAt(2);
                     RightButtonPanel.Children.Insert(2, element);
                 }
-                if(ImportModel.DeviceManager.CurrentDevice.Type != Api.Import.DeviceManagement.DeviceType.File && RightButtonPanel.Children.Count == 3)
+                if(ImportModel.DeviceManager.CurrentDevice.Type != Api.Import.DeviceManagement.DeviceType.FileSystem && RightButtonPanel.Children.Count == 3)
                 {
                     UIElement element = RightButtonPanel.Children[2];
                     RightButtonPanel.Children.RemoveAt(2);
@@ -343,6 +345,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
             if (ImportModel != null)
             {
                 ImportModel.TaskManager.StateChanged -= OnTaskManagerStateChanged;
+                KeyDown -= ImportModel.ShortcutManager.OnKeyDown;
                 ImportModel.DeinitializeVolumeManager();
                 ImportModel.CurrentModelActionStateChanged -= OnImportModelCurrentModelActionStateChanged;
                 ImportModel.PropertyChanged -= OnModelPropertyChanged;

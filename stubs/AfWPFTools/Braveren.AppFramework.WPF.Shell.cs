@@ -27,6 +27,19 @@ namespace Braveren.AppFramework.WPF.Shell
 			public string szTypeName;
 		}
 
+		public enum CSIDL
+		{
+			DESKTOP = 0x0000
+		}
+
+		public enum SHGFP
+		{
+			SHGFP_TYPE_CURRENT = 0
+		}
+
+		[DllImport("shell32.dll", CharSet = CharSet.Unicode)]
+		public static extern int SHGetFolderPath(IntPtr hwndOwner, CSIDL nFolder, IntPtr hToken, SHGFP dwFlags, System.Text.StringBuilder pszPath);
+
 		[DllImport("shell32.dll", CharSet = CharSet.Unicode)]
 		public static extern IntPtr SHGetFileInfo(string path, uint fileAttributes, ref SHFILEINFO fileInfo, int fileInfoSize, SHGFI flags);
 	}

@@ -28,8 +28,35 @@ namespace Braveren.AppFramework.WPF
 				_dontAskAgain[dontAskId] = result;
 		}
 
+		public static void ResetDontAskAgain(string dontAskId)
+		{
+			lock (_dontAskAgain)
+				_dontAskAgain.Remove(dontAskId);
+		}
+
 		public static MessageBoxResult Show(string dontAskId, MessageBoxResult dontAskResult, Window owner, string message, string caption,
 			MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult)
+		{
+			return MessageBox.Show(owner, message, caption, button, icon, defaultResult);
+		}
+
+		public static MessageBoxResult Show(string message, string caption, MessageBoxButton button, MessageBoxImage icon)
+		{
+			return MessageBox.Show(message, caption, button, icon);
+		}
+
+		public static MessageBoxResult Show(Window owner, string message, string caption, MessageBoxButton button)
+		{
+			return MessageBox.Show(owner, message, caption, button);
+		}
+
+		public static MessageBoxResult Show(Window owner, string message, string caption, MessageBoxButton button, MessageBoxImage icon)
+		{
+			return MessageBox.Show(owner, message, caption, button, icon);
+		}
+
+		public static MessageBoxResult Show(Window owner, string message, string caption, MessageBoxButton button, MessageBoxImage icon,
+			MessageBoxResult defaultResult)
 		{
 			return MessageBox.Show(owner, message, caption, button, icon, defaultResult);
 		}

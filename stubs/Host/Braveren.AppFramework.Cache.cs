@@ -9,7 +9,10 @@ namespace Braveren.AppFramework
 {
 	public enum CacheRequestPriority { Normal }
 
-	public enum CacheOptions { CacheOnceThenRetain }
+	public enum CacheOptions { CacheOnceThenRetain, ImportPublicData }
+
+	/// <summary>How the cache makes an item for a target: CreateItemPrivate gives the target an item of its own.</summary>
+	public enum CacheItemCreationHints { CreateItemPrivate }
 
 	public enum CacheRequestState { Pending, Available, Failed }
 

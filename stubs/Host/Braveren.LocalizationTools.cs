@@ -18,6 +18,12 @@ namespace Braveren.LocalizationTools
 			return Find(key) ?? key;
 		}
 
+		/// <summary>The text of an enum value, keyed by the enum's full name and the value ("Ns.Type.Value").</summary>
+		public static string GetStringForValue(object value)
+		{
+			return GetString(value.GetType().FullName + "." + value);
+		}
+
 		static string Find(string key)
 		{
 			bool wpfLoaded = AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework");

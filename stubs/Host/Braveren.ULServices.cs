@@ -21,6 +21,11 @@ namespace Braveren.ULServices
 		ErrorLostNetworkConnection
 	}
 
+	public enum FileTransferDirection
+	{
+		Download
+	}
+
 	public interface IULSProvider
 	{
 		string Name { get; }
@@ -29,12 +34,18 @@ namespace Braveren.ULServices
 	public interface IULSCloudConnector
 	{
 		bool InternetOnline { get; }
+		uint MaxTransferItemCount { get; }
+		IULSFileTransferJobQueue FileTransferJobQueue { get; }
+		IULSFileTransferJob CreateFileTransferJob(IULSProvider provider, FileTransferDirection direction);
 	}
 
 	/// <summary>The connector the host publishes: no server is configured, so it reports offline.</summary>
 	public class ULSCloudConnector : IULSCloudConnector
 	{
 		public bool InternetOnline { get { return false; } }
+		public uint MaxTransferItemCount { get { return 0; } }
+		public IULSFileTransferJobQueue FileTransferJobQueue { get { return null; } }
+		public IULSFileTransferJob CreateFileTransferJob(IULSProvider provider, FileTransferDirection direction) { return null; }
 	}
 
 	public interface IULSFileTransferItem
@@ -45,9 +56,10 @@ namespace Braveren.ULServices
 		ulong CurrentTransferSize { get; }
 		FileTransferStatus Status { get; }
 		string ErrorReason { get; }
+		MediaType FileType { get; }
 	}
 
-	public interface IULSFileTransferItemList
+	public interface IULSFileTransferItemList : System.Collections.IEnumerable
 	{
 		uint Count { get; }
 		IULSFileTransferItem GetFileTransferItem(uint index);
@@ -60,9 +72,21 @@ namespace Braveren.ULServices
 		void UpdateTransferStatus();
 		void Cancel();
 		void Deactivate();
+		IULSParameterSet DefaultParameters { get; set; }
+		string WebAppUrl { get; }
+		string DownloadPath { set; }
+		int Priority { set; }
+		void ProcessWebSessionResult();
+	}
+
+	public interface IULSParameterSet
+	{
+		IULSParameterSet CreateMutableCopy();
+		void SetParameter(string name, string value);
 	}
 
 	public interface IULSFileTransferJobQueue
 	{
+		void AddJob(IULSFileTransferJob job);
 	}
 }

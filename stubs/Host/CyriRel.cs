@@ -16,6 +16,10 @@ namespace CyriRel
         public const uint TraceUser = 1;
         public const uint GalrozaDeviceUser = 2;
         public const uint CaptureManagerUser = 3;
+        public const uint UIUser = 4;
+        public const uint TreeShellUser = 5;
+        public const uint WiaUser = 6;
+        public const uint WpdUser = 7;
 
         public static void Trace(uint user, uint level, string message)
         {
@@ -114,6 +118,8 @@ namespace CyriRel
         bool CheckSignal();
         AudioControl GetAudioControl();
         int[] GetCaptureFramerates();
+        /// <summary>The frame sizes the device captures in.</summary>
+        System.Windows.Size[] GetCaptureSizes();
         DeviceControl GetDeviceControl();
         PreviewControl GetPreviewControl();
         ProfileEnumerator GetProfileEnumerator();
@@ -122,6 +128,9 @@ namespace CyriRel
         uint GetVmr9AllocatorFrameNumber();
         IntPtr GetVmr9AllocatorSurface();
         Bitmap GrabFrame();
+        /// <summary>The values a camera offers for a setting, the index of the current one and whether it can be changed.</summary>
+        string[] GetCameraSetting(int setting, ref int valueDefault, ref int enable);
+        void SetCameraSetting(int setting, string value);
         void ResetVmr9AllocatorSurface();
         void SetAspectRatio(int aspectRatio);
         void SetVideoStandardWithoutEvent(int videoStandard);
@@ -151,6 +160,17 @@ namespace CyriRel
         DeviceParameter Sharpness { get; }
         VideoSourceInfo CurrentVideoSource { get; set; }
         int VideoSourceCount { get; }
+        CropParameter CropTop { get; }
+        CropParameter CropBottom { get; }
+        CropParameter CropLeft { get; }
+        CropParameter CropRight { get; }
+    }
+
+    /// <summary>What the capture cuts off one edge of the frame, in pixels; Max is the frame's size across that edge.</summary>
+    public class CropParameter
+    {
+        public int Value { get; set; }
+        public int Max { get; set; }
     }
 
     public interface PreviewControl : IDisposable

@@ -16,22 +16,28 @@ namespace X_ImportComponents.Tests
 	static class TestHost
 	{
 		public static readonly MediaImportAccess MediaImportAccess = new MediaImportAccess();
+		public static readonly Desktop Desktop = new Desktop();
 		public static readonly LowDiskSpace LowDiskSpace = new LowDiskSpace();
 		public static readonly MetaDataAccess MetaDataAccess = new MetaDataAccess();
+		public static readonly IImporterControlPanelModel ControlPanel = new Braveren.NGStudio.EditorComponents.ControlPanelComponents.ImporterControlPanelModel();
+		public static readonly IImporterInvisibleControlPanelModel InvisibleControlPanel = new Braveren.NGStudio.EditorComponents.ControlPanelComponents.ImporterInvisibleControlPanelModel();
+		public static readonly Settings Settings = new Settings(Path.Combine(Path.GetTempPath(), "x_import_tests", "settings"));
 		public static readonly string Root = Path.Combine(Path.GetTempPath(), "x_import_tests", Guid.NewGuid().ToString("N"));
 
-		static TestHost()
+
+		/// <summary>Publishes the host's services again, as other tests may have published their own.</summary>
+		public static void Init()
 		{
 			PublicInterface.Publish<IMediaImportAccess>(MediaImportAccess);
-			PublicInterface.Publish<ISettings>(new Settings(Folder("settings")));
+			PublicInterface.Publish<IMediaImportTracker>(MediaImportAccess);
+			PublicInterface.Publish<IDesktop>(Desktop);
+			PublicInterface.Publish<ISettings>(Settings);
 			PublicInterface.Publish<ILowDiskSpaceObserver>(LowDiskSpace);
 			PublicInterface.Publish<IFileMetaDataAccess>(MetaDataAccess);
 			PublicInterface.Publish<IPixieHandler>(new Features());
 			PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettings());
-		}
-
-		public static void Init()
-		{
+			PublicInterface.Publish<IImporterControlPanelModel>(ControlPanel);
+			PublicInterface.Publish<IImporterInvisibleControlPanelModel>(InvisibleControlPanel);
 		}
 
 		public static string Folder(string name)

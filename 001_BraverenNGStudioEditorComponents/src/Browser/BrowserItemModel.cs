@@ -3,7 +3,6 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using IO = System.IO;
-using Braveren.AppFramework.FilePath;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Browser
 {

@@ -12,8 +12,6 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.PinnacleServices;
-using Braveren.NGStudio.Utilities.Common.NonRealTime;
-using global::Api.NGStudio;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Browser
 {
@@ -144,9 +142,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
 
         private void OnSaveButtonClick(object sender, RoutedEventArgs e)
         {
-            // A download is only started from the NotStarted state; pressing again while it runs
+            // A download is only started from the Stopped state; pressing again while it runs
             // or after it is done does nothing.
-            if (ItemModel != null && ItemModel.ImportObject.Record.FilePathRequest.State == FilePathRequestState.NotStarted)
+            if (ItemModel != null && ItemModel.ImportObject.Record.FilePathRequest.State == FilePathRequestState.Stopped)
             {
                 ItemModel.ImportObject.Record.FilePathRequest.Start();
             }
@@ -533,7 +531,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                 case ImportItemAssetType.Video:
                     imageName = "Skin02_LibThumbVideo_Image";
                     break;
-                case ImportItemAssetType.Image:
+                case ImportItemAssetType.Picture:
                     imageName = "Skin02_LibThumbImage_Image";
                     break;
                 case ImportItemAssetType.Unknown:
@@ -602,7 +600,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
         {
             // Images and projects have nothing to play, so the button stays hidden even when the
             // file is ready.
-            if (ItemAssetType == ImportItemAssetType.Image || ItemAssetType == ImportItemAssetType.Project)
+            if (ItemAssetType == ImportItemAssetType.Picture || ItemAssetType == ImportItemAssetType.Project)
             {
                 HidePlayButton();
                 return;
@@ -704,7 +702,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             // own command must allow it as well.
             return Preview.PreviewModel.M_Player.FullScreenCommand.CanExecute(null) &&
                    (
-                   ItemAssetType == ImportItemAssetType.Image ||
+                   ItemAssetType == ImportItemAssetType.Picture ||
                    (ItemAssetType == ImportItemAssetType.Video && Preview.PreviewModel.M_Player.IsPlaying)
                    );
         }
@@ -718,7 +716,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             {
                 Preview.PreviewModel.M_Player.FullScreenCommand.Execute(null);
             }
-            else if (ItemAssetType == ImportItemAssetType.Image)
+            else if (ItemAssetType == ImportItemAssetType.Picture)
             {
                 ShowPictureFullScreen();
             }
@@ -756,7 +754,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
 
             // Video opens full screen only once its file is complete; the event is marked handled
             // in every other case too.
-            if (ItemAssetType == ImportItemAssetType.Image || (ItemAssetType == ImportItemAssetType.Video && ItemModel.ImportObject.Record.FilePathRequest.State == FilePathRequestState.Complete))
+            if (ItemAssetType == ImportItemAssetType.Picture || (ItemAssetType == ImportItemAssetType.Video && ItemModel.ImportObject.Record.FilePathRequest.State == FilePathRequestState.Complete))
             {
                 FullScreenCommand.Execute(null);
             }

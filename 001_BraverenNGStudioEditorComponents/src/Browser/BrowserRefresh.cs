@@ -214,7 +214,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
 		{
 			// Indeterminate folders and every subfolder-type item are recorded, even if none of
 			// their files are ticked. Their children are walked only from within this branch.
-			if (item.IsChecked == null || item.FolderType == FolderType.subfolder)
+			if (item.IsChecked == null || item.FolderType == FolderType.folder)
 			{
 				if (!_IsNeedRestoreFDD)
 				{

@@ -49,15 +49,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             {
                 var audioArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.Audio).ToArray();
                 _audioExtensions = Normalize(audioArray);
-                var pictureArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.Picture).ToArray();
+                var pictureArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.PictureStill).ToArray();
                 _pictureExtensions = Normalize(pictureArray);
                 var videoArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.Video).ToArray();
                 _videoExtensions = Normalize(videoArray);
-                var projectArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.Project).ToArray();
+                var projectArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.NonMedia).ToArray();
                 _projectExtensions = Normalize(projectArray);
                 // Combined flags ask the service for one list covering all four import types,
                 // project included.
-                var assetArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.Video | AssetImportFileType.Audio | AssetImportFileType.Picture | AssetImportFileType.Project).ToArray();
+                var assetArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.Video | AssetImportFileType.Audio | AssetImportFileType.PictureStill | AssetImportFileType.NonMedia).ToArray();
                 _assetExtensions = Normalize(assetArray);
             }
         }
@@ -187,13 +187,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                 case AssetImportFileType.Video:
                     return VideoExtensions;
 
-                case AssetImportFileType.Picture:
+                case AssetImportFileType.PictureStill:
                     return PictureExtensions;
 
                 case AssetImportFileType.Audio:
                     return AudioExtensions;
 
-                case AssetImportFileType.Project:
+                case AssetImportFileType.NonMedia:
                     return ProjectExtensions;
 
                 default:
@@ -212,7 +212,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             }
             else if (FileIsPicture(fullName))
             {
-                return AssetImportFileType.Picture;
+                return AssetImportFileType.PictureStill;
             }
             else if (FileIsAudio(fullName))
             {

@@ -62,7 +62,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                 Array.Sort(audioArray);
                 AudioExtensions = new List<string>(audioArray);
 
-                var imageArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.Picture).ToArray();
+                var imageArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.PictureStill).ToArray();
                 Array.Sort(imageArray);
                 PictureExtensions = new List<string>(imageArray);
 
@@ -72,7 +72,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
 
                 // Media covers video, audio and picture only; project extensions are not part of
                 // it.
-                var mediaArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.Video | AssetImportFileType.Audio | AssetImportFileType.Picture).ToArray();
+                var mediaArray = importAccess.GetSupportedFileExtensions(AssetImportFileType.Video | AssetImportFileType.Audio | AssetImportFileType.PictureStill).ToArray();
                 Array.Sort(mediaArray);
                 MediaExtensions = new List<string>(mediaArray);
             }
@@ -149,7 +149,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                 case AssetImportFileType.Video:
                     return VideoExtensions;
 
-                case AssetImportFileType.Picture:
+                case AssetImportFileType.PictureStill:
                     return PictureExtensions;
 
                 case AssetImportFileType.Audio:
@@ -175,7 +175,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             }
             else if (FileIsPicture(fullName))
             {
-                return AssetImportFileType.Picture;
+                return AssetImportFileType.PictureStill;
             }
             else
             {

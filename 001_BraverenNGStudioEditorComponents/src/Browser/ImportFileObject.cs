@@ -1,3 +1,4 @@
+using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices;
 

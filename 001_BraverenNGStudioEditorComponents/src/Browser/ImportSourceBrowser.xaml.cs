@@ -10,6 +10,7 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.Api.Import.ImportManagement;
+using Braveren.NGStudio.JohanssonTools;
 using CyriRel;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Browser
@@ -310,6 +311,19 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
 
         #region event handlers
 
+        /// <summary>
+        /// Offers the Blu-ray reading for purchase through the host. The prompt goes only once the
+        /// registration is held; until then the browser stays as it is.
+        /// </summary>
+        void PurchaseBDButtonClick( object sender, RoutedEventArgs e )
+        {
+            BraverenStudio.StartIPPPurchase();
+            if( BraverenStudio.GetIPPRegistration() )
+            {
+                SetPurchaseBluRayState( false );
+                RefreshBrowser();
+            }
+        }
 
         void OnScrollViewerMouseWheel(object sender, MouseWheelEventArgs e)
         {
@@ -337,7 +351,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                 virtualPanel.Items.Clear();
                 foreach( IImportObject item in _SourceModel.AssetItemView )
                 {
-                    if(_SourceModel.VisibleAsset == ImportItemAssetType.ALL||_SourceModel.VisibleAsset == item.Record.AssetType)
+                    if(_SourceModel.VisibleAsset == ImportItemAssetType.All||_SourceModel.VisibleAsset == item.Record.AssetType)
                     {
                         if( !_SourceModel.CheckedItems.Contains( item.Record.Id ) )
                         {

@@ -310,7 +310,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
 
         /// <summary>
         /// A null onlyIds means every item in the view. Items of another type than VisibleAsset are
-        /// skipped unless VisibleAsset is None.
+        /// skipped unless VisibleAsset is All.
         /// </summary>
         public void SetCheckedAssetItemView(bool isChecked, IEnumerable<string> onlyIds)
         {
@@ -319,7 +319,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             {
                 if (onlyIds == null || onlyIds.Contains(item.Record.Id))
                 {
-                    if (this.VisibleAsset == global::Braveren.NGStudio.Api.Import.ImportManagement.ImportItemAssetType.None ||
+                    if (this.VisibleAsset == global::Braveren.NGStudio.Api.Import.ImportManagement.ImportItemAssetType.All ||
                         item.Record.AssetType == this.VisibleAsset)
                     {
                         if (isChecked)
@@ -404,7 +404,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
         {
             get
             {
-                if (this.VisibleAsset == ImportItemAssetType.None)
+                if (this.VisibleAsset == ImportItemAssetType.All)
                 {
                     return this.AssetItemView.Count;
                 }

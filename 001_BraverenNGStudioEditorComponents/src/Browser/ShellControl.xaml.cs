@@ -532,9 +532,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                 {
                     return;
                 }
-                // Duplicate checks run only when the duplicate mode is No; duplicates found are
+                // Duplicate checks run only when duplicates are to be ignored; duplicates found are
                 // added to the unchecked set.
-                if (ImportControlPanelAdapter.Instance.IgnoreDuplication == IgnoreDuplicationMode.No)
+                if (ImportControlPanelAdapter.Instance.IgnoreDuplication == IgnoreDuplicationMode.IgnoreDuplication)
                 {
                     int index = 0;
                     int count = _folderItem.MediaItems.Count;

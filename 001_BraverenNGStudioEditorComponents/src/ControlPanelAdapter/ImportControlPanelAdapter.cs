@@ -332,7 +332,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter
         public CyriRel.Switcher                       StopCapturingOnSiganlEnds
         {
             set { _importerInvisibleControlPanelModel.StopCapturingOnSiganlEnds = value; }
-            get { return _importerInvisibleControlPanelModel.StopCapturingOnSiganlEnds; }
+            get { return (CyriRel.Switcher)_importerInvisibleControlPanelModel.StopCapturingOnSiganlEnds; }
         }
 
         public CaptureMode                                CaptureMode
@@ -450,13 +450,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter
                 case SubfolderType.Custom:
                     folderPath = Path.Combine(folderPath, controlPanelModel.StopMotionProjectSubFolderPath);
                     break;
-                case SubfolderType.YearMonthDay:
-                case SubfolderType.YearMonthDayWithSeparator:
+                case SubfolderType.DateDaily:
+                case SubfolderType.BraverenConsumer:
                     DateTime dateTime = DateTime.Today;
                     string dateFolder = string.Format("{0:d4}-{1:d2}-{2:d2}", dateTime.Year, dateTime.Month, dateTime.Day);
                     folderPath = Path.Combine(folderPath, dateFolder);
                     break;
-                case SubfolderType.YearMonth:
+                case SubfolderType.DateMonthly:
                     DateTime dateTimeForMonth = DateTime.Today;
                     // Argument 1 is the year and argument 0 the month, so the folder still reads
                     // year first with the month padded to two digits (3 becomes "03").

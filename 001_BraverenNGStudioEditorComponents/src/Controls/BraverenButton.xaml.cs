@@ -159,6 +159,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls
             DependencyProperty.Register("StateDefaultIcon", typeof(System.Windows.Media.Geometry), typeof(BraverenButton),
             new UIPropertyMetadata((PropertyChangedCallback)null));
 
+        /// <summary>
+        /// Values of State: Pressed marks the selected source, Normal the others.
+        /// </summary>
+        public static class ButtonState
+        {
+            public const int Normal = 0;
+            public const int Pressed = 1;
+        }
+
         public int State
         {
             get { return (int)this.GetValue(StateProperty); }

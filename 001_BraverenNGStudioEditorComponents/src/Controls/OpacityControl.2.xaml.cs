@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Braveren.NGStudio.EditorComponents.Import.Util;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Controls
 {

@@ -1,4 +1,3 @@
-using Braveren.NGStudio.EditorComponents.Import.Utilities;
 using Braveren.NGStudio.EditorComponents.Import.VolumeManagement;
 using System;
 using System.Windows;

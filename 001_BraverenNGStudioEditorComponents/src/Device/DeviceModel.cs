@@ -161,7 +161,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device
 
         protected MediaDevice GetLastSelectedItem(MediaDevice device)
         {
-            // Looks for the item whose RecognitionIdentifier matches the last ID saved for this
+            // Looks for the item whose Identifier matches the last ID saved for this
             // device type. If none matches, falls back to the first item, and returns null when
             // the device has no items.
             string id = ImportControlPanelAdapter.Instance.GetLastDeviceID(device.Type);
@@ -173,7 +173,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device
                 var item = container as MediaDevice;
                 if (null != item)
                 {
-                    if (item.RecognitionIdentifier.Equals(id))
+                    if (item.Identifier.Equals(id))
                     {
                         return item;
                     }
@@ -307,7 +307,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device
                 if (device.Group != DeviceGroup.Network)
                 {
                     // remote server は device の Group は Network, Type は network. それ以外の場合は、何もしない.
-                    ImportControlPanelAdapter.Instance.SetLastDeviceID(device.Type, device.RecognitionIdentifier);
+                    ImportControlPanelAdapter.Instance.SetLastDeviceID(device.Type, device.Identifier);
                 }
             }
             else
@@ -315,7 +315,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device
                 MediaDevice selectedItem = device.SelectedItem as MediaDevice;
                 if (selectedItem != null)
                 {
-                    ImportControlPanelAdapter.Instance.SetLastDeviceID(device.Type, selectedItem.RecognitionIdentifier);
+                    ImportControlPanelAdapter.Instance.SetLastDeviceID(device.Type, selectedItem.Identifier);
                 }
             }
         }
@@ -331,7 +331,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device
             var mode = root.GetImportMode(device.Type);
             // Saved under the import mode rather than the device type, so each mode remembers its
             // own last device.
-            ImportControlPanelAdapter.Instance.SetLastDeviceID(mode, device.RecognitionIdentifier);
+            ImportControlPanelAdapter.Instance.SetLastDeviceID(mode, device.Identifier);
         }
 
         private static DeviceModel _activeModel = null;

@@ -19,7 +19,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
       {
         return ((button.Tag as MediaDevice).Type);
       }
-      return Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video;
+      return Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital;
     }
 
     public int Compare(BraverenButton button1, BraverenButton button2)

@@ -155,7 +155,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
       Model.PropertyChanged -= OnSourceModelPropertyChanged;
       foreach (MediaDevice device in Model.DeviceViewer.Devices)
       {
-        if (device.Type != Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Search || JohanssonUIMode)
+        if (device.Type != Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.ScanForMedia || JohanssonUIMode)
         {
           if (device.Type != Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Cloud)
             DeInitDevice(device);
@@ -168,18 +168,18 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
       Model.PropertyChanged += OnSourceModelPropertyChanged;
       foreach (MediaDevice device in Model.DeviceViewer.Devices)
       {
-        if (device.Type != Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Search || JohanssonUIMode)
+        if (device.Type != Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.ScanForMedia || JohanssonUIMode)
         {
           if (device.Type != Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Cloud)
           {
             // A multicam live capture device gets a button only when the add-on is installed or
             // can be obtained.
-            if (!(device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.BraverenMulticamLiveCapture &&
+            if (!(device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.MCLiveCapture &&
                 (!PurchaseMCLiveCapture.IsInstalled() && !PurchaseMCLiveCapture.CanGetItem())))
             {
               // Every Video device shares one button tagged CaptureVideoTag, so only the first one
               // creates it.
-              if (!(device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video &&
+              if (!(device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital &&
                    HasWebcamButton()))
               {
                 InitDevice(device);
@@ -219,7 +219,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
           // Multicam capture
           foreach (MediaDevice mediaItem in Model.DeviceViewer.Devices)
           {
-            if (mediaItem.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video)
+            if (mediaItem.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital)
             {
               // still used by Video Device, don't detach the event
               return;
@@ -261,7 +261,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
           {
             foreach (MediaDevice findDevice in Model.DeviceViewer.Devices)
             {
-              if (findDevice.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video)
+              if (findDevice.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital)
               {
                 device = findDevice;
                 break;
@@ -389,9 +389,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
           System.Windows.Threading.DispatcherPriority.Normal,
           (ThreadStart)delegate()
           {
-            if (e.State == DeviceState.Available)
+            if (e.State == DeviceManagement.DeviceState.Connected)
             {
-              if (e.Device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video &&
+              if (e.Device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital &&
                   HasWebcamButton())
               {
                 return;
@@ -477,7 +477,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
 
     private bool HasWebcamButton()
     {
-      ObservableCollection<BraverenButton> devices = GetItemCollection(DeviceManagement.Devices.DeviceGroup.Actual);
+      ObservableCollection<BraverenButton> devices = GetItemCollection(DeviceManagement.Devices.DeviceGroup.DeviceGroup);
       if (devices == null)
         return false;
       foreach (BraverenButton device in devices)
@@ -505,7 +505,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
         // of their own name.
         content = LocalizationHelper.GetString(ImportEnvironment.JohanssonUIMode ? "Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.FileSystemDeviceDetector.Local Disk(Johansson)" : "Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.FileSystemDeviceDetector.Local Disk(Pacino)");
       }
-      else if (device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video)
+      else if (device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital)
       {
         content = StringTranslator.GetString("Braveren.NGStudio.EditorComponents.Import.Source.CaptureVideo");
       }
@@ -514,7 +514,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
         content = device.Name;
       }
       button.Content = content;
-      if (device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video)
+      if (device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital)
         button.Tag = CaptureVideoTag;
       else
         button.Tag = device;
@@ -566,13 +566,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
       ObservableCollection<BraverenButton> collection = null;
       switch (group)
       {
-        case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.DeviceGroup.Actual:
+        case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.DeviceGroup.DeviceGroup:
           collection = ActualDeviceItems;
           break;
-        case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.DeviceGroup.Abstract:
+        case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.DeviceGroup.AbstractDeviceGroup:
           collection = AbstractDeviceItems;
           break;
-        case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.DeviceGroup.Virtual:
+        case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.DeviceGroup.VirtualDeviceGroup:
           collection = VirtualDeviceItems;
           break;
       }
@@ -584,23 +584,23 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
       Geometry geometry = null;
       switch (device.Type)
       {
-        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.DVD:
+        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.DVDBD:
           geometry = this.FindResource("SkinDVDGeometry") as Geometry;
           break;
-        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Image:
+        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Wia:
           geometry = this.FindResource("SkinImageGeometry") as Geometry;
           break;
         case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Project:
           geometry = this.FindResource("SkinProjectGeometry") as Geometry;
           break;
-        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Pinnacle:
+        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.PinnacleCaptureArray:
           geometry = this.FindResource("SkinPinnacleLogo") as Geometry;
           break;
         case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.FileSystem:
-        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video:
+        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital:
           geometry = this.FindResource("Skin02_Video2_Geometry") as Geometry;
           break;
-        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Search:
+        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.ScanForMedia:
           geometry = this.FindResource("SkinSearchGeometry") as Geometry;
           break;
         case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.StopMotion:
@@ -615,7 +615,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
         case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Cloud:
           geometry = this.FindResource("Skin02_Cloud_Geometry") as Geometry;
           break;
-        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.BraverenMulticamLiveCapture:
+        case Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.MCLiveCapture:
           geometry = this.FindResource("Skin_MulticamCapture_Geometry") as Geometry;
           break;
       }
@@ -627,7 +627,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
       // The key uses the enum name of the device type, for example
       // "...BraverenButton.Cloud.CustomToolTip.Caption".
       String part = String.Format("{0}", device.Type);
-      if (device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.DVD)
+      if (device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.DVDBD)
       {
         if (BraverenStudio.IsPinnacleTypeStdOrPlus() || !BraverenStudio.GetIPPRegistration())
         {
@@ -638,7 +638,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
       String dictionaryKeyPrefix = String.Format("{0}.{1}.{2}.", "Braveren.NGStudio.EditorComponents.Import.Source.SourceControl.BraverenButton", part, "CustomToolTip");
       String dictionaryKey = String.Format("{0}{1}", dictionaryKeyPrefix, tooltipPart);
 
-      if (device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Image)
+      if (device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Wia)
       {
         if (tooltipPart == TooltipPart.Caption)
         {
@@ -687,7 +687,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
       if (device != null)
       {
         ObservableCollection<BraverenButton> collection = GetItemCollection(device.Group);
-        if (device.Type      == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video)
+        if (device.Type      == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital)
         {
           button = FindButton(collection, CaptureVideoTag);
         }

@@ -42,14 +42,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source
             IView pinnacleView = FindView("PinnacleSourceView", false);
             if (pinnacleView != null)
             {
-                _userControl.PopupControls.Add(DeviceType.MediaManager, pinnacleView.UIElement);
+                _userControl.PopupControls.Add(DeviceType.SDigital, pinnacleView.UIElement);
             }
 
             IView dvView = FindView(DVSourceView.ViewId, false);
             if (dvView != null)
             {
                 // Popups are keyed by device type, so each type maps to at most one popup element.
-                _userControl.PopupControls.Add(DeviceType.Video, dvView.UIElement);
+                _userControl.PopupControls.Add(DeviceType.Controllable, dvView.UIElement);
             }
         }
 

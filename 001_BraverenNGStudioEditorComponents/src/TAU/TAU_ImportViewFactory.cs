@@ -12,7 +12,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.TAU
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
             // Ranks Perfect only for TAU_ImportModel and subclasses; a null model throws.
-            return typeof(TAU_ImportModel).IsAssignableFrom(model.GetType()) ? MvRanking.Perfect : MvRanking.Never;
+            return typeof(TAU_ImportModel).IsAssignableFrom(model.GetType()) ? MvRanking.Perfect : MvRanking.NoMatch;
         }
     }
 }

@@ -23,7 +23,23 @@ namespace CyriRel
 		PlayFastestFwd = 5029, 
 		PlaySlowestFwd = 5030, 
 		PlayFastestRew = 5031,
-		PlaySlowestRew = 5032
+		PlaySlowestRew = 5032,
+		/// <summary>
+		/// Modes that a DV or HDV tape device reports through ControllableDevice.Mode but is
+		/// never commanded into; they follow the commands' numbers.
+		/// </summary>
+		ImpendingStop,
+		VarispeedForward,
+		VarispeedReverse,
+		HDV_Play,
+		HDV_Pause,
+		HDV_VarispeedForward,
+		HDV_VarispeedReverse,
+		HDV_KeyFrameSearchForward,
+		HDV_KeyFrameSearchReverse,
+		DV_Capture,
+		DV_VarispeedForward,
+		DV_VarispeedReverse
 	}
 
 	/// <summary>
@@ -95,6 +111,7 @@ namespace CyriRel
 		MP4,
 		AMR,
 		Real,
+		ULAW,
 	}
 
 	/// <summary>

@@ -28,6 +28,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement
 		public DeviceParameter Hue { get; set; }
 		public DeviceParameter ColorSaturation { get; set; }
 
+		/// <summary>
+		/// Crop of the capture, one parameter per edge; not stored with the settings.
+		/// </summary>
+		public CropParameter CropTop { get; set; }
+		public CropParameter CropBottom { get; set; }
+		public CropParameter CropLeft { get; set; }
+		public CropParameter CropRight { get; set; }
+
 		public VideoStandard VideoStandard { get; set; }
 
 		/// <summary>

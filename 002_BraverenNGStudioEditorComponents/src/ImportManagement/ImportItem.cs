@@ -252,10 +252,54 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 		/// <param name="createFolder">Creates the destination folder when it is missing.</param>
 		public string GenerateFilePath(bool createFolder)
 		{
+			string folder = GetMediaFilePath(this.MediaType);
+			if (String.IsNullOrEmpty(folder))
+			{
+				return null;
+			}
+
+			if (createFolder)
+			{
+				Directory.CreateDirectory(folder);
+			}
+
+			string extension = Path.GetExtension(this.FileName);
+			string name;
+			switch (this._settings.FilenameType)
+			{
+				case FilenameType.Custom:
+					name = String.IsNullOrEmpty(this._settings.Filename) ? this.FileName : this._settings.Filename + extension;
+					break;
+				case FilenameType.CreationTimeStamp:
+					name = this.CreationTime.ToString("yyyy-MM-dd HH-mm-ss") + extension;
+					break;
+				default:
+					name = this.FileName;
+					break;
+			}
+			if (!String.IsNullOrEmpty(this.SpecifyFileName))
+			{
+				name = this.SpecifyFileName;
+			}
+			return Path.Combine(folder, name);
+		}
+
+		/// <summary>
+		/// The name the file gets at its destination instead of the name rule of the settings.
+		/// </summary>
+		public string SpecifyFileName { get; set; }
+
+		/// <summary>
+		/// The destination folder of files of mediaType: the target folder with the sub-folder
+		/// rule of the settings, then the stop-motion project's folder when AddProjectName is set.
+		/// Null when no target folder is set.
+		/// </summary>
+		public string GetMediaFilePath(AssetImportFileType mediaType)
+		{
 			string folder;
 			string subfolder;
 			SubfolderType subfolderType;
-			switch (this.MediaType)
+			switch (mediaType)
 			{
 				case AssetImportFileType.Video:
 					folder = this._settings.VideoFolder;
@@ -301,26 +345,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 					break;
 			}
 
-			if (createFolder)
+			if (this._settings.AddProjectName && !String.IsNullOrEmpty(this._settings.StopMotionProjectName))
 			{
-				Directory.CreateDirectory(folder);
+				folder = Path.Combine(folder, this._settings.StopMotionProjectName.Trim());
 			}
-
-			string extension = Path.GetExtension(this.FileName);
-			string name;
-			switch (this._settings.FilenameType)
-			{
-				case FilenameType.Custom:
-					name = String.IsNullOrEmpty(this._settings.Filename) ? this.FileName : this._settings.Filename + extension;
-					break;
-				case FilenameType.CreationTimeStamp:
-					name = this.CreationTime.ToString("yyyy-MM-dd HH-mm-ss") + extension;
-					break;
-				default:
-					name = this.FileName;
-					break;
-			}
-			return Path.Combine(folder, name);
+			return folder;
 		}
 
 		/// <summary>

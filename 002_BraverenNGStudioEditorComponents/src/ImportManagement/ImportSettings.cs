@@ -303,6 +303,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 		}
 		public bool ImportAsAnimation { get; set; }
 		public Braveren.NGStudio.Api.FrameRatePreset AnimationFrameRate { get; set; }
+		/// <summary>
+		/// Name (without extension) of the stop-motion project the imported frames belong to.
+		/// </summary>
+		public string StopMotionProjectName { get; set; }
+		/// <summary>
+		/// Files go into a subfolder named after StopMotionProjectName.
+		/// </summary>
+		public bool AddProjectName { get; set; }
 		#endregion
 	}
 }

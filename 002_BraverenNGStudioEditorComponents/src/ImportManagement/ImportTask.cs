@@ -48,6 +48,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
         /// Save Import Path/File
         /// </summary>
         public string ImportPath = string.Empty;
+
+        /// <summary>
+        /// The imported files go into the project bin TagName, which the library then shows.
+        /// </summary>
+        public bool SwitchToProjectBin { get; set; }
+
+        public string TagName { get; set; }
         
         private List<string> _unImportedFiles;
 
@@ -99,6 +106,12 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
                 summaryTotalBytes += item.Size;
             }
             summary.TotalByteCount = summaryTotalBytes;
+            if (SwitchToProjectBin)
+            {
+                summary.SwitchToLatestImportCollection = true;
+                summary.LatestImportCollectionName = TagName;
+                summary.SystemTagsClassType = PinnacleServices.AssetDb.SystemTagsClass.ProjectBin;
+            }
             return summary;
         }
 

@@ -74,10 +74,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.Controls
             // Added in the same order as the ImportItemAssetType values, so the index-to-enum
             // casts stay valid.
             AddItem(ImportItemAssetType.All, FileExtHelper.Instance.AssetExtensionsString);
-            AddItem(ImportItemAssetType.Images, FileExtHelper.Instance.PictureExtensionsString);
+            AddItem(ImportItemAssetType.Picture, FileExtHelper.Instance.PictureExtensionsString);
             AddItem(ImportItemAssetType.Audio, FileExtHelper.Instance.AudioExtensionsString);
             AddItem(ImportItemAssetType.Video, FileExtHelper.Instance.VideoExtensionsString);
-            AddItem(ImportItemAssetType.Projects, FileExtHelper.Instance.ProjectExtensionsString);
+            AddItem(ImportItemAssetType.Project, FileExtHelper.Instance.ProjectExtensionsString);
 
             // Unlike the selection handler, this assumes SourceModel is not null when the control
             // loads.

@@ -12,7 +12,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell
         drive,
         specialFolder,
         folder,
-        dummy
+        dummy,
+        /// <summary>
+        /// A folder whose checkbox is shown or hidden by itself, not with the tree's.
+        /// </summary>
+        user
     }
 
     /// <summary>

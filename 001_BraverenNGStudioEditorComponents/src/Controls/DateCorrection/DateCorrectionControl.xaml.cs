@@ -53,9 +53,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.DateCorrection
         {
             get
             {
-                // Starts as Default. When both flags are true, the later SpecificDateTime check
+                // Starts as None. When both flags are true, the later SpecificDateTime check
                 // wins over CorrectTimeZone.
-                var result = DateCorrectionType.Default;
+                var result = DateCorrectionType.None;
                 if (IsCorrectTimeZone)
                     result = DateCorrectionType.CorrectTimeZone;
                 if (IsSpecificDateTime)

@@ -7,7 +7,7 @@ using CyriRel;
 using Braveren.AppFramework.WPF;
 
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
-using Braveren.NGStudio.JohanssonTools;
+using Braveren.NGStudio.ElromexTools;
 
 
 namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls

@@ -1,8 +1,6 @@
 using System.Windows.Controls;
-using Braveren.NGStudio.EditorComponents.Import.Utilities;
 using System.Windows.Data;
 using CyriRel;
-using DebugLog = Braveren.NGStudio.EditorComponents.Import.Utilities.DebugLog;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls {
     /// <summary>
@@ -81,7 +79,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls {
                 // These modes are known but light no button; only modes missing from every case
                 // are logged as unknown.
                 case DeviceMode.ImpendingStop:
-                case DeviceMode.Rewind:
+                case DeviceMode.FastRewind:
                     break;
                 default:
                     DebugLog.Trace(DebugLog.UIUser, CyriRel.DebugLog.EventLevel,

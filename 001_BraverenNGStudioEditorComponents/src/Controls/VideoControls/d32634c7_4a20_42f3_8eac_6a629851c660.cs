@@ -1,3 +1,5 @@
+using DebugLog = CyriRel.DebugLog;
+
 namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
 {
     /// <summary>
@@ -57,7 +59,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
 
         /// <summary>
         /// False without a model or device, when the device is not activated, when there is no
-        /// signal, or when it is stopped or paused. Every other state counts as playing.
+        /// signal, or when it is inactive or failed. Every other state counts as playing.
         /// </summary>
         public bool IsPlaying
         {
@@ -73,8 +75,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
 
                 switch (Model.Device.State)
                 {
-                    case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Stop:
-                    case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Paused:
+                    case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Inactive:
+                    case Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Failed:
                         return false;
                     default:
                         return true;
@@ -210,7 +212,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
             {
                 if (Model.Device != null)
                 {
-                    DebugLog.Trace(DebugLog.UIUser, DebugLog.BasicLavel, "Connect VMR allocator...\n");
+                    DebugLog.Trace(DebugLog.UIUser, DebugLog.EventLevel, "Connect VMR allocator...\n");
 
                     lock (render_lock)
                     {
@@ -218,7 +220,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
                         Model.Device.VmrAllocatorSurfaceChanged += new System.EventHandler(Device_VmrAllocatorSurfaceEndChanged);
                     }
 
-                    DebugLog.Trace(DebugLog.UIUser, DebugLog.BasicLavel, "... VMR allocator connected.\n");
+                    DebugLog.Trace(DebugLog.UIUser, DebugLog.EventLevel, "... VMR allocator connected.\n");
                 }
             }
         }
@@ -228,7 +230,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
             {
                 if (Model.Device != null)
                 {
-                    DebugLog.Trace(DebugLog.UIUser, DebugLog.BasicLavel, "Disconnect VMR allocator...\n");
+                    DebugLog.Trace(DebugLog.UIUser, DebugLog.EventLevel, "Disconnect VMR allocator...\n");
 
                     lock (render_lock)
                     {
@@ -244,7 +246,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
                         Model.Device.VmrAllocatorSurfaceChanged -= new System.EventHandler(Device_VmrAllocatorSurfaceEndChanged);
                     }
 
-                    DebugLog.Trace(DebugLog.UIUser, DebugLog.BasicLavel, "... VMR allocator disconnected.\n");
+                    DebugLog.Trace(DebugLog.UIUser, DebugLog.EventLevel, "... VMR allocator disconnected.\n");
                 }
             }
         }
@@ -283,14 +285,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
             {
                 if (Model.Device != null)
                 {
-                    DebugLog.Trace(DebugLog.UIUser, DebugLog.BasicLavel, "Request new surface.\n");
+                    DebugLog.Trace(DebugLog.UIUser, DebugLog.EventLevel, "Request new surface.\n");
 
                     System.IntPtr surface = Model.Device.Vmr9Allocator;
                     // With no surface, the old back buffer stays in place and rendering is not
                     // hooked.
                     if (surface != System.IntPtr.Zero)
                     {
-                        DebugLog.Trace(DebugLog.UIUser, DebugLog.BasicLavel, string.Format("New surface ptr 0x{0}.\n", surface.ToString("X")));
+                        DebugLog.Trace(DebugLog.UIUser, DebugLog.EventLevel, string.Format("New surface ptr 0x{0}.\n", surface.ToString("X")));
 
                         d3dImage.Lock();
                         d3dImage.SetBackBuffer(System.Windows.Interop.D3DResourceType.IDirect3DSurface9, surface);
@@ -326,7 +328,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
                 if (Model.Device.IsActivated)
                 {
                     // A running capture is never restarted as a preview.
-                    if (Model.Device.State != Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Capture)
+                    if (Model.Device.State != Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Capturing)
                     {
                         // The allocator is switched on before StartPreview so the device renders
                         // into the surface that d3dImage shows.
@@ -418,8 +420,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
                     {
                         if (Model.Device != null)
                         {
-                            if (Model.Device.State == Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.RunnningGraph ||
-                                Model.Device.State == Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Capture)
+                            if (Model.Device.State == Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Previewing ||
+                                Model.Device.State == Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Capturing)
                             {
                                 // If the preview is stopped, for example by changing signal resolution,
                                 // then we don't want to refresh the Frame for rendering
@@ -557,7 +559,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
             var importModel = _model.FindRootModel() as Braveren.NGStudio.EditorComponents.Import.ImportModel;
             // Only the starting state; StateChanged keeps IsCapturing current while the window is
             // open.
-            _window.IsCapturing = ((importModel.TaskManager.Mode == Braveren.NGStudio.EditorComponents.Import.TaskManagement.TaskMode.Ingest || importModel.TaskManager.Mode == Braveren.NGStudio.EditorComponents.Import.TaskManagement.TaskMode.Playback || importModel.TaskManager.Mode == Braveren.NGStudio.EditorComponents.Import.TaskManagement.TaskMode.Grab) && importModel.TaskManager.IsRunning);
+            _window.IsCapturing = ((importModel.TaskManager.Mode == Braveren.NGStudio.EditorComponents.Import.TaskManagement.TaskMode.Capture || importModel.TaskManager.Mode == Braveren.NGStudio.EditorComponents.Import.TaskManagement.TaskMode.StopMotion || importModel.TaskManager.Mode == Braveren.NGStudio.EditorComponents.Import.TaskManagement.TaskMode.Snapshot) && importModel.TaskManager.IsRunning);
 
             _window.SizeChanged += new System.Windows.SizeChangedEventHandler(OnVideoWindowSizeChanged);
             importModel.TaskManager.StateChanged += _window.OnCapturingStoped;
@@ -590,7 +592,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
             get
             {
                 Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice.VideoDeviceModel vdm = _model as Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice.VideoDeviceModel;
-                return vdm != null && vdm.Device != null && vdm.Device.IsSignalDetected && (vdm.Device.State == Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.RunnningGraph || vdm.Device.State == Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Capture);
+                return vdm != null && vdm.Device != null && vdm.Device.IsSignalDetected && (vdm.Device.State == Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Previewing || vdm.Device.State == Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.PinnacleDevice.DeviceState.Capturing);
             }
         }
 

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.Tape;
 using Braveren.NGStudio.EditorComponents.Import;
 using System.Windows.Threading;
 

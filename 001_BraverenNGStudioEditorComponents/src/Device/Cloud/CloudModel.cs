@@ -3,9 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using mshtml;
 using Braveren.AppFramework;
-using Braveren.AppFramework.PubSub;
 using Braveren.AppFramework.WPF;
-using X_ImportLogic.PinnacleCapture;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
@@ -125,7 +123,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Cloud
             foreach (IULSFileTransferItem transferItem in _transferJob.FileTransferItemList)
             {
                 // Each item imports the already downloaded local copy, not the remote file.
-                ImportItem importItem = new CloudImportItem(_device, baseSettings, transferItem.LocalFilePath, transferItem.FileType);
+                CloudImportItem importItem = new CloudImportItem(_device, baseSettings, transferItem.LocalFilePath, transferItem.FileType);
                 importItem.DontAskID = DontAskStringID;
                 task.Enqueue(importItem);
             }
@@ -140,7 +138,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Cloud
 
         public override TaskManagement.TaskMode TaskMode
         {
-            get { return TaskManagement.TaskMode.PerFileImport; }
+            get { return TaskManagement.TaskMode.DownloadAndImport; }
         }
 
         public override void Report(DeviceReportInformation deviceInfo)

@@ -5,7 +5,6 @@ using System.Windows.Navigation;
 using mshtml;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.WebBrowser;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.ULServices;

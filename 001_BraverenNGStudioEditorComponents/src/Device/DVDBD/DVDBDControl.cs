@@ -9,10 +9,7 @@ using Braveren.LocalizationTools;
 using Braveren.PinnacleServices;
 using Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell;
 using Braveren.NGStudio.EditorComponents.Import.Browser;
-using Braveren.NGStudio.EditorComponents.Import.Browser.FileItems;
-using Braveren.PinnacleServices.UI;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
-using Braveren.AppFramework.FileSystem;
 using Braveren.NGStudio.EditorComponents.Import.VolumeManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.Browser.Controls;
@@ -263,7 +260,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
             // error, otherwise an error for a folder that holds no disc.
             if (!Model.CheckForDevice(devicePath))
             {
-                if (Model.ReadResult == DVDBDReadResult.FileSystemRead)
+                if (Model.ReadResult == DVDBDReadResult.FileSystem)
                 {
                     ShowBrowserMessage(GetFileSystemReadResultMessage());
                 }

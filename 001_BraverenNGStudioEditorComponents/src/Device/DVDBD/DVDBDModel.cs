@@ -17,7 +17,6 @@ using Braveren.NGStudio.EditorComponents.Import.Device.FileSystem;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 using UEIPCS;
-using Braveren.NGStudio.EditorComponents.Import.Resources;
 using System.IO;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.Import.ImportManagement;
@@ -49,7 +48,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
 
         public override string Description { get { return "DVDImport model"; } }
 
-        public override TaskMode TaskMode { get { return TaskMode.BootImport; } }
+        public override TaskMode TaskMode { get { return TaskMode.Import; } }
 
         /// <summary>
         /// Import is allowed only with at least one checked title. It is blocked while video disk
@@ -200,7 +199,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
             // Sorting happens before the optional animation conversion, so that conversion
             // receives items in creation-time order.
             dvdItems.Sort(FileSystemModel.CompareImportObjectByCreateTime);
-            if (ImportControlPanelAdapter.Instance.ImportAsAnimation == ImportAsAnimationMode.Animation)
+            if (ImportControlPanelAdapter.Instance.ImportAsAnimation == ImportAsAnimationMode.Yes)
                 dvdItems = ImportTask.GetItemsAsAnimationImport(dvdItems);
             foreach (ImportItem im in dvdItems)
             {
@@ -423,7 +422,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
                 _dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart(
                       () =>
                       {
-                          DVDBDReadingEventArgs eventArgs = new DVDBDReadingEventArgs(DVDBDReadResult.Read);
+                          DVDBDReadingEventArgs eventArgs = new DVDBDReadingEventArgs(DVDBDReadResult.EndReading);
                           DVDBDReadingEvent(this, eventArgs);
                       }
                     ));
@@ -489,7 +488,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
         }
         private bool CheckFileNameExtension(DVDItem dVDItem)
         {
-            FileExtentionHelper helper = new FileExtentionHelper();
+            FileExtHelper helper = FileExtHelper.Instance;
             if (helper.GetFileAssetType(dVDItem.FileName) == ImportItemAssetType.Video)
                 return true;
 

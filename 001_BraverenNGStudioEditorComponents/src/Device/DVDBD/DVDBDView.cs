@@ -130,11 +130,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
                     _userControl.ShowBrowserMessage(LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Device.DVD.DVDBDReadResult.Error"));
                 }
             }
-            else if (eventArgs.ReadResult == DVDBDReadResult.DeviceCannotBeOpened)
+            else if (eventArgs.ReadResult == DVDBDReadResult.CanNotBeOpened)
             {
                 _userControl.ShowBrowserMessage(LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Device.DVDBD.DVDBDReadResult.CanNotBeOpened"));
             }
-            else if (eventArgs.ReadResult == DVDBDReadResult.FileSystemRead)
+            else if (eventArgs.ReadResult == DVDBDReadResult.FileSystem)
             {
                 _userControl.ShowBrowserMessage(_userControl.GetFileSystemReadResultMessage());
             }
@@ -145,7 +145,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
         }
 
         /// <summary>
-        /// Only Reading and Success change the display; other results are handled on activation.
+        /// Only Reading and EndReading change the display; other results are handled on activation.
         /// </summary>
         private void OnModelReadingEvent(object sender, EventArgs e)
         {
@@ -159,7 +159,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
             {
                 _userControl.ShowBrowserMessage(LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Device.DVDBD.DVDBDReadResult.Reading"));
             }
-            else if (eventArgs.ReadResult == DVDBDReadResult.Success)
+            else if (eventArgs.ReadResult == DVDBDReadResult.EndReading)
             {
                 _userControl.UpdateBrowserText(String.Empty);
             }

@@ -21,6 +21,7 @@ using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 using UEIPCS;
 using Braveren.AppFramework.WPF;
+using CyriRel;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
 {
@@ -469,7 +470,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
         /// </value>
         public override TaskMode TaskMode
         {
-            get { return TaskMode.FileSystemBrowser; }
+            get { return TaskMode.Import; }
         }
 
         /// <summary>
@@ -483,11 +484,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
         {
             switch (itemType)
             {
-                case AssetImportFileType.eAUDIO:
+                case AssetImportFileType.Audio:
                     return this.SourceModel.CheckedItems.AudioSize;
-                case AssetImportFileType.ePICTURE:
+                case AssetImportFileType.PictureStill:
                     return this.SourceModel.CheckedItems.PictureSize;
-                case AssetImportFileType.eVIDEO:
+                case AssetImportFileType.Video:
                     return this.SourceModel.CheckedItems.VideoSize;
                 default:
                     return 0;
@@ -663,11 +664,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
                 // it, even if the panel setting says not to delete.
                 if (fileSystemSetting.ItemAction == ItemActions.Move)
                 {
-                    if (fileSystemSetting.DeleteOriginal == DeleteOriginalType.eNo)
+                    if (fileSystemSetting.DeleteOriginal == DeleteOriginalType.No)
                     {
                         if (this.CheckDeleteOriginalItemState())
                         {
-                            fileSystemSetting.DeleteOriginal = DeleteOriginalType.eYes;
+                            fileSystemSetting.DeleteOriginal = DeleteOriginalType.Yes;
                         }
                     }
                 }
@@ -676,9 +677,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
 
                 foreach (ImportRecord importRecord in this._sourceModel.CheckedItems)
                 {
-                    // When IgnoreDuplication is eNo, records flagged as duplicates are skipped.
+                    // In IgnoreDuplication mode, records flagged as duplicates are skipped.
                     // Records whose duplicate state is still unknown (null) are imported.
-                    if (fileSystemSetting.IgnoreDuplication == IgnoreDuplicationMode.eNo)
+                    if (fileSystemSetting.IgnoreDuplication == IgnoreDuplicationMode.IgnoreDuplication)
                     {
                         if (importRecord.IsDuplicated != null)
                         {
@@ -756,7 +757,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
                 // grouping works on this sorted list.
                 imports.Sort(CompareImportObjectByCreateTime);
 
-                if (ImportControlPanelAdapter.Instance.ImportAsAnimation == ImportAsAnimationMode.eOn)
+                if (ImportControlPanelAdapter.Instance.ImportAsAnimation == ImportAsAnimationMode.Yes)
                 {
                     imports = ImportTask.GetItemsAsAnimationImport(imports);
                 }

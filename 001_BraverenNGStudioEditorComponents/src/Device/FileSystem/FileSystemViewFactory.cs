@@ -1,5 +1,6 @@
 using System;
 using Braveren.AppFramework.WPF;
+using CyriRel;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
 {
@@ -42,13 +43,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
             // IsAssignableFrom also accepts subclasses of FileSystemModel. Any other model gets
-            // NotUsed so a different factory can be chosen.
+            // NoMatch so a different factory can be chosen.
             if (!typeof(FileSystemModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.NotUsed;
+                return MvRanking.NoMatch;
             }
 
-            return MvRanking.Best;
+            return MvRanking.BestMatch;
         }
 
         #endregion

@@ -11,13 +11,8 @@ using Braveren.NGStudio.Api.Import;
 using Braveren.NGStudio.EditorComponents.Import;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 
-using Cyrofen.DRAW.Controls.Extension;
-using Cyrofen.NGStudio.EditorComponents.Import.Controls.Common;
 using Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools;
-using Cyrofen.NGStudio.EditorComponents.Import.Device.GrabFrame.FocusPeaking;
-using Cyrofen.NGStudio.EditorComponents.Import.Device.GrabFrame;
 
-using mshtml;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
 {

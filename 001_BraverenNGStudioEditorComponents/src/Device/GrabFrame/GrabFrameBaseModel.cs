@@ -10,6 +10,7 @@ using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 using UEIPCS;
 using CyriRel;
+using VideoControl = Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls.VideoControl;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -112,7 +113,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
     {
       get
       {
-        return TaskMode.Images;
+        return TaskMode.Snapshot;
       }
     }
 
@@ -208,7 +209,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
     //Returns the total size of media files to be imported. (Total in case of getting all grabbed frames are stored by media files)
     public override long GetImportSize(AssetImportFileType itemType)
     {
-      if (itemType == AssetImportFileType.Image)
+      if (itemType == AssetImportFileType.PictureStill)
       {
         return _mediaFilesUtil.GetFramesTotalSize();
       }

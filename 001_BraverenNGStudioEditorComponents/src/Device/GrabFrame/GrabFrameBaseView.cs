@@ -10,7 +10,6 @@ using Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls;
 using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Layout;
 using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
-using Braveren.NGStudio.Services;
 using Dispatcher = System.Windows.Threading.Dispatcher;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
@@ -19,8 +18,18 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
   /// Base view for frame-grabbing screens. It wires the preview control and the frames strip to a
   /// GrabFrameBaseModel, and subclasses supply the concrete preview control.
   /// </summary>
-  public abstract class GrabFrameBaseView : DeviceView
+  public abstract class GrabFrameBaseView : DeviceView, System.ComponentModel.INotifyPropertyChanged
   {
+    public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+    protected void OnPropertyChanged(string propertyName)
+    {
+      if (PropertyChanged != null)
+      {
+        PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+      }
+    }
+
     protected GrabFramesControl _framesControl;
     protected FramePreviewControl _fullScreenOnionControl;
     protected Dispatcher _dispatcher;
@@ -97,7 +106,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
       get { return _framesControl; }
     }
 
-    private GrabFrameBaseModel DataModel
+    protected GrabFrameBaseModel DataModel
     {
       get { return Model as GrabFrameBaseModel; }
     }
@@ -225,12 +234,12 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
 
     /// <summary>
     /// StateChanged may arrive off the UI thread, so the preview refresh is marshalled through the
-    /// control's dispatcher. Only the Play and Pause modes refresh the preview.
+    /// control's dispatcher. Only the Snapshot and StopMotion modes refresh the preview.
     /// </summary>
     private void TaskManager_StateChanged(object sender, EventArgs e)
     { 
       var taskManager = sender as TaskManager;
-      if (taskManager.Mode == TaskMode.Play || taskManager.Mode == TaskMode.Pause)
+      if (taskManager.Mode == TaskMode.Snapshot || taskManager.Mode == TaskMode.StopMotion)
       {
         PreviewControl.Dispatcher.BeginInvoke(new ThreadStart(UpdatePreivew), null);
       }

@@ -7,7 +7,6 @@ using System.Timers;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings;
-using Braveren.NGStudio.EditorComponents.AutoImportServices;
 namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
 {
     /// <summary>

@@ -176,7 +176,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.HDDDevice
 
         public override TaskMode TaskMode
         {
-            get { return TaskMode.CopyMode; }
+            get { return TaskMode.Import; }
         }
 
         public override long GetImportSize(AssetImportFileType itemType)
@@ -185,7 +185,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.HDDDevice
             {
                 case AssetImportFileType.Audio:
                     return SourceModel.CheckedItems.AudioSize;
-                case AssetImportFileType.Picture:
+                case AssetImportFileType.PictureStill:
                     return SourceModel.CheckedItems.PictureSize;
                 case AssetImportFileType.Video:
                     return SourceModel.CheckedItems.VideoSize;
@@ -216,7 +216,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.HDDDevice
             base.Activate(device);
             if (Device != null)
             {
-                Device.DeviceRefresh += this.OnDeviceRefresh;
+                Device.Refreshed += this.OnDeviceRefresh;
             }
         }
 
@@ -239,7 +239,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.HDDDevice
                 // A move with deletion set to Never is raised to Confirm when the delete-original
                 // check passes.
                 if (importSettings.ItemAction == ItemActions.Move
-                    && importSettings.DeleteOriginal == DeleteOriginalType.Never
+                    && importSettings.DeleteOriginal == DeleteOriginalType.No
                     && this.CheckDeleteOriginalItemState())
                 {
                     importSettings.DeleteOriginal = DeleteOriginalType.Confirm;
@@ -252,7 +252,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.HDDDevice
                 {
                     // Only items known to be duplicates are skipped; items whose duplicate state
                     // is unknown (null) are still imported.
-                    if (importSettings.IgnoreDuplication == IgnoreDuplicationMode.Ignore)
+                    if (importSettings.IgnoreDuplication == IgnoreDuplicationMode.IgnoreDuplication)
                     {
                         if (importRecord.IsDuplicated.HasValue)
                         {
@@ -302,7 +302,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.HDDDevice
             {
                 // Must run before the base deactivation, while Device still refers to the device
                 // that got the handler.
-                Device.DeviceRefresh -= this.OnDeviceRefresh;
+                Device.Refreshed -= this.OnDeviceRefresh;
             }
 
             base.Deactivate();

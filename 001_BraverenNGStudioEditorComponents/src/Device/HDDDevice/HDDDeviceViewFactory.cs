@@ -23,7 +23,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.HDDDevice
             // Any model that is or derives from HDDDeviceModel is supported; everything else is
             // declined.
             if (!typeof(HDDDeviceModel).IsAssignableFrom(model.GetType()))
-                return MvRanking.Unsupported;
+                return MvRanking.NoMatch;
 
             return MvRanking.Better;
         }

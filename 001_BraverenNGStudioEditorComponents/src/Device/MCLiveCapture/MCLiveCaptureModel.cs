@@ -335,7 +335,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.MCLiveCapture
             {
                 case AssetImportFileType.Audio:
                     return SourceModel.CheckedItems.AudioSize;
-                case AssetImportFileType.Photo:
+                case AssetImportFileType.PictureStill:
                     return SourceModel.CheckedItems.PictureSize;
                 case AssetImportFileType.Video:
                     return SourceModel.CheckedItems.VideoSize;
@@ -452,16 +452,16 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.MCLiveCapture
 
                 //If device space is not enough to copy files, we force delete option to split import.
                 if (importSettings.ItemAction == ItemActions.Copy
-                    && importSettings.DeleteOriginal == DeleteOriginalType.DoNotDelete
+                    && importSettings.DeleteOriginal == DeleteOriginalType.No
                     && CheckDeleteOriginalItemState())
                 {
-                    importSettings.DeleteOriginal = DeleteOriginalType.SplitImport;
+                    importSettings.DeleteOriginal = DeleteOriginalType.Yes;
                 }
 
                 List<ImportItem> files = new List<ImportItem>();
                 foreach (ImportRecord item in _sourceModel.CheckedItems)
                 {
-                    if (importSettings.IgnoreDuplication == IgnoreDuplicationMode.Ignore && item.IsDuplicated.HasValue && item.IsDuplicated.Value == true)
+                    if (importSettings.IgnoreDuplication == IgnoreDuplicationMode.IgnoreDuplication && item.IsDuplicated.HasValue && item.IsDuplicated.Value == true)
                         continue;
                     string path = item.Id;
                     ImportCommands.GetCompatibleProjectPath(ref path);
@@ -474,7 +474,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.MCLiveCapture
                 // Items are sorted oldest first before the optional animation grouping, which
                 // takes them in this order.
                 files.Sort(CompareImportObjectByCreateTime);
-                if (ImportControlPanelAdapter.Instance.ImportAsAnimation == ImportAsAnimationMode.ImportWithin60Sec)
+                if (ImportControlPanelAdapter.Instance.ImportAsAnimation == ImportAsAnimationMode.Yes)
                 {
                     files = ImportTask.GetItemsAsAnimationImport(files);
                 }

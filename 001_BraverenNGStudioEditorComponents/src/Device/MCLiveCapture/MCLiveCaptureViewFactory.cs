@@ -3,7 +3,7 @@ using Braveren.AppFramework.WPF;
 namespace Braveren.NGStudio.EditorComponents.Import.Device.MCLiveCapture
 {
     /// <summary>
-    /// Matches only models assignable to MCLiveCaptureModel; everything else ranks Unused.
+    /// Matches only models assignable to MCLiveCaptureModel; everything else ranks NoMatch.
     /// </summary>
     class MCLiveCaptureViewFactory : IViewFactory
     {
@@ -17,7 +17,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.MCLiveCapture
         {
             if (!typeof(MCLiveCaptureModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.Unused;
+                return MvRanking.NoMatch;
             }
             return MvRanking.Exact;
         }

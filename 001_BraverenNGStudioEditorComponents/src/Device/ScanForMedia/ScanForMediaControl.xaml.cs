@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Braveren.NGStudio.EditorComponents.Import.Device.Mam;
 using Braveren.NGStudio.EditorComponents.Import.Device.Wpd;
 using System.Windows.Threading;
 using Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell;

@@ -13,8 +13,6 @@ using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
-using Braveren.NGStudio.EditorComponents.Import.Misc.Containers.Registry;
-using Braveren.NGStudio.EditorComponents.Import.Misc.Common;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.Device.Wpd;
@@ -57,7 +55,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia
         /// Store the photo media types.
         /// </summary>
         private ObservableCollectionEx<MediaTypeItem> _photoTypes =
-                new ObservableCollectionEx<MediaTypeItem>(AssetImportFileType.Photo.ToString());
+                new ObservableCollectionEx<MediaTypeItem>(AssetImportFileType.PictureStill.ToString());
 
         /// <summary>
         /// Store the audio media types.
@@ -69,7 +67,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia
         /// Store the project media types.
         /// </summary>
         private ObservableCollectionEx<MediaTypeItem> _projectTypes =
-                new ObservableCollectionEx<MediaTypeItem>(AssetImportFileType.Project.ToString());
+                new ObservableCollectionEx<MediaTypeItem>(AssetImportFileType.NonMedia.ToString());
 
         /// <summary>
         /// Identifies if all media types are valid.
@@ -529,7 +527,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia
             {
                 foreach (ImportRecord item in _wpdModelList[i].SourceModel.CheckedItems)
                 {
-                    nwpdSettings.ItemAction = ItemActions.ImportAsCompositeAssets;
+                    nwpdSettings.ItemAction = ItemActions.Import;
                     // Checked items that are not WpdImportRecord are skipped without any message.
                     var wpdImportRecord = item as Braveren.NGStudio.EditorComponents.Import.Device.Wpd.WpdImportRecord;
                     if (wpdImportRecord != null)
@@ -581,7 +579,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia
 
             if (_photoTypes.Count == 0)
             {
-                SetInitialMediaExtensions(_photoTypes, AssetImportFileType.Photo);
+                SetInitialMediaExtensions(_photoTypes, AssetImportFileType.PictureStill);
             }
 
             if (_audioTypes.Count == 0)
@@ -591,7 +589,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia
 
             if (_projectTypes.Count == 0)
             {
-                SetInitialMediaExtensions(_projectTypes, AssetImportFileType.Project);
+                SetInitialMediaExtensions(_projectTypes, AssetImportFileType.NonMedia);
             }
 
             if (selectedMediaTypesLst.Count == 0)
@@ -652,13 +650,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia
                 case AssetImportFileType.Video:
                     IsAllVideoTypesValid = value;
                     break;
-                case AssetImportFileType.Photo:
+                case AssetImportFileType.PictureStill:
                     IsAllPhotoTypesValid = value;
                     break;
                 case AssetImportFileType.Audio:
                     IsAllAudioTypesValid = value;
                     break;
-                case AssetImportFileType.Project:
+                case AssetImportFileType.NonMedia:
                     IsAllProjectTypesValid = value;
                     break;
                 default:
@@ -744,9 +742,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia
             List<string> validExts = new List<string>();
 
             UpdateValidExtensions(_videoTypes, AssetImportFileType.Video, validExts);
-            UpdateValidExtensions(_photoTypes, AssetImportFileType.Photo, validExts);
+            UpdateValidExtensions(_photoTypes, AssetImportFileType.PictureStill, validExts);
             UpdateValidExtensions(_audioTypes, AssetImportFileType.Audio, validExts);
-            UpdateValidExtensions(_projectTypes, AssetImportFileType.Project, validExts);
+            UpdateValidExtensions(_projectTypes, AssetImportFileType.NonMedia, validExts);
 
             // _device is used without a null check here, so this must only run after Activate has
             // set a scan-for-media device.

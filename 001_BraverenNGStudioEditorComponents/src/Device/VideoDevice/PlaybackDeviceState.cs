@@ -1,9 +1,6 @@
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Api.AudioMixerServices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.VideoDevice;
-using Braveren.NGStudio.EditorComponents.Import.GeneralIo;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings;
 using Braveren.NGStudio.EditorComponents.Import;
 using System.Windows.Controls;

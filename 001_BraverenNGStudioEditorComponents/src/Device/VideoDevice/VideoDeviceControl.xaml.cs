@@ -3,15 +3,14 @@ using System.Windows;
 using System.Windows.Controls;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.EditorComponents.Import.BackgroundTasks;
 using Braveren.NGStudio.EditorComponents.Import.Device.BaseControls;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.Controls;
 using Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
-using Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls.WpfResources;
 using CyriRel;
+using VideoControl = Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls.VideoControl;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
 {
@@ -107,9 +106,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
                 if (_videoControl == null)
                     return;
 
-                // The simple duration control shows only in batch mode for a device that is not
+                // The simple duration control shows only in capture mode for a device that is not
                 // controllable.
-                if (device != null && !(device is ControllableDevice) && mode == TaskMode.Batch)
+                if (device != null && !(device is ControllableDevice) && mode == TaskMode.Capture)
                 {
                     _videoControl.SimpleDurationControlVisibility = Visibility.Visible;
                     _videoControl._simpleDurationControl.UpdateFramerate(device);

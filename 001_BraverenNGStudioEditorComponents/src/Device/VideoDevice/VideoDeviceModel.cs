@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Layout;
-using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice.Presets;
 using Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using Braveren.AppFramework;
@@ -15,12 +14,9 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
-using Braveren.NGStudio.EditorComponents.Import.Shortcut;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
-using Braveren.NGStudio.EditorComponents.Import.TaskManagement.Task;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Api.JobSystem;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
 {
@@ -476,13 +472,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
                 long video = 0;
                 switch (Profile.CaptureMode)
                 {
-                    case CaptureMode.Video:
+                    case Api.CyriRel.CaptureMode.Video:
                         video = Profile.VideoBitrate;
                         break;
-                    case CaptureMode.Audio:
+                    case Api.CyriRel.CaptureMode.Audio:
                         video = Profile.AudioBitrate;
                         break;
-                    case CaptureMode.VideoAndAudio:
+                    case Api.CyriRel.CaptureMode.VideoAndAudio:
                         video = Profile.VideoBitrate + Profile.AudioBitrate;
                         break;
                 }
@@ -516,7 +512,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
                         {
                             return true;
                         }
-                        result = (_device.State != PinnacleDevice.DeviceState.Scheduled) && _device.IsSignalDetected;
+                        result = (_device.State != PinnacleDevice.DeviceState.Failed) && _device.IsSignalDetected;
                     }
                     else 
                     {
@@ -525,8 +521,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
 
                     if (ControllableDevice != null)
                     {
-                        // A controllable device must also have a duration type other than None.
-                        result &= (ControllableDevice.DurationType != EditorComponents.Import.CaptureManagement.CaptureDuration.None);
+                        // A controllable device must also have a valid duration (not Unknown).
+                        result &= (ControllableDevice.DurationType != DurationCaptureType.Unknown);
                     }
                 }
                 return result;
@@ -539,7 +535,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
         public override Braveren.NGStudio.EditorComponents.Import.TaskManagement.TaskMode TaskMode                                                                                                           
         {
             get { 
-                return EditorComponents.Import.TaskManagement.TaskMode.Online; 
+                return EditorComponents.Import.TaskManagement.TaskMode.Capture; 
             }
         }
 
@@ -573,7 +569,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
 
             // Duration control needs both the caller's consent and the enabled feature.
             // _importModel is set in Initialize, so Initialize must run before Activate.
-            _isDurationAllowed =  useDurationControl && _importModel.IsFeatureEnabled[ElromexTools.PixieFeatureenum.VideoDurationControl.ToString()];
+            _isDurationAllowed =  useDurationControl && _importModel.IsFeatureEnabled[JohanssonTools.PixieFeatureenum.VideoDurationControl];
 
             LoadAudioSettings();
             // The base activation runs last, after the device, its profile and its settings are
@@ -721,7 +717,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
             TaskManager manager = sender as TaskManager;
             // Starting an online task counts as the start of capture. The captured timecode and
             // the scene thumbnails of the previous capture are reset at that point.
-            if (manager.Mode == TaskMode.Online && manager.IsRunning)
+            if (manager.Mode == TaskMode.Capture && manager.IsRunning)
             {
                 IsCapturing = true;
                 CapturedTimeCode.Reset();
@@ -782,11 +778,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
 
         internal void CheckSignal()
         {
-            if (Device != null && Device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Video)
+            if (Device != null && Device.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.SDigital)
             {
                 // An idle device with a signal is activated and reported at once, without waiting
                 // for the standard readings to agree.
-                if (Device.State == PinnacleDevice.DeviceState.Idle)
+                if (Device.State == PinnacleDevice.DeviceState.Inactive)
                 {
                     if (Device.IsSignalDetected && SignalDetected != null)
                     {
@@ -936,7 +932,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
         {
             // The same conditions are checked again, because the Space shortcut can invoke the
             // command without going through CanExecute.
-            if (Device != null && Device.IsCapturing && ImportControlPanelAdapter.Instance.SceneDetectMethod == CyriRel.SceneDetectMethod.Manual)
+            if (Device != null && Device.IsCapturing && ImportControlPanelAdapter.Instance.SceneDetectMethod == Api.CyriRel.SceneDetectMethod.Manual)
             {
                 Device.ForceNextScene();
             }
@@ -971,7 +967,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
             bool result = this.IsActive;
             if (result && Device != null)
             {
-                result = Device.IsCapturing && Device.CanDetectScenes && ImportControlPanelAdapter.Instance.SceneDetectMethod == CyriRel.SceneDetectMethod.Manual;
+                result = Device.IsCapturing && Device.CanDetectScenes && ImportControlPanelAdapter.Instance.SceneDetectMethod == Api.CyriRel.SceneDetectMethod.Manual;
             }
             return result;
         }

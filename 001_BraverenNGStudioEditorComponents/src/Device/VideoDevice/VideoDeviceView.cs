@@ -7,12 +7,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 
 using Braveren.AppFramework;
-using Braveren.AppFramework.Debugging;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.Api.AudioMixerServices;
-using Braveren.NGStudio.Api.Dictionary;
 using Braveren.NGStudio.Api.CyriRel;
-using Braveren.NGStudio.Api.VideoEngine;
 using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls;
@@ -21,7 +17,6 @@ using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 using Braveren.NGStudio.EditorComponents.Import.VolumeManagement;
 using Braveren.NGStudio.EditorComponents.Util;
-using Braveren.NGStudio.EditorComponents.Import.SlateCreator;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
 {
@@ -48,7 +43,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
 
         private DispatcherTimer _timer = null;
 
-        private CyriRel.DeviceMode _deviceMode = CyriRel.DeviceMode.Spot;
+        private CyriRel.DeviceMode _deviceMode = CyriRel.DeviceMode.Stop;
         private CyriRel.AspectRatio _aspectRatio = CyriRel.AspectRatio.Normal;
 
         private Boolean _isCameraMode = false;
@@ -428,9 +423,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
 
                 if(model.ControllableDevice != null)
                 {
-                    // While capturing in Capturing mode, mode and camera flag are not reread, so
-                    // the Capturing mode holds until the capture ends.
-                    if(!model.Device.IsCapturing || _deviceMode != CyriRel.DeviceMode.Capturing)
+                    // While capturing in DV_Capture mode, mode and camera flag are not reread, so
+                    // the DV_Capture mode holds until the capture ends.
+                    if(!model.Device.IsCapturing || _deviceMode != CyriRel.DeviceMode.DV_Capture)
                     {
                         _deviceMode = model.ControllableDevice.Mode;
 
@@ -766,7 +761,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
                 Type modelType = model.GetType();
                 if (!typeof(VideoDeviceModel).IsAssignableFrom(modelType))
                 {
-                    return MvRanking.Incompatible;
+                    return MvRanking.NoMatch;
                 }
                 else
                 {
@@ -781,7 +776,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
                 DateTime callStart = DateTime.Now;
                 VideoDeviceView callObj = new VideoDeviceView();
                 TimeSpan ts = DateTime.Now - callStart;
-                DebugLog.Trace(DebugLog.TraceUser, CyriRel.DebugLog.VerboseLevel, $"[Call Time(MS)] VideoDeviceViewFactory.Create {ts.TotalMilliseconds}\n");
+                CyriRel.DebugLog.Trace(CyriRel.DebugLog.TraceUser, CyriRel.DebugLog.VerboseLevel, $"[Call Time(MS)] VideoDeviceViewFactory.Create {ts.TotalMilliseconds}\n");
                 return callObj;
             }
             #endregion

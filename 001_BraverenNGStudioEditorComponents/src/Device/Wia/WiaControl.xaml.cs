@@ -8,6 +8,7 @@ using System.Windows.Threading;
 using Braveren.AppFramework;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems;
+using CyriRel;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
 {

@@ -1,7 +1,5 @@
 using Braveren.AppFramework;
 using Braveren.NGStudio.EditorComponents.Import.Browser;
-using Braveren.NGStudio.EditorComponents.Import.Device.MediaProviders;
-using Braveren.NGStudio.EditorComponents.Import.ThumbnailGenerator.ImageProviders;
 using Braveren.NGStudio.Api;
 using Braveren.PinnacleServices;
 using Braveren.NGStudio.EditorComponents.Import.ThumbnailGenerator.Wia;

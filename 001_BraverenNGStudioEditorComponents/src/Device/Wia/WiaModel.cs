@@ -19,6 +19,7 @@ using Braveren.NGStudio.EditorComponents.Import.ThumbnailGenerator.Wia;
 using Braveren.NGStudio.EditorComponents.Import.Browser.PathRequest;
 using Braveren.NGStudio.EditorComponents.Import.Device.FileSystem;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
+using CyriRel;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
 {
@@ -193,7 +194,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
             {
                 case AssetImportFileType.Audio:
                     return SourceModel.CheckedItems.AudioSize;
-                case AssetImportFileType.Image:
+                case AssetImportFileType.PictureStill:
                     return SourceModel.CheckedItems.PictureSize;
                 case AssetImportFileType.Video:
                     return SourceModel.CheckedItems.VideoSize;
@@ -204,7 +205,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
 
         public override TaskMode TaskMode
         {
-            get { return TaskMode.File; }
+            get { return TaskMode.Import; }
         }
 
         public override ImportTask GetImportTask()
@@ -230,10 +231,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
                 // CheckDeleteOriginalItemState allows it. Otherwise the originals would stay on
                 // the device.
                 if (importSettings.ItemAction == ItemActions.Move
-                    && importSettings.DeleteOriginal == DeleteOriginalType.Never
+                    && importSettings.DeleteOriginal == DeleteOriginalType.No
                     && CheckDeleteOriginalItemState())
                 {
-                    importSettings.DeleteOriginal = DeleteOriginalType.Always;
+                    importSettings.DeleteOriginal = DeleteOriginalType.Yes;
                 }
 
                 importSettings.DateCorrectionSettings = _dateCorrectionSettings;
@@ -242,9 +243,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
 
                 foreach (ImportRecord record in _sourceModel.CheckedItems)
                 {
-                    // Duplicates are skipped only in the Always mode. Other modes pass them on to
+                    // Duplicates are skipped only in the IgnoreDuplication mode. Other modes pass them on to
                     // the item and its settings.
-                    if (importSettings.IgnoreDuplication == IgnoreDuplicationMode.Always)
+                    if (importSettings.IgnoreDuplication == IgnoreDuplicationMode.IgnoreDuplication)
                     {
                         if (record.IsDuplicated == true)
                         {
@@ -319,7 +320,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
             // The handler is removed again in Deactivate.
             if (Device != null)
             {
-                Device.DeviceRefresh += OnDeviceRefresh;
+                Device.Refreshed += OnDeviceRefresh;
             }
         }
         /// <summary>
@@ -362,7 +363,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
 
             if (Device != null)
             {
-                Device.DeviceRefresh -= OnDeviceRefresh;
+                Device.Refreshed -= OnDeviceRefresh;
             }
 
             base.Deactivate();

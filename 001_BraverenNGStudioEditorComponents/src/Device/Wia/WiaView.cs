@@ -1,14 +1,12 @@
 using System;
 using System.Windows.Controls;
 using Braveren.AppFramework;
-using Braveren.AppFramework.MvcLoading;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Import.Controls;
 using Braveren.NGStudio.EditorComponents.Import.Device.BaseControls;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.VolumeManagement;
 using Braveren.PinnacleServices;
-using FrameworkLog = Braveren.FrameworkLog;
 using System.Windows;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia

@@ -1,9 +1,7 @@
 using System;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.WPF.Services;
 using System.Windows;
 using System.Windows.Controls;
-using Braveren.FrameworkLog;
 using Braveren.NGStudio.EditorComponents.Import.Browser.Controls;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
@@ -23,7 +21,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
             // Subclasses of WiaModel are also accepted, because IsAssignableFrom is used rather
             // than an exact type check.
             if (!typeof(WiaModel).IsAssignableFrom(model.GetType()))
-                return MvRanking.NotSupported;
+                return MvRanking.NoMatch;
 
             return MvRanking.VeryGood;
         }

@@ -1,5 +1,6 @@
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
+using Braveren.NGStudio.EditorComponents.Import.Device.Wia;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.Wpd
 {

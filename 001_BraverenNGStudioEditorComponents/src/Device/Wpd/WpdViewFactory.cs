@@ -13,11 +13,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wpd
 
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
-            // Only WpdModel and its subclasses get this view; every other model gets None.
+            // Only WpdModel and its subclasses get this view; every other model gets NoMatch.
             if (!typeof(WpdModel).IsAssignableFrom(model.GetType()))
-                return MvRanking.None;
+                return MvRanking.NoMatch;
 
-            return MvRanking.Best;
+            return MvRanking.BestMatch;
         }
 
         #endregion

@@ -227,7 +227,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
 
             if (mediaDevice != null)
             {
-                if (mediaDevice.Type == DeviceType.RecordingCapture
+                if (mediaDevice.Type == DeviceType.SDigital
                     || Model.AvailableImportSettings.Count == 0)
                 {
                     ModeTextBlock.Visibility = Visibility.Collapsed;
@@ -255,9 +255,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
                 if (ImportModeItemControl.SelectedItem != null)
                 {
                     Model.ImportModeSelectedItemName = ImportModeItemControl.SelectedItem;
-                    if (((ItemActions)ImportModeItemControl.SelectedItem) == ItemActions.WatchCapture)
+                    if (((ItemActions)ImportModeItemControl.SelectedItem) == ItemActions.Move)
                     {
-                        DeleteOriginalItemControl.SelectedItem = DeleteOriginalType.DeleteOriginal;
+                        DeleteOriginalItemControl.SelectedItem = DeleteOriginalType.Yes;
                         DeleteOriginalItemControl.ChangeItemsState(false);
                     }
                 }
@@ -324,9 +324,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
                 if (currentDevice.ItemActions.Length > 1)
                 {
                     // Make sure we are not in scan mode if we do a hot bin capture
-                    if ((currentDevice as MediaDevice).Type == DeviceType.NetworkCapture &&
-                        currentDevice.ItemActions.Contains(ItemActions.WatchCapture))
-                        ImportControlPanelAdapter.Instance.ItemAction = ItemActions.WatchCapture;
+                    if ((currentDevice as MediaDevice).Type == DeviceType.Wia &&
+                        currentDevice.ItemActions.Contains(ItemActions.Move))
+                        ImportControlPanelAdapter.Instance.ItemAction = ItemActions.Move;
 
                     var binding = new Binding("ItemAction")
                     {
@@ -348,7 +348,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
             }
             else
             {
-                ImportModeItemControl.SelectedItem = ItemActions.WatchCapture;
+                ImportModeItemControl.SelectedItem = ItemActions.Move;
                 ImportModeItemControl.IsEnabled = false;
             }
 
@@ -367,16 +367,16 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
             // Items are rebuilt on every load, so a reload does not leave duplicate entries; watch
             // capture is offered only in JohanssonUIMode.
             ImportModeItemControl.Items.Clear();
-            ImportModeItemControl.Items.Add(ItemActions.Scan);
+            ImportModeItemControl.Items.Add(ItemActions.Copy);
             if (JohanssonUIMode)
-                ImportModeItemControl.Items.Add(ItemActions.WatchCapture);
+                ImportModeItemControl.Items.Add(ItemActions.Move);
             // Starts in scan mode before RefreshImportMode narrows the choice to what the device
             // supports.
-            ImportModeItemControl.SelectedItem = Model.ImportModeSelectedItemName = ItemActions.Scan;
+            ImportModeItemControl.SelectedItem = Model.ImportModeSelectedItemName = ItemActions.Copy;
 
             DeleteOriginalItemControl.Items.Clear();
-            DeleteOriginalItemControl.Items.Add(DeleteOriginalType.KeepOriginal);
-            DeleteOriginalItemControl.Items.Add(DeleteOriginalType.DeleteOriginal);
+            DeleteOriginalItemControl.Items.Add(DeleteOriginalType.No);
+            DeleteOriginalItemControl.Items.Add(DeleteOriginalType.Yes);
             var deleteOriginalBinding = new Binding("DeleteOriginal")
             {
                 Mode = BindingMode.TwoWay,
@@ -385,8 +385,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
             this.DeleteOriginalItemControl.SetBinding(BraverenItemControl.SeletectedItemProperty, deleteOriginalBinding);
 
             IgnoreDuplicatesItemControl.Items.Clear();
-            IgnoreDuplicatesItemControl.Items.Add(IgnoreDuplicationMode.NoIgnore);
-            IgnoreDuplicatesItemControl.Items.Add(IgnoreDuplicationMode.IgnoreDuplicates);
+            IgnoreDuplicatesItemControl.Items.Add(IgnoreDuplicationMode.ViewAllFiles);
+            IgnoreDuplicatesItemControl.Items.Add(IgnoreDuplicationMode.IgnoreDuplication);
             var ignoreDuplicationsBinding = new Binding("IgnoreDuplication")
             {
                 Mode = BindingMode.TwoWay,

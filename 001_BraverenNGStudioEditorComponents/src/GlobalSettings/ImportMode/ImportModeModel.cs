@@ -73,34 +73,34 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
             {
                 switch (_currentDeviceChanger.CurrentDevice.Type)
                 {
-                    case DeviceType.Importer:
+                    case DeviceType.FileSystem:
                         _availableImportSettings.AddRange(new[] { ImportSettingType.ImportModeItem, ImportSettingType.DeleteOriginal, ImportSettingType.IgnoreDuplicatesItem});
                         break;
 
-                    case DeviceType.WatchFolder:
+                    case DeviceType.Volume:
                         _availableImportSettings.AddRange(new[] { ImportSettingType.ImportModeItem, ImportSettingType.DeleteOriginal, ImportSettingType.IgnoreDuplicatesItem});
                         break;
 
-                    case DeviceType.NetworkCapture:
-                    case DeviceType.Ingester:
+                    case DeviceType.Wia:
+                    case DeviceType.Hdd:
                         _availableImportSettings.AddRange(new[] { ImportSettingType.ImportModeItem, ImportSettingType.DeleteOriginal, ImportSettingType.IgnoreDuplicatesItem });
                         break;
 
-                    case DeviceType.Capture:
+                    case DeviceType.Controllable:
                         _availableImportSettings.AddRange(new[] { ImportSettingType.ScenedetectionItem, ImportSettingType.Presets, ImportSettingType.StopAtTapeEnd});
                         break;
                     case DeviceType.Webcam:
-                    case DeviceType.RecordingCapture:
+                    case DeviceType.SDigital:
                         _availableImportSettings.AddRange(new[] { ImportSettingType.ScenedetectionItem, ImportSettingType.Presets });
                         break;
 
-                    case DeviceType.VideoPhone:
+                    case DeviceType.Wpd:
                         // A new one-element array holds the enum's default value, so VideoPhone
                         // gets one entry of value zero rather than an empty list.
                         _availableImportSettings.AddRange(new ImportSettingType[1]);
                         break;
 
-                    case DeviceType.Virtual:
+                    case DeviceType.ScanForMedia:
                         _availableImportSettings.AddRange(new ImportSettingType[0]);
                         break;
                 }

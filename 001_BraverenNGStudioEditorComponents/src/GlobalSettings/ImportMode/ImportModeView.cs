@@ -1,9 +1,9 @@
 using System;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice;
 using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
 using Braveren.NGStudio.JohanssonTools;
+using Braveren.NGStudio.ElromexTools;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.Api.CyriRel;
@@ -113,9 +113,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
         private void OnTaskManagerStateChanged(object sender, EventArgs e)
         {
             ImportModel importModel = Model.FindRootModel() as ImportModel;
-            // Presets and scene detection are locked only while an Autoballoon task is running;
+            // Presets and scene detection are locked only while a capture task is running;
             // other task modes leave them as they are.
-            if (importModel.TaskManager.Mode == TaskMode.Autoballoon)
+            if (importModel.TaskManager.Mode == TaskMode.Capture)
             {
                 // StateChanged may be raised off the UI thread, so the enabled state is set
                 // through the dispatcher.

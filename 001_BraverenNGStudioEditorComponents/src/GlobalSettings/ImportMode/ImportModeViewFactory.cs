@@ -5,7 +5,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
 {
 	/// <summary>
 	/// Creates ImportModeView for any model that is an ImportModeModel or derives from it, and
-	/// ranks every other model Unsupported.
+	/// ranks every other model NoMatch.
 	/// </summary>
 	public class ImportModeViewFactory : IViewFactory
 	{
@@ -19,7 +19,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
             Type type = model.GetType();
             if (!typeof(ImportModeModel).IsAssignableFrom(type))
             {
-                return MvRanking.Unsupported;
+                return MvRanking.NoMatch;
             }
             return MvRanking.Perfect;
         }

@@ -4,10 +4,8 @@ using System.Resources;
 using Braveren.NGStudio.Api.Import;
 using Braveren.NGStudio.EditorComponents.Import;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
-using Braveren.NGStudio.EditorComponents.Import.ImportExport;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion;
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.Tape;
 
 namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
 {

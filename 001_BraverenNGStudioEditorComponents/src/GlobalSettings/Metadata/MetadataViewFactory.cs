@@ -17,7 +17,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.Metadata
             // Only MetadataModel or a subclass can be shown; a null model throws here.
             if (!typeof(MetadataModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.Cant_show;
+                return MvRanking.NoMatch;
             }
 
             return MvRanking.Preferred;

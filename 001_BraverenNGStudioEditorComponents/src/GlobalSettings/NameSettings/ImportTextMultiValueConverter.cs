@@ -27,7 +27,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
             }
             // For example, text "Clip" gives "Clip_[prefix].[ext]"; Random mode ignores user text
             // and prefix.
-            if (selectedMode != FilenameType.Random)
+            if (selectedMode != FilenameType.CreationTimeStamp)
             {
                 result = string.Format("{0}_[{1}].[ext]", userText, LocalizationHelper.GetStringForValue(selectedPrefix));
             }

@@ -9,7 +9,6 @@ using System.Windows.Data;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.LocalizationTools;
-using Braveren.NGStudio.Api.Import.CameraManagement;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
@@ -154,11 +153,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
                 if (Model != null && Model.CurrentDeviceChanger != null && Model.CurrentDeviceChanger.CurrentDevice != null)
                 {
                     MediaDevice device = Model.CurrentDeviceChanger.CurrentDevice;
-                    return (device.Type == DeviceType.File ||
-                             device.Type == DeviceType.XDFolder ||
-                             device.Type == DeviceType.Card ||
-                             device.Type == DeviceType.AFolder ||
-                             device.Type == DeviceType.TransferManager);
+                    return (device.Type == DeviceType.FileSystem ||
+                             device.Type == DeviceType.Hdd ||
+                             device.Type == DeviceType.Volume ||
+                             device.Type == DeviceType.Cloud ||
+                             device.Type == DeviceType.Wia);
                 }
 
                 return false;
@@ -176,9 +175,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
                 if (Model != null && Model.CurrentDeviceChanger != null && Model.CurrentDeviceChanger.CurrentDevice != null)
                 {
                     MediaDevice device = Model.CurrentDeviceChanger.CurrentDevice;
-                    return (device.Type == DeviceType.LiveCapture ||
-                            device.Type == DeviceType.SDICapture ||
-                            device.Type == DeviceType.ASICapture);
+                    return (device.Type == DeviceType.SDigital ||
+                            device.Type == DeviceType.Controllable ||
+                            device.Type == DeviceType.Webcam);
                 }
 
                 return false;
@@ -208,7 +207,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
             get
             {
                 return (Model != null && Model.CurrentDeviceChanger != null && Model.CurrentDeviceChanger.CurrentDevice != null &&
-                        Model.CurrentDeviceChanger.CurrentDevice.Type == DeviceType.Snapshot);
+                        Model.CurrentDeviceChanger.CurrentDevice.Type == DeviceType.GrabFrame);
             }
         }
 
@@ -234,9 +233,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
             // offering GetAssociatedFiles, so such a device of that type stays visible unless the
             // item action is GetAssociatedFiles.
             ImportDevice device = Model.CurrentDeviceChanger.CurrentDevice as ImportDevice;
-            if (device != null && device.ItemActions.Contains(ItemActions.GetAssociatedFiles))
+            if (device != null && device.ItemActions.Contains(ItemActions.Link))
             {
-                if (ImportControlPanelAdapter.Instance.ItemAction == ItemActions.GetAssociatedFiles)
+                if (ImportControlPanelAdapter.Instance.ItemAction == ItemActions.Link)
                 {
                     // We are overwritting location settings of AssociatedFiles share ->
                     // Hide the name settings because we want to use the settings used when importing the media
@@ -244,7 +243,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
                 }
             }
             else if (Model.CurrentDeviceChanger.CurrentDevice != null &&
-                Model.CurrentDeviceChanger.CurrentDevice.Type == DeviceType.AFolder)
+                Model.CurrentDeviceChanger.CurrentDevice.Type == DeviceType.Cloud)
             {
                 // This device type doesn't have any name settings
                 newVisibility = Visibility.Collapsed;
@@ -370,7 +369,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
                 TaskManager taskManager = _taskManager as TaskManager;
                 if (taskManager != null)
                 {
-                    _autoCompleteEditBox.IsEnabled = !taskManager.IsRunning && taskManager.Mode != TaskManagerMode.Import;
+                    _autoCompleteEditBox.IsEnabled = !taskManager.IsRunning && taskManager.Mode != TaskMode.Import;
                 }
             }
         }

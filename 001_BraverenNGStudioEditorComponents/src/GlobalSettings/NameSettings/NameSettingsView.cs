@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Data;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
-using Braveren.NGStudio.EditorComponents.Import.ModelViewController;
 
 namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
 {

@@ -17,7 +17,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
         {
             if (typeof(NameSettingsModel).IsAssignableFrom(model.GetType()) == false)
             {
-                return MvRanking.Impossible;
+                return MvRanking.NoMatch;
             }
 
             return MvRanking.KindOf;

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using Braveren.LocalizationTools;
-using Braveren.NGStudio.Api.Import.CameraManagement;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 
 namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings

@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Braveren.NGStudio.EditorComponents.Import.Realtime;
-using Braveren.NGStudio.Gui.Settings;
 
 namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSettings
 {

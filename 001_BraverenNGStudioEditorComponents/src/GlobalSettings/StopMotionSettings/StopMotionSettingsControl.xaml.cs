@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Braveren.NGStudio.EditorComponents.Import.AmistadAdapter;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.Api.Import.DeviceManagement;

@@ -1,6 +1,5 @@
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSettings;
-using Braveren.NGStudio.EditorComponents.Import.Util;
 namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSettings
 {
     /// <summary>
@@ -69,11 +68,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSet
 
         public Braveren.AppFramework.WPF.MvRanking GetRanking(Braveren.AppFramework.WPF.IModel model, Braveren.AppFramework.WPF.MvViewHint hint)
         {
-            // Only StopMotionSettingsModel or a subclass gets a ranking; any other model gets None
+            // Only StopMotionSettingsModel or a subclass gets a ranking; any other model gets NoMatch
             // and is left to other factories.
             if (!typeof(Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSettings.StopMotionSettingsModel).IsAssignableFrom(model.GetType()))
             {
-                return Braveren.AppFramework.WPF.MvRanking.None;
+                return Braveren.AppFramework.WPF.MvRanking.NoMatch;
             }
             return Braveren.AppFramework.WPF.MvRanking.Preferred;
         }

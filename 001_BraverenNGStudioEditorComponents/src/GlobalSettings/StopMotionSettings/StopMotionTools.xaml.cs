@@ -2,11 +2,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
-using Braveren.NGStudio.EditorComponents.Import.Util;
-using Braveren.NGStudio.EditorComponentsUtil.LayoutMode;
 using Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools;
-using Cyrofen.NGStudio.EditorComponents.Utils;
-using Cyrofen.NGStudio.Services.Types.Enums;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -71,7 +67,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSet
 
             MediaDevice currentDevice = (this.DataContext as StopMotionSettingsModel).CurrentDeviceChanger.CurrentDevice;
 
-            if (currentDevice != null && currentDevice.Type == Api.Import.DeviceManagement.DeviceType.Stopmotion)
+            if (currentDevice != null && currentDevice.Type == Api.Import.DeviceManagement.DeviceType.StopMotion)
             {
                 newVisibility = Visibility.Visible;
 
@@ -196,7 +192,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSet
                 if (ssModel == null || ssModel.ShowFocus == 0 || ssModel.AfState + ssModel.MfState == 0)
                 {
                     // Arrow on gives the Arrow shape, and off gives Pointer.
-                    this.model.ShapeType = this.model.ToolArrowState ? ToolType.Arrow : ToolType.Pointer;
+                    this.model.ShapeType = this.model.ToolArrowState ? ToolType.ArrowLine : ToolType.Pointer;
                 }
             }
             else if ((sender as Button).Name == "Minus")

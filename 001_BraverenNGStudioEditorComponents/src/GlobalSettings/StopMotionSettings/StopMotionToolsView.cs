@@ -1,6 +1,5 @@
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSettings;
-using Braveren.NGStudio.EditorComponents.Import.Util;
 namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSettings
 {
     /// <summary>

@@ -81,11 +81,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                     string newFoldePath = destinationRoot;
                     switch (subfolderType)
                     {
-                        case SubfolderType.None:
+                        case SubfolderType.Root:
                             newFoldePath = destinationRoot;
                             break;
 
-                        case SubfolderType.New:
+                        case SubfolderType.Custom:
                             // With New but no name yet the root alone is returned; for example
                             // "D:\Media" and "Clips" give "D:\Media\Clips".
                             if (!string.IsNullOrEmpty(subfolderNewName))
@@ -94,9 +94,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                             }
                             break;
 
-                        case SubfolderType.BigDay:
-                        case SubfolderType.Date:
-                        case SubfolderType.DateTime:
+                        case SubfolderType.BraverenConsumer:
+                        case SubfolderType.DateDaily:
+                        case SubfolderType.DateMonthly:
                             
                             // Date-based types append the localized text for the enum value as a
                             // folder name, not an actual date.

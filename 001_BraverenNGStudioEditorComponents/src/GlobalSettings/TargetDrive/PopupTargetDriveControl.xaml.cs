@@ -76,7 +76,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
         }
 
         public static DependencyProperty SubfolderTypeProperty =
-            DependencyProperty.Register("SubfolderType", typeof(SubfolderType), typeof(PopupTargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.None));
+            DependencyProperty.Register("SubfolderType", typeof(SubfolderType), typeof(PopupTargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.Root));
         public SubfolderType SubfolderType
         {
             get
@@ -127,7 +127,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                     SubfolderType selectedSubfolderType = (SubfolderType)SubfolderCombo.SelectedItem;
                     // Hidden rather than Collapsed, so the layout keeps the text box's space when
                     // another type is chosen.
-                    NewFolderTextBox.Visibility = (selectedSubfolderType == SubfolderType.New) ? Visibility.Visible : Visibility.Hidden;
+                    NewFolderTextBox.Visibility = (selectedSubfolderType == SubfolderType.Custom) ? Visibility.Visible : Visibility.Hidden;
                 }
             }
         }

@@ -22,14 +22,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
             // Only ProjectBinsTagModel and its subtypes get this view, with Special ranking. Every
-            // other model gets None.
+            // other model gets NoMatch.
             if (typeof(ProjectBinsTagModel).IsAssignableFrom(model.GetType()))
             {
                 return MvRanking.Special;
             }
             else
             {
-                return MvRanking.None;
+                return MvRanking.NoMatch;
             }
         }
         #endregion

@@ -30,10 +30,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
             // Only models that are or derive from ProjectBinsTagTreeModel get this view; every
-            // other model is declined with None.
+            // other model is declined with NoMatch.
             if (!typeof(ProjectBinsTagTreeModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.None;
+                return MvRanking.NoMatch;
             }
 
             // Generic rather than a stronger ranking, so a more specific factory can still win for

@@ -10,6 +10,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
     using Braveren.NGStudio.EditorComponents.MediaBrowser;
     using Braveren.NGStudio.EditorComponents.Util;
     using Braveren.NGStudio.ElromexTools;
+    using Braveren.NGStudio.JohanssonTools;
     using Braveren.PinnacleServices.AssetDb;
 
     /// <summary>

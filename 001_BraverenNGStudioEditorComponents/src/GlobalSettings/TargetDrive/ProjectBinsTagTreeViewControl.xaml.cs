@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.MediaBrowser;
 using Braveren.NGStudio.ElromexTools;
+using Braveren.NGStudio.JohanssonTools;
 
 namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 {

@@ -159,8 +159,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
         /// <param name="e">Event arguments.</param>
         private void OnTaskManagerStateChanged(object sender, System.EventArgs e)
         {
-            // disable only if task manager is in multi-task mode
-            if (_importModel != null && _importModel.TaskManager != null && _importModel.TaskManager.Mode == TaskMode.MultiTask && _userControl != null)
+            // disable only if task manager is in import mode
+            if (_importModel != null && _importModel.TaskManager != null && _importModel.TaskManager.Mode == TaskMode.Import && _userControl != null)
             {
                 // Marshalled to the UI thread; IsRunning is read when the delegate runs, not when
                 // the event fired.

@@ -144,7 +144,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
             string newText = e.NewText; ;
 			// Passed by ref, so the rename below uses the text as ValidateTagName leaves it; an
 			// invalid name leaves the tag untouched and still in edit mode.
-			if (Tag.ValidateTagName(ref newText) == TagValidationResult.Valid)
+			if (MediaBrowser.Tag.ValidateTagName(ref newText) == TagValidationResult.Valid)
 			{
 				// The first attempt refuses to rename a busy tag; only then is the user asked,
 				// with the new name, the tag's count and its current label in the message.

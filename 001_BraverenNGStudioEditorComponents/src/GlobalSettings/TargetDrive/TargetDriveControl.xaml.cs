@@ -66,7 +66,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 		/// Each subfolder type defaults to FullPath until the model supplies a value.
 		/// </summary>
 		public static DependencyProperty VideoSubFolderTypeProperty = DependencyProperty.Register("VideoSubFolderType",
-																									typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.FullPath));
+																									typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.Root));
 
 		//Audio
 		public static DependencyProperty AudioFolderNameProperty = DependencyProperty.Register( "AudioFolderName",
@@ -76,7 +76,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 																									typeof(string), typeof(TargetDriveControl), new FrameworkPropertyMetadata(string.Empty));
 
 		public static DependencyProperty AudioSubFolderTypeProperty = DependencyProperty.Register("AudioSubFolderType",
-																									typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.FullPath));
+																									typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.Root));
 
 		//Photo
 		public static DependencyProperty PhotoFolderNameProperty = DependencyProperty.Register( "PhotoFolderName",
@@ -86,7 +86,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 									 												typeof(string), typeof(TargetDriveControl), new FrameworkPropertyMetadata(string.Empty));
 
 		public static DependencyProperty PhotoSubFolderTypeProperty = DependencyProperty.Register(	"PhotoSubFolderType",
-																										typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.FullPath));
+																										typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.Root));
 
 		//Project
 		public static DependencyProperty ProjectFolderNameProperty = DependencyProperty.Register( "ProjectFolderName", 
@@ -103,10 +103,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                                                                                                     typeof(string), typeof(TargetDriveControl), new FrameworkPropertyMetadata(string.Empty));
 
         public static DependencyProperty ProjectSubFolderTypeProperty = DependencyProperty.Register("ProjectSubFolderType",
-																										typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.FullPath));
+																										typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.Root));
 		//StopMotion Project
 		public static DependencyProperty StopMotionProjectSubFolderTypeProperty = DependencyProperty.Register("StopMotionProjectSubFolderType",
-																										typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.FullPath));
+																										typeof(SubfolderType), typeof(TargetDriveControl), new FrameworkPropertyMetadata(SubfolderType.Root));
 
 		//SpaceSeparatorVisibility
 		public static DependencyProperty SpaceSeparatorsVisibilityProperty = DependencyProperty.Register("SpaceSeparatorsVisibility",
@@ -756,9 +756,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 					{
 						// Tape, analog and archive sources only produce video, so only the video
 						// destination is shown.
-						case DeviceType.Archive:
-						case DeviceType.DV:
-						case DeviceType.Analog:
+						case DeviceType.DVDBD:
+						case DeviceType.Controllable:
+						case DeviceType.SDigital:
 							SetAllTargetDriveVisibility(Visibility.Collapsed);
 							VideoVisibility = Visibility.Visible;
 				            VideoSpaceVisibility = Visibility.Collapsed ;
@@ -767,7 +767,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 
                         // This case does not set ShadowBorderHeight, so the border keeps whatever
                         // height the previous device left.
-                        case DeviceType.StopMotionVideo:
+                        case DeviceType.StopMotion:
                             SetAllTargetDriveVisibility(Visibility.Collapsed);
                             PhotoVisibility = Visibility.Visible;
                             ProjectNameVisbility = Visibility.Visible;
@@ -776,14 +776,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 
 						// Stop-motion photo shows only the photo destination, at the smallest
 						// height.
-						case DeviceType.StopMotionPhoto:
+						case DeviceType.GrabFrame:
 							SetAllTargetDriveVisibility(Visibility.Collapsed);
 							PhotoVisibility = Visibility.Visible;
 							ShadowBorderHeight = 115;
 							break;
 						// This device type shows the video destination together with the video
 						// space panel.
-						case DeviceType.VideoSpaceMflow:
+						case DeviceType.Webcam:
 							SetAllTargetDriveVisibility(Visibility.Collapsed);
 							VideoVisibility = Visibility.Visible;
 							VideoSpaceVisibility = Visibility.Visible;
@@ -807,7 +807,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 					// Adjusts the photo subfolder choices once the visibilities are set. It runs
 					// for every device, so switching away from stop-motion video puts Project
 					// back.
-					if(Model.Device.Type == DeviceType.StopMotionVideo)
+					if(Model.Device.Type == DeviceType.StopMotion)
 					{
 						if(_photoDriveProgress != null)
 						{

@@ -18,7 +18,6 @@ using Braveren.NGStudio.EditorComponents.Import.Device;
 using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
-using Braveren.NGStudio.EditorComponents.Import.Interface;
 using Braveren.NGStudio.Api.Import;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.Api.Import.ImportManagement;
@@ -562,11 +561,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
             string strPath = controlPanel.StopMotionProjectFolder;
             switch (controlPanel.StopMotionProjectSubFolderType)
             {
-                case SubfolderType.CreateSubFolder:
+                case SubfolderType.Custom:
                     strPath = System.IO.Path.Combine(strPath, controlPanel.StopMotionProjectSubFolderPath);
                     break;
-                case SubfolderType.Today:
-                case SubfolderType.YearMonthDay:
+                case SubfolderType.BraverenConsumer:
+                case SubfolderType.DateDaily:
                     {
                         DateTime time = DateTime.Today;
                         // Zero-padded year-month-day folder name, four, two and two digits.
@@ -575,7 +574,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                     }
 
                     break;
-                case SubfolderType.YearMonth:
+                case SubfolderType.DateMonthly:
                     {
                         DateTime time = DateTime.Today;
                         // The format indices put the year (argument 1) first and the month
@@ -585,7 +584,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                     }
 
                     break;
-                case SubfolderType.ProjectFolder:
+                case SubfolderType.Project:
                     // strPath stay unmodified in this case
                     break;
             }
@@ -688,14 +687,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 
         private void CalculateVideoSpace()
         {
-            // The recording time estimate is only computed for these file-based device types. For
+            // The recording time estimate is only computed for these capture device types. For
             // others the video time values keep their last state.
             if (this.Device != null &&
-               (this.Device.Type == DeviceType.ProRes ||
-                this.Device.Type == DeviceType.MXF ||
-                this.Device.Type == DeviceType.IMF ||
-                this.Device.Type == DeviceType.MP4 ||
-                this.Device.Type == DeviceType.AVCI))
+               (this.Device.Type == DeviceType.SDigital ||
+                this.Device.Type == DeviceType.Controllable ||
+                this.Device.Type == DeviceType.Webcam ||
+                this.Device.Type == DeviceType.PinnacleCaptureArray ||
+                this.Device.Type == DeviceType.MCLiveCapture))
             {
                 var strTargetDrivePath = ImportControlPanelAdapter.Instance.TargetVideoPath;
                 // A missing device model or target path leaves the video time values unchanged.
@@ -746,8 +745,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
             {
                 var nVideoImportSize = this._currentDeviceModel.GetImportSize(AssetImportFileType.Video);
                 var nAudioImportSize = this._currentDeviceModel.GetImportSize(AssetImportFileType.Audio);
-                var nPhotoImportSize = this._currentDeviceModel.GetImportSize(AssetImportFileType.Photo);
-                var nProjectImportSize = this._currentDeviceModel.GetImportSize(AssetImportFileType.Project);
+                var nPhotoImportSize = this._currentDeviceModel.GetImportSize(AssetImportFileType.PictureStill);
+                var nProjectImportSize = this._currentDeviceModel.GetImportSize(AssetImportFileType.NonMedia);
 
                 VideoImportProgressValue = this.CalculateImportProgressValue(nVideoImportSize, ImportControlPanelAdapter.Instance.TargetVideoPath);
                 AudioImportProgressValue = this.CalculateImportProgressValue(nAudioImportSize, ImportControlPanelAdapter.Instance.TargetAudioPath);

@@ -48,7 +48,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 
     public static DependencyProperty SubfolderTypeProperty =
       DependencyProperty.Register("SubfolderType", typeof(SubfolderType), typeof(TargetDriveProgress),
-        new FrameworkPropertyMetadata(SubfolderType.None));
+        new FrameworkPropertyMetadata(SubfolderType.Root));
 
     public static readonly DependencyProperty ResultFolderNameProperty =
       DependencyProperty.Register("ResultFolderName", typeof(string), typeof(TargetDriveProgress),
@@ -235,7 +235,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
         { SubfolderType selectedType = (SubfolderType)SubfolderCombo.SelectedItem;
           // Only OnDemand shows the name box, refilled from Subfolder; any other subfolder type
           // hides it. Items that are not SubfolderType values change nothing.
-          if (selectedType == SubfolderType.OnDemand)
+          if (selectedType == SubfolderType.Custom)
           { NewFolderTextBox.Visibility = Visibility.Visible;
 
             if (NewFolderTextBox.Visibility == Visibility.Visible)

@@ -15,7 +15,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
     public MvRanking GetRanking(IModel model, MvViewHint hint)
     {
       if(typeof(TargetDriveModel).IsAssignableFrom(model.GetType()) == false)
-        return MvRanking.NotImplemented;
+        return MvRanking.NoMatch;
 
       return MvRanking.Highest;
     }

@@ -3,6 +3,7 @@ using System.Windows.Controls;
 
 using Braveren.NGStudio.EditorComponents.Import.Controls;
 using Braveren.NGStudio.JohanssonTools;
+using Braveren.NGStudio.ElromexTools;
 
 
 namespace Braveren.NGStudio.EditorComponents.Import.Source.DVSource
@@ -18,7 +19,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.DVSource
 
             VideoStandardControl.Items.Add(VideoStandard.PAL);
             VideoStandardControl.Items.Add(VideoStandard.NTSC);
-            VideoStandardControl.Items.Add(VideoStandard.Auto);
+            VideoStandardControl.Items.Add(VideoStandard.Default);
         }
 
         public DVSourceView DVSourceView { get; set; }

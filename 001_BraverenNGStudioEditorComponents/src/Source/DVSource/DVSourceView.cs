@@ -6,6 +6,7 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice;
 using Braveren.NGStudio.JohanssonTools;
+using Braveren.NGStudio.ElromexTools;
 
 
 namespace Braveren.NGStudio.EditorComponents.Import.Source.DVSource
@@ -65,7 +66,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.DVSource
         {
             _autoStandard = _videoModel.Device.VideoStandard;
 
-            _userControl.VideoStandardControl.SelectedItem = VideoStandard.Auto;
+            _userControl.VideoStandardControl.SelectedItem = VideoStandard.Default;
             _userControl.VideoStandardControl.Visibility = Visibility.Visible;
         }
 
@@ -73,10 +74,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.DVSource
         {
             if (_videoModel != null && _videoModel.Device != null)
             {
-                VideoStandard videoStandard = _userControl.VideoStandardControl.SelectedItem as VideoStandard;
+                VideoStandard? videoStandard = _userControl.VideoStandardControl.SelectedItem as VideoStandard?;
                 // Auto is never written to the device; it is swapped for the standard saved when
                 // the device was activated.
-                if (videoStandard == VideoStandard.Auto)
+                if (videoStandard == VideoStandard.Default)
                 {
                     videoStandard = _autoStandard;
                 }

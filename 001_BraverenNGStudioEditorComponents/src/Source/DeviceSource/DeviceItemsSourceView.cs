@@ -33,14 +33,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.DeviceSource
             if ( null != pinnacleView )
             {
                 // Both Pinnacle device types share the same popup element.
-                _userControl.PopupControls.Add(DeviceType.PinnacleOne, pinnacleView.UIElement);
-                _userControl.PopupControls.Add(DeviceType.PinnacleVT, pinnacleView.UIElement);
+                _userControl.PopupControls.Add(DeviceType.SDigital, pinnacleView.UIElement);
+                _userControl.PopupControls.Add(DeviceType.Webcam, pinnacleView.UIElement);
             }
 
             IView dvView = FindView("DVSourceView", false);
             if ( null != dvView )
             {
-                _userControl.PopupControls.Add(DeviceType.DV, dvView.UIElement);
+                _userControl.PopupControls.Add(DeviceType.Controllable, dvView.UIElement);
             }
         }
 

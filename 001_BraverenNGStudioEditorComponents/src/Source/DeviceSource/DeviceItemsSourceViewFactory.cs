@@ -21,7 +21,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.DeviceSource
         {
             if ( false == typeof(DeviceItemsSourceModel).IsAssignableFrom(model.GetType()) )
             {
-                return MvRanking.Unranked;
+                return MvRanking.NoMatch;
             }
             return MvRanking.TypeMatch;
         }

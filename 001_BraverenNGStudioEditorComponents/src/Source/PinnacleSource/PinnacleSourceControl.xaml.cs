@@ -1,6 +1,7 @@
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Import.Controls;
 using Braveren.NGStudio.JohanssonTools;
+using Braveren.NGStudio.ElromexTools;
 using CyriRel;
 using System.Windows;
 using System.Windows.Controls;

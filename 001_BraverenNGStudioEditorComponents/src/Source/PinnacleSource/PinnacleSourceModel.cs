@@ -1,13 +1,10 @@
 using Braveren.AppFramework;
-using Braveren.AppFramework.MappingFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.EditorComponents.Import.Artwork.CoreEnums;
 using Braveren.NGStudio.EditorComponents.Import.Controls;
 using Braveren.NGStudio.EditorComponents.Import.Device;
 using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
-using Braveren.NGStudio.EditorComponents.Import.Source.FilesSource;
 using Braveren.NGStudio.ElromexTools;
 using System;
 

@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.EditorComponents.Import.Source.FilesSource;
-using Braveren.AppFramework.MappingFramework;
 using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice;
 using System.Windows;
 using Braveren.NGStudio.ElromexTools;
@@ -183,8 +181,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.PinnacleSource
                 return;
             }
 
-            // A selection that is not an AspectRatio makes aspr null, and the cast then throws.
-            AspectRatio? aspr = _userControl.AspectRatioControl.SelectedItem as AspectRatio?;
+            // A selection that is not an AspectRatio makes aspr null, and null is passed on.
+            AspectRatio aspr = _userControl.AspectRatioControl.SelectedItem as AspectRatio;
             _videoModel.Device.AspectRatio = (AspectRatio)aspr;
         }
 

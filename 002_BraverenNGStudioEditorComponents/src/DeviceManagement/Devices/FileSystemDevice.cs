@@ -60,7 +60,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
             {
                 try
                 {
-                    _items.AddRange(Directory.GetFiles(_folder));
+                    foreach (string file in Directory.GetFiles(_folder))
+                        _items.Add(file);
                 }
                 catch (UnauthorizedAccessException)
                 {

@@ -60,6 +60,22 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
             _isActivated = false;
         }
 
+        /// <summary>
+        /// The stop-motion camera started (true) or ended (false) focusing automatically.
+        /// </summary>
+        public void AutoFocusChanged(bool state)
+        {
+            RaiseAutoFocusChanged(state);
+        }
+
+        /// <summary>
+        /// Selects item; null when the selected capture device is gone.
+        /// </summary>
+        public void UpdateSelectedItem(object item)
+        {
+            SelectedItem = item;
+        }
+
         public void UpdateDevicesList()
         {
             _dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(EnumerateDevices));

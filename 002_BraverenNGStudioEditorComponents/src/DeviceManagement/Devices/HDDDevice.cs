@@ -43,6 +43,19 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         #region public methods
 
         /// <summary>
+        /// Raised by Refresh, so that the model showing this drive reloads its folders.
+        /// </summary>
+        public event EventHandler Refreshed;
+
+        public override void Refresh()
+        {
+            if (Refreshed != null)
+            {
+                Refreshed(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
         /// Determines the subfolder which should be initially selected for a HDD device by the Import window.
         /// </summary>
         /// <returns>Fully qualified path of subfolder or volume</returns>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Braveren.AppFramework;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
 
@@ -11,7 +12,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
     NotExistent,
     DeviceGroup,
     AbstractDeviceGroup,
-    VirtualDeviceGroup
+    VirtualDeviceGroup,
+    // A remote server; no detector of this build finds one.
+    Network
   }
 
   /// <summary>
@@ -43,7 +46,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
     protected string _name;
     protected string _identifier;
     protected bool _isActivated;
-    protected List<object> _items = new List<object>();
+    protected ObservableCollection<object> _items = new ObservableCollection<object>();
     private object _selectedItem;
 
     public MediaDevice(string name, string identifier)
@@ -77,13 +80,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
       get { return _isActivated; }
     }
 
-    public IList<object> Items
+    public ObservableCollection<object> Items
     {
       get { return _items; }
     }
 
     /// <summary>
-    /// Setting a new item raises SelectedItemChanging, then SelectedItemChanged.
+    /// Setting a new item raises SelectedItemChanging, then SelectedItemChanged. A
+    /// SelectedItemChanging handler refuses the change by setting IsSelectionChangingValid false.
     /// </summary>
     public object SelectedItem
     {
@@ -92,16 +96,30 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
       {
         if (_selectedItem != value)
         {
+          IsSelectionChangingValid = true;
           SelectedItemChanging?.Invoke(this, EventArgs.Empty);
+          if (!IsSelectionChangingValid)
+          {
+            return;
+          }
           _selectedItem = value;
           SelectedItemChanged?.Invoke(this, EventArgs.Empty);
         }
       }
     }
 
+    /// <summary>
+    /// The answer of the SelectedItemChanging handlers: whether the selection may change.
+    /// </summary>
+    public bool IsSelectionChangingValid { get; set; }
+
     public event EventHandler SelectedItemChanging;
     public event EventHandler SelectedItemChanged;
     public event EventHandler DeviceChanged;
+    /// <summary>
+    /// Raised with true while the camera of this device focuses automatically, false when done.
+    /// </summary>
+    public event Action<bool> AutoFocusChangedEvent;
 
     public virtual void Activate()
     {
@@ -120,6 +138,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
     protected void RaiseDeviceChanged()
     {
       DeviceChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    protected void RaiseAutoFocusChanged(bool state)
+    {
+      AutoFocusChangedEvent?.Invoke(state);
     }
 
     /// <summary>

@@ -487,7 +487,35 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         }
 
         /// <summary>
-        /// Gets the size of the capture.
+        /// The values the camera's driver offers for a camera setting (the Nikon settings of a
+        /// DSLR), with the index of the current value and whether the setting can be changed;
+        /// none without a capture control.
+        /// </summary>
+        public string[] GetCameraSetting(int setting, ref int valueDefault, ref int enable)
+        {
+            lock (_lockObj)
+            {
+                if (_captureControl != null)
+                {
+                    return _captureControl.GetCameraSetting(setting, ref valueDefault, ref enable);
+                }
+            }
+            return new string[0];
+        }
+
+        public void SetCameraSetting(int setting, string value)
+        {
+            lock (_lockObj)
+            {
+                if (_captureControl != null)
+                {
+                    _captureControl.SetCameraSetting(setting, value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the size of the capture.
         /// </summary>
         /// <value>The size of the capture.</value>
         public System.Windows.Size CaptureSize
@@ -505,6 +533,31 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
                 }
                 return captureSize;
             }
+            set
+            {
+                lock (_lockObj)
+                {
+                    if (_captureControl != null)
+                    {
+                        _captureControl.CaptureSize = value;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The frame sizes the device captures in; none without a capture control.
+        /// </summary>
+        public List<System.Windows.Size> GetCaptureSizeList()
+        {
+            lock (_lockObj)
+            {
+                if (_captureControl != null)
+                {
+                    return new List<System.Windows.Size>(_captureControl.GetCaptureSizes());
+                }
+            }
+            return new List<System.Windows.Size>();
         }
 
         public virtual TimeCodeVisual CapturedTime
@@ -864,6 +917,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
                         Contrast = _videoControl.Contrast,
                         Hue = _videoControl.Hue,
                         Sharpness = _videoControl.Sharpness,
+                        CropTop = _videoControl.CropTop,
+                        CropBottom = _videoControl.CropBottom,
+                        CropLeft = _videoControl.CropLeft,
+                        CropRight = _videoControl.CropRight,
                         VideoStandard = this.VideoStandard,
                         VideoSourceIndex = _items.IndexOf(SelectedVideoSource),
                         AspectRatio = this.AspectRatio
@@ -1519,7 +1576,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         /// <summary>
         /// Updates the scene detect.
         /// </summary>
-        private void UpdateSceneDetect()
+        public void UpdateSceneDetect()
         {
             _sceneDetectionMethods.Clear();
             if (_captureControl == null)

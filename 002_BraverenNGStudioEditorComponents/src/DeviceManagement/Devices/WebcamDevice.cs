@@ -39,6 +39,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
 			set { SetQuality(value); }
 		}
 
+		/// <summary>
+		/// The frame size the webcam captures in.
+		/// </summary>
+		public Braveren.NGStudio.Api.CyriRel.Resolution Resolution
+		{
+			get { return new Braveren.NGStudio.Api.CyriRel.Resolution(CaptureSize); }
+			set { CaptureSize = value.Size; }
+		}
+
 		public bool UseQualitySwitch
 		{
 			get { return true; }

@@ -64,6 +64,19 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
         }
 
         /// <summary>
+        /// Raised by Refresh, so that the model showing this device reloads its folders.
+        /// </summary>
+        public event EventHandler Refreshed;
+
+        public override void Refresh()
+        {
+            if (Refreshed != null)
+            {
+                Refreshed(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
         /// Returns only the direct children that carry the folder flag. An unknown identifier or a
         /// device that is not connected gives an empty array, never null.
         /// </summary>

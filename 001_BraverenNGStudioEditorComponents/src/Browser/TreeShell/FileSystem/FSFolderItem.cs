@@ -11,6 +11,7 @@ using System.Windows;
 using Braveren.WPFTools;
 using System.Security.AccessControl;
 using System.Security.Principal;
+using CyriRel;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.FileSystem
 {

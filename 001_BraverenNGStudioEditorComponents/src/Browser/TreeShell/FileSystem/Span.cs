@@ -3,11 +3,9 @@ using System;
 using Braveren.AppFramework;
 using Braveren.PinnacleServices;
 using Braveren.NGStudio.Api.Import.ImportManagement;
-using Braveren.NGStudio.EditorComponents.Import.Address;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.Import;
 using Braveren.NGStudio.EditorComponents.MediaBrowser;
-using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices.Tape;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.FileSystem
 {

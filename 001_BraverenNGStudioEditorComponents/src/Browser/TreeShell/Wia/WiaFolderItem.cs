@@ -1,6 +1,5 @@
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.Device.Wia;
-using Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Aja;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Wia
 {

@@ -38,7 +38,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Layout
             var targetImageSource = imageSource.GetImage(thumbnail, imageParamters, ThumbnailRequestOptions.ReadyOnly | ThumbnailRequestOptions.LowResolution, null);
 
             var requestState = targetImageSource.State;
-            if (requestState != CacheRequestState.Succeeded)
+            if (requestState != CacheRequestState.Available)
             {
                 return null;
             }

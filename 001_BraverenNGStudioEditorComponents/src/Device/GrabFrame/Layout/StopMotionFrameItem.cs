@@ -400,7 +400,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Layout
                 // as success. Any other state leaves the missing image.
                 var requestState = imageSource.GetImage(thumbnail, imageParameters, ThumbnailRequestOptions.LowResolution | ThumbnailRequestOptions.ReadyOnly, null).State;
 
-                if (requestState == CacheRequestState.Succeeded)
+                if (requestState == CacheRequestState.Available)
                 {
                     source = thumbnail.BitmapSource;
                 }

@@ -35,7 +35,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Snapshot
 
         /// <summary>
         /// Capture requires an active model. A controllable device that is not in camera mode must
-        /// be in Stream or StopMotion mode. Any other device, or a camera-mode one, is always
+        /// be playing or paused on a frame. Any other device, or a camera-mode one, is always
         /// allowed.
         /// </summary>
         protected override bool CanExecuteCommon(object param)
@@ -47,7 +47,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Snapshot
                 if (controllableDevice != null && !controllableDevice.IsCameraMode)
                 {
                     var mode = controllableDevice.Mode;
-                    flag = (mode == ControllableDeviceMode.Stream || mode == ControllableDeviceMode.StopMotion);
+                    flag = (mode == CyriRel.DeviceMode.Play || mode == CyriRel.DeviceMode.Pause);
                 }
                 else
                 {

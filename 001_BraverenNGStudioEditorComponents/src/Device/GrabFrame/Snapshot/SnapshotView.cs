@@ -48,7 +48,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Snapshot
         /// <summary>
         /// Snapshots have no loop playback, so the loop setting is ignored.
         /// </summary>
-        protected override void SetSnapshotLoop(bool value)
+        protected void SetSnapshotLoop(bool value)
         {
             //do nothing
         }
@@ -74,7 +74,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Snapshot
         {
             m_PreviewControl.VideoControl.Visibility = System.Windows.Visibility.Visible;
             m_PreviewControl._transportControl.Visibility = System.Windows.Visibility.Collapsed;
-            if ((_framesControl._framesItemsControl.ItemsSource as FilteredImagesCollection).Count > 0)
+            if (_framesControl._framesListBox.Items.Count > 0)
             {
                 m_PreviewControl.ImageControl.Visibility = System.Windows.Visibility.Visible;
             }

@@ -21,7 +21,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Snapshot
                 return MvRanking.Better;
             }
 
-            return MvRanking.Cannot;
+            return MvRanking.NoMatch;
         }
     }
 }

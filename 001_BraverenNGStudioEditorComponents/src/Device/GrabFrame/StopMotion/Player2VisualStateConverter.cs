@@ -7,14 +7,14 @@ using System.Windows.Controls;
 namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
 {
     /// <summary>
-    /// Maps the player MediaState to a VisibilityState, for elements that should only show while
+    /// Maps the player MediaState to a Visibility, for elements that should only show while
     /// the player is active.
     /// </summary>
     public class Player2VisualStateConverter : IValueConverter
     {
         /// <summary>
         /// Convert the player media state (NotExist/Playing/Preparing/...) to the
-        /// VisibilityState enum (Collapsed/Visible).
+        /// Visibility (Collapsed/Visible).
         /// </summary>
         public object Convert(object value, Type targetType,
                object parameter, CultureInfo culture)
@@ -28,14 +28,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             //*default* when player doesnt exist show the selected clip/still and hide pause/play 
             if (playerState == MediaState.NotExist)
             {
-                return VisibilityState.Collapsed;
+                return Visibility.Collapsed;
             }
 
             // Only Playing and Preparing make the element visible. Paused, stopped and every other
             // state collapse it.
             if ((playerState == MediaState.Playing) || (playerState == MediaState.Preparing))
-                return VisibilityState.Visible;
-            return VisibilityState.Collapsed;
+                return Visibility.Visible;
+            return Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType,

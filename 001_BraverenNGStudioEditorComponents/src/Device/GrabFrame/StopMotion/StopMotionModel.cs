@@ -245,7 +245,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
 
         public override long GetImportSize(AssetImportFileType itemType)
         {
-            if (itemType == AssetImportFileType.Image)
+            if (itemType == AssetImportFileType.PictureStill)
             {
                 return _mediaFilesUtil.GetFramesTotalSize();
             }
@@ -683,7 +683,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             get
             {
                 // Sets availability of Controller panel
-                if (CurrentPinnacleDevice.CaptureType == CaptureDeviceType.Viewer)
+                if (CurrentPinnacleDevice.CaptureType == CaptureDeviceType.Camera)
                     return false;
                 return true;
             }
@@ -871,7 +871,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
                 AppFramework.WPF.BraverenMessageBox.Show(Application.Current.MainWindow, infoMsg2, caption2, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             ImportControlPanelAdapter.Instance.StopMotionTargetProjectPath = Path.GetDirectoryName(ProjectName);
-            ImportControlPanelAdapter.Instance.StopMotionTargetProjectSubfolderType = Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.NoFolder;
+            ImportControlPanelAdapter.Instance.StopMotionTargetProjectSubfolderType = Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.Root;
             ImportControlPanelAdapter.Instance.StopMotionProjectName = Path.GetFileNameWithoutExtension(ProjectName);
             if (Document != null)
             {
@@ -1834,7 +1834,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             string importFolder = string.Empty;
             switch (settings.PictureSubfolderType)
             {
-                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.NoFolder:
+                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.Root:
                     importFolder = folder;
                     string subfolder = settings.ImportSubfolder;
                     if (!string.IsNullOrEmpty(subfolder))
@@ -1842,20 +1842,20 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
                         importFolder = Path.Combine(importFolder, subfolder);
                     }
                     break;
-                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.UserDefined:
+                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.Custom:
                     importFolder = folder;
                     if (!string.IsNullOrEmpty(folderSuffix))
                     {
                         importFolder = Path.Combine(folder, folderSuffix);
                     }
                     break;
-                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.Date:
+                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.DateDaily:
                     var today = DateTime.Today;
                     var todaySubfolder = string.Format("{0:d4}-{1:d2}-{2:d2}", today.Year, today.Month, today.Day);
                     importFolder = Path.Combine(folder, todaySubfolder);
 
                     break;
-                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.YearMonth:
+                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.DateMonthly:
                     var yearMonth = DateTime.Today;
                     var yearMonthSubfolder = string.Format("{0:d4}-{1:d2}", yearMonth.Year, yearMonth.Month);
                     importFolder = Path.Combine(folder, yearMonthSubfolder);
@@ -1926,7 +1926,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
 
         bool GetImportFileName(string OrigionFileName, List<string> UsedNameList, FileItem fileItem, out string NewFileName)
         {
-            var MediaFolder = fileItem.GetMediaFilePath(AssetImportFileType.Image);
+            var MediaFolder = fileItem.GetMediaFilePath(AssetImportFileType.PictureStill);
             var realFolder = Path.GetDirectoryName(OrigionFileName);
             NewFileName = string.Empty;
             // Only frames whose folder is exactly the temp folder get a new import name; any other
@@ -2050,24 +2050,24 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             var directory = importerControlPanelInfo.StopMotionProjectFolder;
             switch (importerControlPanelInfo.StopMotionProjectSubFolderType)
             {
-                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.UserDefined:
+                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.Custom:
                     directory = Path.Combine(directory, importerControlPanelInfo.StopMotionProjectSubFolderPath);
                     break;
-                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.Date:
-                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.SameAsScript:
+                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.DateDaily:
+                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.BraverenConsumer:
                     var todayDir = DateTime.Today;
                     string todayFolder = string.Format("{0:d4}-{1:d2}-{2:d2}", todayDir.Year,
                                                        todayDir.Month, todayDir.Day);
                     directory = Path.Combine(directory, todayFolder);
                     break;
-                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.YearMonth:
+                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.DateMonthly:
                     var yearMonthDir = DateTime.Today;
                     // The format arguments are passed month first, but the indexes put the year
                     // first, giving, for example, "2024-03".
                     string yearMonthFolder = string.Format("{1:d4}-{0:d2}", yearMonthDir.Month, yearMonthDir.Year);
                     directory = Path.Combine(directory, yearMonthFolder);
                     break;
-                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.NoFolder:
+                case Braveren.NGStudio.Api.Import.ImportManagement.SubfolderType.Root:
                 default:
                     break;
             }
@@ -2476,6 +2476,39 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             return ((IQueryInterface)rootObj).As<ISequence>();
         }
        
+        /// <summary>
+        /// The animation follows the player: it plays while the player plays, and is paused when
+        /// the player stops; the view hears of both through PlayExecuted and PlayStopped.
+        /// </summary>
+        void PlayerPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "IsPlaying")
+            {
+                return;
+            }
+            if (!_dispatcher.CheckAccess())
+            {
+                _dispatcher.BeginInvoke(new Action<object, PropertyChangedEventArgs>(PlayerPropertyChanged), sender, e);
+                return;
+            }
+            if (M_Player.IsPlaying)
+            {
+                AnimationState = MediaState.Playing;
+                if (PlayExecuted != null)
+                {
+                    PlayExecuted(this, EventArgs.Empty);
+                }
+            }
+            else if (AnimationState == MediaState.Playing)
+            {
+                AnimationState = MediaState.Paused;
+                if (PlayStopped != null)
+                {
+                    PlayStopped(this, EventArgs.Empty);
+                }
+            }
+        }
+
         void OnCurrentFrameChanged(object sender, EventArgs e)
         {
             if (PreviewFrameChanged != null && !M_Player.IsPlaying)
@@ -2495,7 +2528,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             {
                 return;
             }
-            if (CurrentPinnacleDevice.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.DV)
+            if (CurrentPinnacleDevice.Type == Braveren.NGStudio.Api.Import.DeviceManagement.DeviceType.Controllable)
             {
                 _framesPerSecond = (int)Math.Round(CaptureFramerate.GetDefaultFramerate(CurrentPinnacleDevice.VideoStandard));
             }
@@ -2510,7 +2543,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
         {
             UpdateMediaDuration();
             UpdateCurrentFrameTimecode();
-            UpdateFramesTimeCode();
+            UpdateFramesTimeCode(0);
         }
 
         private void StopAnimation()

@@ -10,10 +10,7 @@ using Braveren.NGStudio.EditorComponents.Import.Controls;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.AutoCaptureSetting;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.DSLRSettings;
-using Braveren.NGStudio.EditorComponents.Import.ToolWindows;
-using Braveren.NGStudio.EditorComponents.Import.Utilities;
 using Braveren.NGStudio.PinnacleDriver.Core.Gsr.StopMotion;
-using Braveren.NGStudio.UILib.Utilities.GlobalSetting;
 using CyriRel;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
@@ -345,12 +342,12 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
                 return;
             }
             StateButton auto_capture_stateButton = sender as StateButton;
-            ((StateButton)sender).State = ((StateButton) sender).State == (int) AutoCaptureState.Off
-                ? (int) AutoCaptureState.On
-                : (int) AutoCaptureState.Off;
+            ((StateButton)sender).State = ((StateButton) sender).State == (int) AutoCaptureState.Start
+                ? (int) AutoCaptureState.Running
+                : (int) AutoCaptureState.Start;
             // Sends the new button state to the model, so the button and IsAutoCapture change
             // together; with no model the click is ignored and the button state is left unchanged.
-            if (auto_capture_stateButton.State == (int) AutoCaptureState.On)
+            if (auto_capture_stateButton.State == (int) AutoCaptureState.Running)
             {
                 Model.IsAutoCapture = true;
             }

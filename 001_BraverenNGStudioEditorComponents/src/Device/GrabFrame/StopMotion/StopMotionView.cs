@@ -362,7 +362,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             // The player view for M_Player is nested as the background and kept as the model's
             // InlayView. Its property changes are watched so IsSourceSelected is re-raised
             // whenever IsAssetLoaded changes.
-            IView backgroundView = ModelViewManager.GetView(dataModel.M_Player, base.MvViewHint);
+            IView backgroundView = ModelViewManager.GetView(dataModel.M_Player as IModel, base.MvViewHint);
 
             if (backgroundView != null)
             {

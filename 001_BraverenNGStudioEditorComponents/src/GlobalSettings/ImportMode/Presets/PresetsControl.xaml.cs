@@ -146,8 +146,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
                 //
                 //  UI state RULES:
                 //
-                if (_profile.AudioEncodingFormat == CyriRel.AudioEncodingFormat.MPEG_2_Layer_2 ||
-                    _profile.AudioEncodingFormat == CyriRel.AudioEncodingFormat.Linear ||
+                if (_profile.AudioEncodingFormat == CyriRel.AudioEncodingFormat.MP2 ||
+                    _profile.AudioEncodingFormat == CyriRel.AudioEncodingFormat.LPCM ||
                     _profile.AudioEncodingFormat == CyriRel.AudioEncodingFormat.ULAW ||
                     _profile.AudioEncodingFormat == CyriRel.AudioEncodingFormat.AC3)
                 {
@@ -165,7 +165,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
                     _audioCheckbox.IsEnabled = true;
                     // With capture format index 2, the checkbox mirrors the profile's capture mode
                     // instead of being forced on.
-                    _audioCheckbox.IsChecked = profile.CaptureMode == CyriRel.CaptureMode.Video_Audio_MPEG;
+                    _audioCheckbox.IsChecked = profile.CaptureMode == Api.CyriRel.CaptureMode.VideoAndAudio;
                 }
                 else
                 {
@@ -184,7 +184,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
             }
             else
             {
-                DebugLog.Trace(DebugLog.UIUser, CyriRel.DebugLog.ErrorLevel,
+                CyriRel.DebugLog.Trace(CyriRel.DebugLog.UIUser, CyriRel.DebugLog.ErrorLevel,
                                "Presets Control: input profile is null.");
             }
         }
@@ -198,7 +198,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
                 // Each handler calls SwitchToCustom before writing to _profile. The snapshot taken
                 // inside it is restored after the preset list moves to index 2, which would
                 // otherwise overwrite these values.
-                var captureFormat = Api.CyriRel.CaptureFormat.Parse(_videoCodecCombo.SelectedItem.ToString());
+                var captureFormat = CyriRel.CaptureFormat.Parse(_videoCodecCombo.SelectedItem.ToString());
                 SwitchToCustom();
 
                 _profile.CaptureFormat = captureFormat;
@@ -206,7 +206,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
                 CaptureProfile pf = _device.Profiles[_device.VideoStandard, captureFormat];
                 if (pf != null)
                 {
-                    _profile.AudioEncodingFormats = new List<Api.CyriRel.AudioEncodingFormat>(pf.AudioEncodingFormats);
+                    _profile.AudioEncodingFormats = new List<CyriRel.AudioEncodingFormat>(pf.AudioEncodingFormats);
                     _profile.AudioEncodingFormat = pf.AudioEncodingFormat;
                     _profile.VideoBitrate = pf.VideoBitrate;
                     _profile.VideoEncodingQuality = pf.VideoEncodingQuality;
@@ -246,7 +246,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
         {
             if (_audioCodecCombo.SelectedItem != null)
             {
-                var audioFormat = (Api.CyriRel.AudioEncodingFormat)_audioCodecCombo.SelectedItem;
+                var audioFormat = (CyriRel.AudioEncodingFormat)_audioCodecCombo.SelectedItem;
                 SwitchToCustom();
 
                 _profile.AudioEncodingFormat = audioFormat;
@@ -260,7 +260,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
         {
             var isAudioMode = _audioCheckbox.IsChecked == true;
             SwitchToCustom();
-            _profile.CaptureMode = isAudioMode ? Api.CyriRel.CaptureMode.Video_Audio_MPEG : Api.CyriRel.CaptureMode.Video;
+            _profile.CaptureMode = isAudioMode ? Api.CyriRel.CaptureMode.VideoAndAudio : Api.CyriRel.CaptureMode.Video;
 
             LoadDevice(_device, _profile);
             _device.Profiles.SetCustomProfile(_device.VideoStandard, _profile);
@@ -335,21 +335,21 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
                 {
                     return 0;
                 }
-                if (_profile.CaptureFormat == Braveren.NGStudio.Api.CyriRel.CaptureFormat.DV)
+                if (_profile.CaptureFormat == CyriRel.CaptureFormat.DV)
                 {
                     return 0;
                 }
-                if (_profile.CaptureFormat == Braveren.NGStudio.Api.CyriRel.CaptureFormat.MJPEG)
+                if (_profile.CaptureFormat == CyriRel.CaptureFormat.MJPEG)
                 {
                     return 1;
                 }
-                if (_profile.CaptureFormat == Api.CyriRel.CaptureFormat.MPEG1 ||
-                    _profile.CaptureFormat == Api.CyriRel.CaptureFormat.MPEG2)
+                if (_profile.CaptureFormat == CyriRel.CaptureFormat.MPEG1 ||
+                    _profile.CaptureFormat == CyriRel.CaptureFormat.MPEG2)
                 {
                     return 2;
                 }
-                if (_profile.CaptureFormat == Api.CyriRel.CaptureFormat.MPEG_ES ||
-                    _profile.CaptureFormat == Api.CyriRel.CaptureFormat.MPEG_TS)
+                if (_profile.CaptureFormat == CyriRel.CaptureFormat.MPEG_ES ||
+                    _profile.CaptureFormat == CyriRel.CaptureFormat.MPEG_TS)
                 {
                     return 3;
                 }
@@ -457,8 +457,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
         /// </summary>
         private struct CustomSettings
         {
-            public Api.CyriRel.CaptureFormat CaptureFormat { get; set; }
-            public Api.CyriRel.AudioEncodingFormat AudioFormat { get; set; }
+            public CyriRel.CaptureFormat CaptureFormat { get; set; }
+            public CyriRel.AudioEncodingFormat AudioFormat { get; set; }
             public int VideoQuality { get; set; }
             public int VideoBitrate { get; set; }
 

@@ -18,7 +18,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
             {
                 return MvRanking.Special;
             }
-            return MvRanking.None;
+            return MvRanking.NoMatch;
         }
     }
 }

@@ -5,7 +5,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Sc
 {
 	/// <summary>
 	/// Creates ScenedetectionView for any model that is a ScenedetectionModel or derives from it,
-	/// and ranks every other model Unsupported.
+	/// and ranks every other model NoMatch.
 	/// </summary>
 	public class ScenedetectionViewFactory : IViewFactory
 	{
@@ -19,7 +19,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Sc
             Type type = model.GetType();
             if (!typeof(ScenedetectionModel).IsAssignableFrom(type))
             {
-                return MvRanking.Unsupported;
+                return MvRanking.NoMatch;
             }
             return MvRanking.Perfect;
         }

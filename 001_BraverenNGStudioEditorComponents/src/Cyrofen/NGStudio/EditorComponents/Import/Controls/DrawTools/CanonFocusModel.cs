@@ -8,7 +8,6 @@ namespace Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools
     using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame;
     using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
     using EDSDKLib;
-    using ToolsLocalizeResx = Cyrofen.NGStudio.MediaTools.Resources.Tools.Properties.Resources;
 
     /// <summary>
     /// Provide  canon  Single AF for the focus function

@@ -708,7 +708,7 @@ namespace Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools
               
                 // Converts the camera's zoom position from JPEG-large pixel space into the 800x600
                 // reference space. For example, ZoomX 3000 of width 6000 gives X 400.
-                if (_canonFocus.Initialize() == Canon.EosDigital.ErrorCode.Ok)
+                if (_canonFocus.Initialize() == EDSDKLib.EDSDK.EDS_ERR_OK)
                 {
                     LeftTopPoint = new Point(((double)_canonFocus.ZoomX / (double)_canonFocus.SizeJpegLarge.width) * windowWidth,
                     ((double)_canonFocus.ZoomY / (double)_canonFocus.SizeJpegLarge.height) * windowHeight);

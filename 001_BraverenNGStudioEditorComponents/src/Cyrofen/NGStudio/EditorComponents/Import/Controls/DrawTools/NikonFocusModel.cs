@@ -1,7 +1,6 @@
 namespace Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools
 {
     using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
-    using ToolsLocalizeResx = Cyrofen.NGStudio.MediaTools.Resources.Tools.Properties.Resources;
 
     /// <summary>
     /// Provide  nikon MF focus 

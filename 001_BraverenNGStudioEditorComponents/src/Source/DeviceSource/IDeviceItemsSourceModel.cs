@@ -1,0 +1,11 @@
+using Braveren.AppFramework;
+
+namespace Braveren.NGStudio.EditorComponents.Import.Source.DeviceSource
+{
+    /// <summary>
+    /// Items (inputs) of the current device.
+    /// </summary>
+    public interface IDeviceItemsSourceModel : IPublicInterface
+    {
+    }
+}
