@@ -14,6 +14,7 @@ using Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia;
 using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice;
 using static Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice.VideoDeviceView;
 using Braveren.NGStudio.EditorComponents.Import.Device.Wpd;
+using Braveren.NGStudio.EditorComponents.Import.Device.Wia;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Presets;
 using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Scenedetection;
@@ -170,6 +171,10 @@ namespace Braveren.NGStudio.EditorComponents.Import
             ClassTypeImplementingInterface.Publish<IWpdModel>(typeof(WpdModel));
 
             ModelViewManager.RegisterView(new WpdViewFactory());
+
+            ClassTypeImplementingInterface.Publish<IWiaModel>(typeof(WiaModel));
+
+            ModelViewManager.RegisterView(new WiaViewFactory());
 
             ClassTypeImplementingInterface.Publish<IFileSystemModel>(typeof(FileSystemModel));
 

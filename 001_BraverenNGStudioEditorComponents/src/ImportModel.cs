@@ -28,6 +28,7 @@ using Braveren.NGStudio.EditorComponents.Import.Device.Preview;
 using Braveren.NGStudio.EditorComponents.Import.Device.ScanForMedia;
 using Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice;
 using Braveren.NGStudio.EditorComponents.Import.Device.Wpd;
+using Braveren.NGStudio.EditorComponents.Import.Device.Wia;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
@@ -356,6 +357,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
 			AddNestedModel((IModel)ClassTypeImplementingInterface.CreateInstance<IFileSystemModel>());
 			AddNestedModel((IModel)ClassTypeImplementingInterface.CreateInstance<IWpdModel>());
+			AddNestedModel((IModel)ClassTypeImplementingInterface.CreateInstance<IWiaModel>());
 			Model scanForMediaModel = ClassTypeImplementingInterface.CreateInstance<IScanForMediaModel>() as Model;
 			if (scanForMediaModel != null)
 			{
@@ -442,6 +444,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 					break;
 				case Api.Import.DeviceManagement.DeviceType.Hdd:
 				case Api.Import.DeviceManagement.DeviceType.Wpd:
+				case Api.Import.DeviceManagement.DeviceType.Wia:
 					result = Api.Import.ImportMode.FileDevice;
 						break;
 				case Api.Import.DeviceManagement.DeviceType.DVDBD:
@@ -469,6 +472,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 				case Api.Import.DeviceManagement.DeviceType.Controllable:
 				case Api.Import.DeviceManagement.DeviceType.SDigital:
 				case Api.Import.DeviceManagement.DeviceType.Wpd:
+				case Api.Import.DeviceManagement.DeviceType.Wia:
 				case Api.Import.DeviceManagement.DeviceType.Hdd:
 				case Api.Import.DeviceManagement.DeviceType.Webcam:
 					result = DeviceGroup.DeviceGroup;
@@ -676,6 +680,9 @@ namespace Braveren.NGStudio.EditorComponents.Import
 					break;
 				case Api.Import.DeviceManagement.DeviceType.Wpd:
 					model = FindModel(typeof(WpdModel), true);
+					break;
+				case Api.Import.DeviceManagement.DeviceType.Wia:
+					model = FindModel(typeof(WiaModel), true);
 					break;
 				case Api.Import.DeviceManagement.DeviceType.FileSystem:
 					model = FindModel(typeof(FileSystemModel), true);

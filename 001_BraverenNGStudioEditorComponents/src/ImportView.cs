@@ -682,7 +682,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
                         view = FindView("CloudView", false);
                         break;
                     case DeviceType.Wia:
-                        view = FindView("ImageView", false);
+                        view = FindView(Device.Wia.WiaView.ViewId, false);
                         break;
                     case DeviceType.Controllable:
                     case DeviceType.SDigital:

@@ -14,7 +14,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
     public class WiaView : DeviceView
     {
         #region members
-        public const string ViewId = "ImageView";
+        public const string ViewId = "WiaView";
 
         private WiaControl _userControl;
 
