@@ -10,10 +10,6 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems
 	public class WpdFileDeviceItem : FileDeviceItem
 	{
 		private readonly WpdDevice _device;
-		private readonly string _parentIdentifier;
-		private readonly string _extension;
-		private readonly long _itemSize;
-		private readonly DateTime _creationDateTime;
 
 		public WpdFileDeviceItem(WpdDevice device, string identifier, string parentIdentifier, string fileName, long itemSize, DateTime creationDateTime)
 			: base(identifier, System.IO.Path.GetFileNameWithoutExtension(fileName))
@@ -23,26 +19,6 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems
 			_extension = System.IO.Path.GetExtension(fileName).ToLower();
 			_itemSize = itemSize;
 			_creationDateTime = creationDateTime;
-		}
-
-		public string ParentIdentifier
-		{
-			get { return _parentIdentifier; }
-		}
-
-		public override string Extension
-		{
-			get { return _extension; }
-		}
-
-		public long ItemSize
-		{
-			get { return _itemSize; }
-		}
-
-		public DateTime CreationDateTime
-		{
-			get { return _creationDateTime; }
 		}
 
 		public override DeviceType DeviceType

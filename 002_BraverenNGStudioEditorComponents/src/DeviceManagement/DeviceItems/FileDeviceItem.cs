@@ -1,3 +1,5 @@
+using System;
+
 namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems
 {
 	/// <summary>
@@ -5,6 +7,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems
 	/// </summary>
 	public abstract class FileDeviceItem : DeviceItem
 	{
+		protected string _parentIdentifier;
+		protected string _extension;
+		protected long _itemSize;
+		protected DateTime _creationDateTime;
+
 		#region Constructor
 
 		public FileDeviceItem() { }
@@ -18,7 +25,25 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems
 
 		#region Properties
 
-		public abstract string Extension { get; }
+		public string ParentIdentifier
+		{
+			get { return _parentIdentifier; }
+		}
+
+		public string Extension
+		{
+			get { return _extension; }
+		}
+
+		public long ItemSize
+		{
+			get { return _itemSize; }
+		}
+
+		public DateTime CreationDateTime
+		{
+			get { return _creationDateTime; }
+		}
 
 		#endregion
 

@@ -12,10 +12,6 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems
 	public class WiaFileDeviceItem : FileDeviceItem
 	{
 		private readonly WiaDevice _wiaDevice;
-		private readonly string _parentIdentifier;
-		private readonly string _extension;
-		private readonly long _itemSize;
-		private readonly DateTime _creationDateTime;
 
 		public WiaFileDeviceItem(WiaDevice device, Item item, string parentIdentifier)
 			: base(item.ItemID, (string)WiaDevice.GetPropertyValue(item.Properties, "Item Name"))
@@ -30,26 +26,6 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems
 			// The time stamp is a vector holding a SYSTEMTIME.
 			Vector timeStamp = WiaDevice.GetPropertyValue(item.Properties, "Item Time Stamp") as Vector;
 			_creationDateTime = timeStamp != null ? timeStamp.Date : DateTime.MinValue;
-		}
-
-		public string ParentIdentifier
-		{
-			get { return _parentIdentifier; }
-		}
-
-		public override string Extension
-		{
-			get { return _extension; }
-		}
-
-		public long ItemSize
-		{
-			get { return _itemSize; }
-		}
-
-		public DateTime CreationDateTime
-		{
-			get { return _creationDateTime; }
 		}
 
 		public override DeviceType DeviceType
