@@ -43,7 +43,12 @@ namespace ImportHost
 			PublicInterface.Publish<IImporterInvisibleControlPanelModel>(new ImporterInvisibleControlPanelModel());
 			PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettings(Path.Combine(dataFolder, "Documents")));
 			PublicInterface.Publish<ICommandSequenceManager>(new CommandSequenceManager());
-			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(new Braveren.PinnacleServices.AssetDb.AssetDbQuery());
+			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(mediaImportAccess.AssetDatabase);
+			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbImport>(mediaImportAccess.AssetDatabase);
+			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDb>(mediaImportAccess.AssetDatabase);
+			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetTypeRegistry>(mediaImportAccess.AssetDatabase);
+			PublicInterface.Publish<Braveren.PinnacleServices.IFileMetaDataAccess>(new Braveren.PinnacleServices.FileMetaDataAccess());
+			PublicInterface.Publish<Braveren.ULServices.IULSCloudConnector>(new Braveren.ULServices.ULSCloudConnector());
 			ClassTypeImplementingInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbAddTagPathCmd>(typeof(Braveren.PinnacleServices.AssetDb.AssetDbAddTagPathCmd));
 
 			ImportExtenderRegistration importer = new ImportExtenderRegistration();

@@ -66,6 +66,7 @@ namespace Braveren.AppFramework
 		public int Stride { get; set; }
 		public int BufferSize { get; set; }
 		public int OriginalWidth { get; set; }
+		public int OriginalHeight { get; set; }
 	}
 
 	public interface ICacheRequest

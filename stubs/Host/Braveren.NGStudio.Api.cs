@@ -1,5 +1,7 @@
 // Stand-in for the host application's API (Braveren.NGStudio.Api): the media import access of its asset database and the
-// types that go with it. MediaImportAccess keeps what it was given (the imported files) and nothing else.
+// types that go with it. MediaImportAccess records the imported files in the asset database and refuses a prepared file
+// that is not there. The codec activation (a licence check) stays in force: every file's codec is locked and activation
+// is refused.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -310,6 +312,18 @@ namespace Braveren.NGStudio.Api
 	/// and tells its trackers when a job starts, progresses and ends.</summary>
 	public class MediaImportAccess : IMediaImportAccess, IMediaImportTracker
 	{
+		public MediaImportAccess() : this(new Braveren.PinnacleServices.AssetDb.AssetDatabase())
+		{
+		}
+
+		public MediaImportAccess(Braveren.PinnacleServices.AssetDb.AssetDatabase assetDatabase)
+		{
+			AssetDatabase = assetDatabase;
+		}
+
+		/// <summary>The database the imported files are recorded in.</summary>
+		public Braveren.PinnacleServices.AssetDb.AssetDatabase AssetDatabase { get; private set; }
+
 		static readonly Dictionary<AssetImportFileType, string[]> _extensions = new Dictionary<AssetImportFileType, string[]>
 		{
 			{ AssetImportFileType.Video, new[] { ".avi", ".mpg", ".mpeg", ".mp4", ".mov", ".mts", ".m2ts", ".wmv", ".vob", ".mkv" } },
@@ -354,8 +368,14 @@ namespace Braveren.NGStudio.Api
 			CurrentImportFile = filePath;
 		}
 
+		/// <summary>Reads the prepared file into the database; a prepared file that is not there is refused.</summary>
 		public void ImportFile(MediaImportFilePostMetaData postMetaData)
 		{
+			Braveren.PinnacleServices.AssetDb.DbFileRecord record = null;
+			if (!AssetDatabase.ImportFile(CurrentImportFile, false, null, ref record))
+			{
+				throw new MediaImportException("Prepared file is missing: " + CurrentImportFile);
+			}
 			ImportedFiles.Add(CurrentImportFile);
 			if (postMetaData != null)
 			{
@@ -400,6 +420,13 @@ namespace Braveren.NGStudio.Api
 			return _extensions.Where(e => (type & e.Key) != 0).SelectMany(e => e.Value);
 		}
 
+		/// <summary>The file type of a path by its extension; Unknown for another extension.</summary>
+		public static AssetImportFileType GetFileType(string filePath)
+		{
+			string extension = Path.GetExtension(filePath).ToLowerInvariant();
+			return _extensions.Where(e => e.Value.Contains(extension)).Select(e => e.Key).FirstOrDefault();
+		}
+
 		/// <summary>The media object of an existing file; null for a file that is not there.</summary>
 		public IMediaObject GetMediaObjectForFile(string filePath)
 		{
@@ -420,10 +447,10 @@ namespace Braveren.NGStudio.Api
 			return null;
 		}
 
-		/// <summary>No feature (codec) is locked here.</summary>
+		/// <summary>The codec activation (a licence check): no codec is activated here, so every file is locked.</summary>
 		public bool IsMediaFileFeatureLocked(string filePath)
 		{
-			return false;
+			return true;
 		}
 
 		class MediaObject : IMediaObject
@@ -438,9 +465,10 @@ namespace Braveren.NGStudio.Api
 			/// <summary>No media is read here: unassigned.</summary>
 			public Braveren.PinnacleServices.MTime Duration { get { return default(Braveren.PinnacleServices.MTime); } }
 
+			/// <summary>Locked: activation is refused here.</summary>
 			public bool IsLocked(bool activate)
 			{
-				return false;
+				return true;
 			}
 
 			/// <summary>No thumbnail or playback engine is behind the file here: only the media object itself answers.</summary>

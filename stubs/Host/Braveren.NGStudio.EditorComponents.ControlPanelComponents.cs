@@ -1,6 +1,6 @@
 // Stand-in for the host's control-panel models (Braveren.NGStudio.EditorComponents.ControlPanelComponents): the
 // importer's visible and invisible settings. Values live in the model; SaveChanges keeps the current values as the
-// saved ones (what the host would read again at the next start).
+// saved ones (what the host would read again at the next start). A stored audio volume or mute is marked specified.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -83,8 +83,8 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 	{
 		readonly Dictionary<string, string> _lastDeviceIDs = new Dictionary<string, string>();
 
-		public double AudioVolume { get { return Get<double>(); } set { Set(value); } }
-		public bool IsAudioMute { get { return Get<bool>(); } set { Set(value); } }
+		public double AudioVolume { get { return Get<double>(); } set { Set(value); IsAudioVolumeSpecified = true; } }
+		public bool IsAudioMute { get { return Get<bool>(); } set { Set(value); IsAudioMuteSpecified = true; } }
 		public bool IsAudioVolumeSpecified { get { return Get<bool>(); } set { Set(value); } }
 		public bool IsAudioMuteSpecified { get { return Get<bool>(); } set { Set(value); } }
 		public FilenameType FilenameType { get { return Get<FilenameType>(); } set { Set(value); } }
@@ -111,7 +111,7 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 		public ItemActions ItemAction { get { return Get<ItemActions>(); } set { Set(value); } }
 		public DeleteOriginalType DeleteOriginal { get { return Get<DeleteOriginalType>(); } set { Set(value); } }
 		public DeviceType LastDeviceType { get { return Get<DeviceType>(); } set { Set(value); } }
-		public List<string> SelectedMediaTypesList { get { return Get<List<string>>(); } set { Set(value); } }
+		public List<string> SelectedMediaTypesList { get { return Get(new List<string>()); } set { Set(value); } }
 		public Rect ImportWindowLastRect { get { return Get<Rect>(); } set { Set(value); } }
 
 		public string GetLastDeviceID(DeviceType deviceType) { return LastDeviceID("type:" + deviceType); }

@@ -1,7 +1,11 @@
-// Stand-in for the host's services (Braveren.PinnacleServices): file metadata access, the asset database's tag classes
-// and records, and the document, sequence and time types of the host's editor (interfaces: nothing is open here).
+// Stand-in for the host's services (Braveren.PinnacleServices): file metadata access, the asset database (a record per
+// imported file), and the document, sequence and time types of the host's editor (interfaces: nothing is open here).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
 
 namespace Braveren.PinnacleServices
 {
@@ -19,6 +23,121 @@ namespace Braveren.PinnacleServices
 	public interface IFileMetaDataAccess
 	{
 		IFileMetaData GetWritableMetaData(string filePath);
+	}
+
+	/// <summary>The host's file metadata service: writes the EXIF date taken (0x9003) of a JPEG file in place.</summary>
+	public class FileMetaDataAccess : IFileMetaDataAccess
+	{
+		public IFileMetaData GetWritableMetaData(string filePath)
+		{
+			return new JpegMetaData(filePath);
+		}
+
+		/// <summary>
+		/// A JPEG's EXIF: the date taken is overwritten where the file has one; a file without an EXIF segment gets one
+		/// that holds the date taken alone; the other EXIF data of a file is kept and one without a date taken is left alone.
+		/// </summary>
+		class JpegMetaData : IFileMetaData
+		{
+			const int DateTakenId = 0x9003, ExifIfdPointerId = 0x8769, DateLength = 20;
+			readonly string _filePath;
+
+			public JpegMetaData(string filePath)
+			{
+				_filePath = filePath;
+			}
+
+			public void SetDateTaken(DateTime dateTaken)
+			{
+				byte[] jpeg = File.ReadAllBytes(_filePath);
+				if (jpeg.Length < 4 || jpeg[0] != 0xFF || jpeg[1] != 0xD8)
+				{
+					return;
+				}
+				byte[] date = Encoding.ASCII.GetBytes(dateTaken.ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture) + "\0");
+				int tiff = FindExif(jpeg);
+				if (tiff < 0)
+				{
+					// TIFF header (little endian), IFD0 with the EXIF pointer, the EXIF IFD with the date taken, the date.
+					byte[] exif = new byte[8 + 18 + 18 + DateLength];
+					Encoding.ASCII.GetBytes("II*\0").CopyTo(exif, 0);
+					BitConverter.GetBytes(8).CopyTo(exif, 4);
+					WriteEntry(exif, 8, ExifIfdPointerId, 4, 1, 26);
+					WriteEntry(exif, 26, DateTakenId, 2, DateLength, 44);
+					date.CopyTo(exif, 44);
+					byte[] segment = new byte[10 + exif.Length];
+					segment[0] = 0xFF;
+					segment[1] = 0xE1;
+					segment[2] = (byte)((segment.Length - 2) >> 8);
+					segment[3] = (byte)(segment.Length - 2);
+					Encoding.ASCII.GetBytes("Exif\0\0").CopyTo(segment, 4);
+					exif.CopyTo(segment, 10);
+					File.WriteAllBytes(_filePath, jpeg.Take(2).Concat(segment).Concat(jpeg.Skip(2)).ToArray());
+					return;
+				}
+				bool bigEndian = jpeg[tiff] == (byte)'M';
+				int exifIfd = FindEntry(jpeg, tiff, bigEndian, ReadInt(jpeg, tiff + 4, 4, bigEndian), ExifIfdPointerId);
+				int entry = exifIfd < 0 ? -1 : FindEntry(jpeg, tiff, bigEndian, ReadInt(jpeg, exifIfd + 8, 4, bigEndian), DateTakenId);
+				if (entry >= 0 && ReadInt(jpeg, entry + 4, 4, bigEndian) >= DateLength)
+				{
+					Array.Copy(date, 0, jpeg, tiff + ReadInt(jpeg, entry + 8, 4, bigEndian), DateLength);
+					File.WriteAllBytes(_filePath, jpeg);
+				}
+			}
+
+			public void Dispose()
+			{
+			}
+
+			/// <summary>The start of the TIFF data of the file's EXIF segment; -1 when it has none.</summary>
+			static int FindExif(byte[] jpeg)
+			{
+				int at = 2;
+				while (at + 10 < jpeg.Length && jpeg[at] == 0xFF && jpeg[at + 1] != 0xDA)
+				{
+					if (jpeg[at + 1] == 0xE1 && Encoding.ASCII.GetString(jpeg, at + 4, 4) == "Exif")
+					{
+						return at + 10;
+					}
+					at += 2 + ReadInt(jpeg, at + 2, 2, true);
+				}
+				return -1;
+			}
+
+			/// <summary>The entry of the tag in the IFD at the offset; -1 when the IFD has none.</summary>
+			static int FindEntry(byte[] jpeg, int tiff, bool bigEndian, int offset, int tag)
+			{
+				int ifd = tiff + offset;
+				for (int i = 0, count = ReadInt(jpeg, ifd, 2, bigEndian); i < count; i++)
+				{
+					int entry = ifd + 2 + 12 * i;
+					if (ReadInt(jpeg, entry, 2, bigEndian) == tag)
+					{
+						return entry;
+					}
+				}
+				return -1;
+			}
+
+			static int ReadInt(byte[] data, int at, int length, bool bigEndian)
+			{
+				int value = 0;
+				for (int i = 0; i < length; i++)
+				{
+					value |= data[at + i] << (8 * (bigEndian ? length - 1 - i : i));
+				}
+				return value;
+			}
+
+			static void WriteEntry(byte[] exif, int ifd, int tag, int type, int count, int offset)
+			{
+				BitConverter.GetBytes((short)1).CopyTo(exif, ifd);
+				BitConverter.GetBytes((short)tag).CopyTo(exif, ifd + 2);
+				BitConverter.GetBytes((short)type).CopyTo(exif, ifd + 4);
+				BitConverter.GetBytes(count).CopyTo(exif, ifd + 6);
+				BitConverter.GetBytes(offset).CopyTo(exif, ifd + 10);
+			}
+		}
 	}
 
 	public enum ImageParameterUsageFlags { DisplayUnknown, Preview, Filmstrip, Bin, Small, Zoomable }
@@ -288,28 +407,99 @@ namespace Braveren.PinnacleServices.AssetDb
 		public string PathSeparator { get; set; }
 	}
 
-	/// <summary>The host's asset database, which holds no records and no tags here.</summary>
-	public class AssetDbQuery : IAssetDbQuery
+	/// <summary>
+	/// The host's asset database: a record per file imported into it (through the import access or IAssetDbImport),
+	/// found by path, id or media guid. Asset types are the import access's file types; it holds no system tags.
+	/// </summary>
+	public class AssetDatabase : IAssetDbQuery, IAssetDbImport, IAssetDb, IAssetTypeRegistry
 	{
+		static readonly Dictionary<string, Braveren.NGStudio.Api.AssetImportFileType> _types = new Dictionary<string, Braveren.NGStudio.Api.AssetImportFileType>
+		{
+			{ "Video", Braveren.NGStudio.Api.AssetImportFileType.Video },
+			{ "Audio", Braveren.NGStudio.Api.AssetImportFileType.Audio },
+			{ "Picture", Braveren.NGStudio.Api.AssetImportFileType.PictureStill },
+			{ "Project", Braveren.NGStudio.Api.AssetImportFileType.NonMedia }
+		};
+
+		readonly Dictionary<uint, DbObject> _objects = new Dictionary<uint, DbObject>();
+		uint _lastId;
+
 		public bool FindRecord(DbFileRecordKeyPattern pattern, out uint objectId)
 		{
-			objectId = 0;
-			return false;
+			lock (_objects)
+			{
+				objectId = _objects.Where(entry => SamePath(((DbFileRecord)entry.Value.Record).FullPath, pattern.FilePath)).Select(entry => entry.Key).FirstOrDefault();
+				return objectId != 0;
+			}
 		}
 
 		public IDbObject GetDbObject(uint objectId)
 		{
-			return null;
+			lock (_objects)
+			{
+				DbObject dbObject;
+				return _objects.TryGetValue(objectId, out dbObject) ? dbObject : null;
+			}
 		}
 
 		public IDbObject GetDbObject(Guid mediaGuid)
 		{
-			return null;
+			lock (_objects)
+			{
+				return _objects.Values.FirstOrDefault(dbObject => dbObject.MediaGuid == mediaGuid);
+			}
 		}
 
 		public IEnumerable<string> GetSystemTags(SystemTagsClass tagsClass)
 		{
 			return new string[0];
+		}
+
+		/// <summary>Records a file that is there (once; the record of a file recorded before is given back).</summary>
+		public bool ImportFile(string filePath, bool useTempId, Braveren.PinnacleServices.AssetWatcherService.ImportInfo importInfo, ref DbFileRecord record)
+		{
+			if (!System.IO.File.Exists(filePath))
+			{
+				return false;
+			}
+			lock (_objects)
+			{
+				uint objectId;
+				if (!FindRecord(new DbFileRecordKeyPattern(filePath), out objectId))
+				{
+					objectId = ++_lastId;
+					DbFileRecord fileRecord = new DbFileRecord { FullPath = filePath, AssetType = (uint)Braveren.NGStudio.Api.MediaImportAccess.GetFileType(filePath) };
+					_objects.Add(objectId, new DbObject { Record = fileRecord, MediaGuid = Guid.NewGuid() });
+				}
+				record = (DbFileRecord)_objects[objectId].Record;
+				return true;
+			}
+		}
+
+		public void RemoveRecord(uint objectId)
+		{
+			lock (_objects)
+			{
+				_objects.Remove(objectId);
+			}
+		}
+
+		public uint GetTypeIdByName(string typeName)
+		{
+			Braveren.NGStudio.Api.AssetImportFileType type;
+			return _types.TryGetValue(typeName, out type) ? (uint)type : 0;
+		}
+
+		static bool SamePath(string a, string b)
+		{
+			return string.Equals(System.IO.Path.GetFullPath(a), System.IO.Path.GetFullPath(b), StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>A record and the guid of its media.</summary>
+		public class DbObject : IDbObject
+		{
+			public DbRecord Record { get; set; }
+			public Guid MediaGuid { get; set; }
 		}
 	}
 

@@ -11,15 +11,13 @@ namespace X_ImportComponents.Tests
 	public class ControlsTests
 	{
 		readonly IImporterInvisibleControlPanelModel _stored;
-		readonly Mixer _mixer = new Mixer { Volume = 0.8 };
+		readonly FooMixerHelper _mixer = new FooMixerHelper { Volume = 0.8 };
 		readonly VolumeManager _manager = new VolumeManager(new VolumeSettingsManager());
 
 		public ControlsTests()
 		{
 			TestHost.Init();
 			_stored = PublicInterface.Get<IImporterInvisibleControlPanelModel>();
-			_stored.IsAudioVolumeSpecified = true;
-			_stored.IsAudioMuteSpecified = true;
 			_stored.AudioVolume = 0.3;
 			_stored.IsAudioMute = true;
 		}
@@ -88,14 +86,6 @@ namespace X_ImportComponents.Tests
 		{
 			Assert.False(_manager.Initialized);
 			Assert.Throws<InvalidOperationException>(() => _manager.Volume);
-		}
-
-		class Mixer : IMixerHelper
-		{
-			public double Volume { get; set; }
-			public bool Mute { get; set; }
-			public bool CheckIsOperational() { return true; }
-			public void Dispose() { }
 		}
 
 		/// <summary>A volume slider and mute button of a view.</summary>

@@ -34,6 +34,16 @@ namespace X_ImportComponents.Tests
 		}
 
 		[Fact]
+		public void TheCloudSourceIsOfflineWithoutAServer()
+		{
+			CloudDevice cloud = new DeviceManager(new Win32Hook()).Devices.OfType<CloudDevice>().Single();
+
+			cloud.Activate();
+
+			Assert.False(cloud.IsInternetOnline);
+		}
+
+		[Fact]
 		public void DeviceSettingsAreStoredAndReadBack()
 		{
 			DeviceSettingsDictionary<AudioSettings> settings = new DeviceSettingsDictionary<AudioSettings>();

@@ -122,6 +122,19 @@ namespace X_ImportComponents.Tests
 		}
 
 		[Fact]
+		public void AFileThatCouldNotBeCopiedIsListedAsNotImported()
+		{
+			string gone = Path.Combine(_source, "gone.mp4");
+			System.Collections.IList unimported = null;
+			_importManager.GotUnimportedFiles += (sender, e) => unimported = e.NewItems;
+
+			Import(Settings(), gone);
+
+			Assert.Equal(new[] { Path.Combine(_target, "gone.mp4") }, unimported.Cast<string>());
+			Assert.DoesNotContain(Path.Combine(_target, "gone.mp4"), TestHost.MediaImportAccess.ImportedFiles);
+		}
+
+		[Fact]
 		public void DateSubfoldersAndNameRulesBuildTheDestination()
 		{
 			string file = TestHost.Files(_source, "day.jpg")[0];
@@ -171,10 +184,15 @@ namespace X_ImportComponents.Tests
 			Assert.NotEqual(_source, Path.GetDirectoryName(sequence));
 			Assert.Contains("shot01.png", File.ReadAllText(sequence));
 		}
-			[Fact]
+
+		[Fact]
 		public void CopiedPicturesGetTheCorrectedDate()
 		{
-			string[] files = TestHost.Files(_source, "zone.JPG", "fixed.JPG");
+			string[] files = { Path.Combine(_source, "zone.JPG"), Path.Combine(_source, "fixed.JPG") };
+			foreach (string file in files)
+			{
+				File.WriteAllBytes(file, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+			}
 			ImportSettings settings = Settings();
 			DateTime created = new FileItem(files[0], _device, settings).CreationTime;
 			settings.DateCorrectionSettings = new DateCorrectionSettings { DateCorrectionType = DateCorrectionType.CorrectTimeZone, CorrectTimeZone = -3 };
@@ -183,8 +201,9 @@ namespace X_ImportComponents.Tests
 			settings.DateCorrectionSettings = new DateCorrectionSettings { DateCorrectionType = DateCorrectionType.SpecificDateTime, SpecificDateTime = new DateTime(2020, 1, 15, 10, 0, 0) };
 			Import(settings, files[1]);
 
-			Assert.Equal(created.AddHours(-3), TestHost.MetaDataAccess.DatesTaken[TestHost.MetaDataAccess.DatesTaken.Count - 2]);
-			Assert.Equal(new DateTime(2020, 1, 15, 10, 0, 0), TestHost.MetaDataAccess.DatesTaken.Last());
+			Assert.Contains("Exif\0\0II*\0", File.ReadAllText(Path.Combine(_target, "zone.JPG")));
+			Assert.Contains(created.AddHours(-3).ToString("yyyy:MM:dd HH:mm:ss\0"), File.ReadAllText(Path.Combine(_target, "zone.JPG")));
+			Assert.Contains("2020:01:15 10:00:00\0", File.ReadAllText(Path.Combine(_target, "fixed.JPG")));
 		}
 	}
 }

@@ -75,15 +75,17 @@ namespace X_ImportComponents.Tests
 		}
 
 		[Fact]
-		public void GeneralImportOfAProjectRecordOpensStopMotionWithThatProject()
+		public void GeneralImportOfAnImportedProjectRecordOpensStopMotionWithThatProject()
 		{
-			AssetDb assetDb = new AssetDb();
-			assetDb.Objects[7] = new DbObject(new DbFileRecord { FullPath = @"C:\Projects\Clay.axps" });
-			PublicInterface.Publish<IAssetDbQuery>(assetDb);
+			string project = TestHost.Files(TestHost.Folder("projects"), "Clay.axps")[0];
+			TestHost.MediaImportAccess.PrepareFileImport(project, null);
+			TestHost.MediaImportAccess.ImportFile(null);
+			uint id;
+			Assert.True(PublicInterface.Get<IAssetDbQuery>().FindRecord(new DbFileRecordKeyPattern(project), out id));
 
-			ImportCommands.ImportGeneral.Execute(7u);
+			ImportCommands.ImportGeneral.Execute(id);
 
-			Assert.Equal(new[] { @"Project C:\Projects\Clay.axps", "Open StopMotion" }, Tool.Calls);
+			Assert.Equal(new[] { "Project " + project, "Open StopMotion" }, Tool.Calls);
 		}
 
 		/// <summary>Stands in for the import tool: records what the commands ask of it.</summary>
@@ -127,43 +129,6 @@ namespace X_ImportComponents.Tests
 
 			public void Clear()
 			{
-			}
-		}
-
-		class DbObject : IDbObject
-		{
-			public DbObject(DbRecord record)
-			{
-				Record = record;
-			}
-
-			public DbRecord Record { get; private set; }
-		}
-
-		class AssetDb : IAssetDbQuery
-		{
-			public readonly Dictionary<uint, IDbObject> Objects = new Dictionary<uint, IDbObject>();
-
-			public bool FindRecord(DbFileRecordKeyPattern pattern, out uint objectId)
-			{
-				objectId = 0;
-				return false;
-			}
-
-			public IDbObject GetDbObject(uint objectId)
-			{
-				IDbObject found;
-				return Objects.TryGetValue(objectId, out found) ? found : null;
-			}
-
-			public IDbObject GetDbObject(Guid mediaGuid)
-			{
-				return null;
-			}
-
-			public IEnumerable<string> GetSystemTags(SystemTagsClass tagsClass)
-			{
-				return new string[0];
 			}
 		}
 	}

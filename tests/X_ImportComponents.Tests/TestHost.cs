@@ -18,7 +18,6 @@ namespace X_ImportComponents.Tests
 		public static readonly MediaImportAccess MediaImportAccess = new MediaImportAccess();
 		public static readonly Desktop Desktop = new Desktop();
 		public static readonly LowDiskSpace LowDiskSpace = new LowDiskSpace();
-		public static readonly MetaDataAccess MetaDataAccess = new MetaDataAccess();
 		public static readonly IImporterControlPanelModel ControlPanel = new Braveren.NGStudio.EditorComponents.ControlPanelComponents.ImporterControlPanelModel();
 		public static readonly IImporterInvisibleControlPanelModel InvisibleControlPanel = new Braveren.NGStudio.EditorComponents.ControlPanelComponents.ImporterInvisibleControlPanelModel();
 		public static readonly Settings Settings = new Settings(Path.Combine(Path.GetTempPath(), "x_import_tests", "settings"));
@@ -33,7 +32,12 @@ namespace X_ImportComponents.Tests
 			PublicInterface.Publish<IDesktop>(Desktop);
 			PublicInterface.Publish<ISettings>(Settings);
 			PublicInterface.Publish<ILowDiskSpaceObserver>(LowDiskSpace);
-			PublicInterface.Publish<IFileMetaDataAccess>(MetaDataAccess);
+			PublicInterface.Publish<IFileMetaDataAccess>(new FileMetaDataAccess());
+			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(MediaImportAccess.AssetDatabase);
+			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbImport>(MediaImportAccess.AssetDatabase);
+			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDb>(MediaImportAccess.AssetDatabase);
+			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetTypeRegistry>(MediaImportAccess.AssetDatabase);
+			PublicInterface.Publish<Braveren.ULServices.IULSCloudConnector>(new Braveren.ULServices.ULSCloudConnector());
 			PublicInterface.Publish<IPixieHandler>(new Features());
 			PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettings());
 			PublicInterface.Publish<IImporterControlPanelModel>(ControlPanel);
@@ -82,24 +86,5 @@ namespace X_ImportComponents.Tests
 		public event EventHandler AudioLowDiskSpaceChanged;
 		public event EventHandler PhotoLowDiskSpaceChanged;
 		public event EventHandler ProjectLowDiskSpaceChanged;
-	}
-
-	class MetaDataAccess : IFileMetaDataAccess, IFileMetaData
-	{
-		public List<DateTime> DatesTaken = new List<DateTime>();
-
-		public IFileMetaData GetWritableMetaData(string filePath)
-		{
-			return this;
-		}
-
-		public void SetDateTaken(DateTime dateTaken)
-		{
-			DatesTaken.Add(dateTaken);
-		}
-
-		public void Dispose()
-		{
-		}
 	}
 }

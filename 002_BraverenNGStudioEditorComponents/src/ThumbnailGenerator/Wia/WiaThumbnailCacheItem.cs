@@ -150,7 +150,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.ThumbnailGenerator.Wia
 					// and 120 rows gives 57600 bytes.
 					bufferDescription.BufferSize = bitmapData.Stride * bitmapData.Height;
 					bufferDescription.OriginalWidth = this.CachedImage.OriginalSize.Width;
-					bufferDescription.OriginalWidth = this.CachedImage.OriginalSize.Height;
+					bufferDescription.OriginalHeight = this.CachedImage.OriginalSize.Height;
 					// Scan0 is valid only until UnlockBits, so the target must copy the pixels
 					// during Create.
 					success = target.Create(request, bitmapData.Scan0, bufferDescription);
