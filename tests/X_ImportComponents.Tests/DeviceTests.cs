@@ -29,6 +29,7 @@ namespace X_ImportComponents.Tests
 			Assert.Contains(DeviceType.FileSystem, types);
 			Assert.Contains(DeviceType.ScanForMedia, types);
 			Assert.DoesNotContain(DeviceType.Wia, types);
+			Assert.DoesNotContain(DeviceType.Wpd, types);
 			Assert.DoesNotContain(DeviceType.PinnacleCaptureArray, types);
 			Assert.Equal(types.OrderBy(type => type).ToArray(), types);
 		}

@@ -38,6 +38,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement
                 DeviceType.FileSystem,
                 DeviceType.PinnacleCaptureArray,
                 DeviceType.Wia,
+                DeviceType.Wpd,
                 DeviceType.DVDBD,
                 DeviceType.GrabFrame,
                 DeviceType.ScanForMedia,
@@ -268,6 +269,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement
 					break;
 				case DeviceType.Wia :
 					detector = new WiaDeviceDetector();
+					break;
+				case DeviceType.Wpd :
+					detector = new WpdDeviceDetector(hook);
 					break;
 				case DeviceType.FileSystem :
 					detector = new FileSystemDeviceDetector(hook);

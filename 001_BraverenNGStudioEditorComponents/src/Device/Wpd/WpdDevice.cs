@@ -1,5 +1,6 @@
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
+using PortableDeviceApi;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.Wpd
 {
@@ -9,9 +10,12 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wpd
     /// </summary>
     public class WpdDevice : ImportDevice
     {
+        private readonly PortableDevice _portableDevice;
+
         public WpdDevice(string name, string identifier)
             : base(name, identifier)
         {
+            _portableDevice = new PortableDevice(identifier);
         }
 
         public override DeviceType Type
@@ -35,13 +39,19 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wpd
         }
 
         /// <summary>
-        /// Copies the object with this identifier to filePath. The Windows Portable Devices API is
-        /// not part of this build and no portable device is ever detected, so nothing is copied
-        /// and false is returned.
+        /// The device's folders and files, as the device lists them now.
+        /// </summary>
+        public PortableDeviceObject[] GetObjects()
+        {
+            return _portableDevice.GetObjects();
+        }
+
+        /// <summary>
+        /// Copies the object with this identifier to filePath; false when it was not copied.
         /// </summary>
         public bool TransferItem(string identifier, string filePath)
         {
-            return false;
+            return _portableDevice.TransferObject(identifier, filePath);
         }
     }
 }

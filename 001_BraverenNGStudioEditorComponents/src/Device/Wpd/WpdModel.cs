@@ -6,6 +6,7 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.Browser;
+using Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Wpd;
 using Braveren.NGStudio.EditorComponents.Import.ControlPanelAdapter;
 using Braveren.NGStudio.EditorComponents.Import.Device.FileSystem;
 using Braveren.NGStudio.EditorComponents.Import.Device.Wia;
@@ -164,6 +165,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wpd
         {
             _device = (WpdDevice)device;
             SourceModel.ClearAll();
+            // Built before the empty state is announced: the view shows this tree on it, and the
+            // file system and scan-for-media models use it right after this returns.
+            TreeShellProvider = new WpdTreeShellProvider(_device, SourceModel, true);
             SetDeviceState(string.Empty);
             base.Activate(device);
         }
