@@ -8,6 +8,7 @@ using Braveren.NGStudio.EditorComponents.Import.Device.FileSystem;
 using Braveren.NGStudio.EditorComponents.Import.Device.HDDDevice;
 using Braveren.NGStudio.EditorComponents.Import.Device.Wpd;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems;
+using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Xunit;
 
@@ -27,6 +28,9 @@ namespace X_ImportComponents.Tests
 		[Fact]
 		public void ACardImportIsOfferedForCheckedItemsWhoseDriveHasRoom()
 		{
+			// Made on a thread with a dispatcher, as on the UI thread, which tells of low-space changes.
+			System.Windows.Threading.Dispatcher.CurrentDispatcher.ToString();
+			TargetDriveModel targets = new TargetDriveModel();
 			HDDDeviceModel model = new HDDDeviceModel();
 			Assert.False(model.ModelActionEnabled);
 
@@ -36,15 +40,15 @@ namespace X_ImportComponents.Tests
 
 			try
 			{
-				TestHost.LowDiskSpace.PhotoLowDiskSpace = true;
+				targets.PhotoLowDiskSpace = true;
 				Assert.True(model.ModelActionEnabled);
-				TestHost.LowDiskSpace.VideoLowDiskSpace = true;
+				targets.VideoLowDiskSpace = true;
 				Assert.False(model.ModelActionEnabled);
 			}
 			finally
 			{
-				TestHost.LowDiskSpace.PhotoLowDiskSpace = false;
-				TestHost.LowDiskSpace.VideoLowDiskSpace = false;
+				targets.PhotoLowDiskSpace = false;
+				targets.VideoLowDiskSpace = false;
 			}
 		}
 

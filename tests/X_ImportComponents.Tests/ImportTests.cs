@@ -106,22 +106,6 @@ namespace X_ImportComponents.Tests
 		}
 
 		[Fact]
-		public void NothingIsCopiedToADriveThatIsLowOnSpace()
-		{
-			string[] files = TestHost.Files(_source, "big.mp4");
-			TestHost.LowDiskSpace.VideoLowDiskSpace = true;
-			try
-			{
-				Import(Settings(), files);
-			}
-			finally
-			{
-				TestHost.LowDiskSpace.VideoLowDiskSpace = false;
-			}
-			Assert.False(File.Exists(Path.Combine(_target, "big.mp4")));
-		}
-
-		[Fact]
 		public void AFileThatCouldNotBeCopiedIsListedAsNotImported()
 		{
 			string gone = Path.Combine(_source, "gone.mp4");

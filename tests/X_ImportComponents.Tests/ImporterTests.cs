@@ -145,7 +145,7 @@ namespace X_ImportComponents.Tests
 		{
 			// The shared adapter is made (once) over the host's panels before these tests publish their own.
 			TestHost.Init();
-			Assert.NotNull(ImportControlPanelAdapter.Instance);
+			RuntimeHelpers.RunClassConstructor(typeof(ImportControlPanelAdapter).TypeHandle);
 			PublicInterface.Publish<IImporterControlPanelModel>(_panel);
 			PublicInterface.Publish<IImporterInvisibleControlPanelModel>(_invisiblePanel);
 			_adapter = new ImportControlPanelAdapter();

@@ -212,7 +212,6 @@ namespace X_ImportComponents.Tests
 		public void EachTargetShowsItsDrivesSpaceAndAnUnsetOneNone()
 		{
 			TargetDriveModel targets = new TargetDriveModel();
-			PublicInterface.Publish<ILowDiskSpaceObserver>(TestHost.LowDiskSpace);
 			_host.SetTargets(_host.Target);
 			ImportControlPanelAdapter.Instance.TargetAudioPath = null;
 			try
@@ -255,7 +254,6 @@ namespace X_ImportComponents.Tests
 			}
 			finally
 			{
-				PublicInterface.Publish<ILowDiskSpaceObserver>(TestHost.LowDiskSpace);
 				ImportControlPanelAdapter.Instance.ResetTargetSettings();
 			}
 		}

@@ -17,7 +17,6 @@ namespace X_ImportComponents.Tests
 	{
 		public static readonly MediaImportAccess MediaImportAccess = new MediaImportAccess();
 		public static readonly Desktop Desktop = new Desktop();
-		public static readonly LowDiskSpace LowDiskSpace = new LowDiskSpace();
 		public static readonly IImporterControlPanelModel ControlPanel = new Braveren.NGStudio.EditorComponents.ControlPanelComponents.ImporterControlPanelModel();
 		public static readonly IImporterInvisibleControlPanelModel InvisibleControlPanel = new Braveren.NGStudio.EditorComponents.ControlPanelComponents.ImporterInvisibleControlPanelModel();
 		public static readonly Settings Settings = new Settings(Path.Combine(Path.GetTempPath(), "x_import_tests", "settings"));
@@ -31,7 +30,6 @@ namespace X_ImportComponents.Tests
 			PublicInterface.Publish<IMediaImportTracker>(MediaImportAccess);
 			PublicInterface.Publish<IDesktop>(Desktop);
 			PublicInterface.Publish<ISettings>(Settings);
-			PublicInterface.Publish<ILowDiskSpaceObserver>(LowDiskSpace);
 			PublicInterface.Publish<IFileMetaDataAccess>(new FileMetaDataAccess());
 			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbQuery>(MediaImportAccess.AssetDatabase);
 			PublicInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbImport>(MediaImportAccess.AssetDatabase);
@@ -74,17 +72,5 @@ namespace X_ImportComponents.Tests
 		{
 			public string TempDocumentsFolder { get; } = Folder("temp");
 		}
-	}
-
-	class LowDiskSpace : ILowDiskSpaceObserver
-	{
-		public bool VideoLowDiskSpace { get; set; }
-		public bool AudioLowDiskSpace { get; set; }
-		public bool PhotoLowDiskSpace { get; set; }
-		public bool ProjectLowDiskSpace { get; set; }
-		public event EventHandler VideoLowDiskSpaceChanged;
-		public event EventHandler AudioLowDiskSpaceChanged;
-		public event EventHandler PhotoLowDiskSpaceChanged;
-		public event EventHandler ProjectLowDiskSpaceChanged;
 	}
 }
