@@ -440,12 +440,12 @@ namespace Braveren.NGStudio.EditorComponents.Import
 			{
 				case Api.Import.DeviceManagement.DeviceType.Webcam:
 				case Api.Import.DeviceManagement.DeviceType.SDigital:
-					result = Api.Import.ImportMode.Capture;
+					result = Api.Import.ImportMode.AnalogCapture;
 					break;
 				case Api.Import.DeviceManagement.DeviceType.Hdd:
 				case Api.Import.DeviceManagement.DeviceType.Wpd:
 				case Api.Import.DeviceManagement.DeviceType.Wia:
-					result = Api.Import.ImportMode.FileDevice;
+					result = Api.Import.ImportMode.DigitalCamera;
 						break;
 				case Api.Import.DeviceManagement.DeviceType.DVDBD:
 					result = Api.Import.ImportMode.DvdBd;

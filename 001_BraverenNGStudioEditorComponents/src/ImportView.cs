@@ -276,7 +276,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
                     device = GetDigitalCameraModeDevice(devices);
                     break;
 
-                case ImportMode.Capture:
+                case ImportMode.Generic:
                     {
                         var deviceType = ImportControlPanelAdapter.Instance.LastDeviceType;
 

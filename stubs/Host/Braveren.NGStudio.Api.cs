@@ -583,8 +583,6 @@ namespace Braveren.NGStudio.Api.Import
 		DigitalVideo,
 		DigitalCamera,
 		DvdBd,
-		StopMotion,
-		Capture,
-		FileDevice
+		StopMotion
 	}
 }
