@@ -1217,6 +1217,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 			}
 
 			if (action == Api.Import.DeviceManagement.ItemActions.OnlyShowResult) {
+				ImportFinishWindow.BrowsePath = _importManager.ImportPath;
 				UIDispatcher.Invoke (new Action (() => {
 					ImportFinishWindow.Run (isImportCompleted);
 				}));

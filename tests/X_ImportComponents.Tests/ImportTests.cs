@@ -75,6 +75,7 @@ namespace X_ImportComponents.Tests
 			Assert.True(File.Exists(Path.Combine(_target, "photo.jpg")));
 			Assert.True(File.Exists(files[0]));
 			Assert.False(_taskManager.IsRunning);
+			Assert.Equal(_target, _importManager.ImportPath);
 		}
 
 		[Fact]

@@ -46,6 +46,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 
 		public event EventHandler StateChanged;
 
+		/// <summary>
+		/// The folder of the task finished last, which the finish window's Browse opens.
+		/// </summary>
+		public string ImportPath { get; private set; } = string.Empty;
+
 		public bool IsRunning
 		{
 			get
@@ -135,6 +140,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 					task = _currentTask = _tasks.Dequeue();
 				}
 				unimportedFiles.AddRange(task.PerformImport());
+				ImportPath = task.ImportPath;
 			}
 
 			bool isImportCompleted;
