@@ -126,17 +126,22 @@ namespace X_ImportComponents.Tests
 		public void DateSubfoldersAndNameRulesBuildTheDestination()
 		{
 			string file = TestHost.Files(_source, "day.jpg")[0];
+			File.SetCreationTime(file, new DateTime(2020, 1, 2, 3, 4, 5));
+			File.SetLastWriteTime(file, new DateTime(2020, 1, 2, 3, 4, 5));
 			ImportSettings settings = Settings();
-			DateTime created = new FileItem(file, _device, settings).CreationTime;
 			settings.PictureSubfolderType = SubfolderType.DateMonthly;
 			settings.FilenameType = FilenameType.Custom;
 			settings.Filename = "Trip";
 
-			Assert.Equal(Path.Combine(_target, created.ToString("yyyy-MM"), "Trip.jpg"), new FileItem(file, _device, settings).GetDestinationFilePath());
+			Assert.Equal(Path.Combine(_target, DateTime.Today.ToString("yyyy-MM"), "Trip.jpg"), new FileItem(file, _device, settings).GetDestinationFilePath());
 
 			settings.PictureSubfolderType = SubfolderType.DateDaily;
 			settings.FilenameType = FilenameType.CreationTimeStamp;
-			Assert.Equal(Path.Combine(_target, created.ToString("yyyy-MM-dd"), created.ToString("yyyy-MM-dd HH-mm-ss") + ".jpg"), new FileItem(file, _device, settings).GetDestinationFilePath());
+			Assert.Equal(Path.Combine(_target, DateTime.Today.ToString("yyyy-MM-dd"), "2020-01-02 03-04-05.jpg"), new FileItem(file, _device, settings).GetDestinationFilePath());
+
+			settings.PictureSubfolderType = SubfolderType.Root;
+			settings.ImportSubfolder = "Snapshot";
+			Assert.Equal(Path.Combine(_target, "Snapshot", "2020-01-02 03-04-05.jpg"), new FileItem(file, _device, settings).GetDestinationFilePath());
 		}
 
 		[Fact]

@@ -291,8 +291,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 
 		/// <summary>
 		/// The destination folder of files of mediaType: the target folder with the sub-folder
-		/// rule of the settings, then the stop-motion project's folder when AddProjectName is set.
-		/// Null when no target folder is set.
+		/// rule of the settings (under Root the import sub-folder, such as "StopMotion"; a date
+		/// sub-folder is named after today), then the stop-motion project's folder when
+		/// AddProjectName is set. Null when no target folder is set.
 		/// </summary>
 		public string GetMediaFilePath(AssetImportFileType mediaType)
 		{
@@ -328,8 +329,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 				return null;
 			}
 
+			DateTime today = DateTime.Today;
 			switch (subfolderType)
 			{
+				case SubfolderType.Root:
+					if (!String.IsNullOrEmpty(this._settings.ImportSubfolder))
+					{
+						folder = Path.Combine(folder, this._settings.ImportSubfolder);
+					}
+					break;
 				case SubfolderType.Custom:
 					if (!String.IsNullOrEmpty(subfolder))
 					{
@@ -338,10 +346,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 					break;
 				case SubfolderType.DateDaily:
 				case SubfolderType.BraverenConsumer:
-					folder = Path.Combine(folder, this.CreationTime.ToString("yyyy-MM-dd"));
+					folder = Path.Combine(folder, String.Format("{0:d4}-{1:d2}-{2:d2}", today.Year, today.Month, today.Day));
 					break;
 				case SubfolderType.DateMonthly:
-					folder = Path.Combine(folder, this.CreationTime.ToString("yyyy-MM"));
+					folder = Path.Combine(folder, String.Format("{0:d4}-{1:d2}", today.Year, today.Month));
 					break;
 			}
 
