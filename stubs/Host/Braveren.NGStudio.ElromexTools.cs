@@ -16,6 +16,10 @@ namespace Braveren.NGStudio.ElromexTools
 	{
 		public static VideoStandard ReadXml(this VideoStandard standard, XmlReader reader)
 		{
+			if (!reader.IsStartElement("VideoStandard"))
+			{
+				reader.ReadToFollowing("VideoStandard");
+			}
 			reader.ReadStartElement("VideoStandard");
 			string input = reader.ReadString();
 			reader.ReadEndElement();

@@ -8,6 +8,7 @@ using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
+using Braveren.NGStudio.ElromexTools;
 using Xunit;
 
 namespace X_ImportComponents.Tests
@@ -47,6 +48,30 @@ namespace X_ImportComponents.Tests
 
 			Assert.Equal(2, read["Capture card"].AudioSourceIndex);
 			Assert.Equal(70, read["Capture card"].Volume.Value);
+
+			// As PinnacleDevice.VideoSettings builds them and VideoDeviceModel adds the custom profile before storing.
+			DeviceSettingsDictionary<VideoSettings> video = new DeviceSettingsDictionary<VideoSettings>();
+			VideoSettings webcam = new VideoSettings { DeviceName = "Webcam", VideoSourceIndex = 1, VideoStandard = VideoStandard.PAL, AspectRatio = CyriRel.AspectRatio.Wide };
+			webcam.Brightness = new CyriRel.DeviceParameter { Value = 60, Default = 50 };
+			webcam.Contrast = webcam.Hue = webcam.ColorSaturation = webcam.Sharpness = new CyriRel.DeviceParameter { Value = 5 };
+			CaptureProfile profile = new CaptureProfile { VideoBitrate = 8000000 };
+			profile.SetAudioEncodingFormats(new[] { 0, 4 });
+			webcam.SetCustomProfiles(profile);
+			video.Add(webcam.DeviceName, webcam);
+			VideoSettings noProfile = new VideoSettings { DeviceName = "Card", VideoStandard = VideoStandard.NTSC, AspectRatio = CyriRel.AspectRatio.Normal };
+			noProfile.Brightness = noProfile.Contrast = noProfile.Hue = noProfile.ColorSaturation = noProfile.Sharpness = new CyriRel.DeviceParameter { Value = 7 };
+			video.Add(noProfile.DeviceName, noProfile);
+
+			DeviceSettingsDictionary<VideoSettings> readVideo = new DeviceSettingsDictionary<VideoSettings>();
+			readVideo.Deserialize(video.Serialize());
+			VideoSettings readWebcam = readVideo["Webcam"];
+			Assert.Equal(new object[] { 1, VideoStandard.PAL, CyriRel.AspectRatio.Wide, 60, 5 },
+				new object[] { readWebcam.VideoSourceIndex, readWebcam.VideoStandard, readWebcam.AspectRatio, readWebcam.Brightness.Value, readWebcam.Sharpness.Value });
+			CaptureProfile applied = new CaptureProfile();
+			readWebcam.ApplyCustomProfiles(applied);
+			Assert.Equal(8000000, applied.VideoBitrate);
+			Assert.Equal(new List<CyriRel.AudioEncodingFormat> { CyriRel.AudioEncodingFormat.PCM, CyriRel.AudioEncodingFormat.MP3 }, applied.AudioEncodingFormats);
+			Assert.Equal(VideoStandard.NTSC, readVideo["Card"].VideoStandard);
 		}
 
 		[Fact]

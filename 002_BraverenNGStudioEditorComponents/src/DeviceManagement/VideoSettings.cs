@@ -39,7 +39,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement
 		public VideoStandard VideoStandard { get; set; }
 
 		/// <summary>
-		/// Read only when no profile is set yet. It is written only when present.
+		/// Read only when no profile is set yet and one was written. It is written only when present.
 		/// </summary>
 		private CaptureProfile customProfile;
 		public int VideoSourceIndex { get; set; }
@@ -125,7 +125,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement
 			else
 				Sharpness.ReadXml(reader);
 
-			if (customProfile == null)
+			if (customProfile == null && reader.IsStartElement("CustomProfile"))
 			{
 				customProfile = new CaptureProfile();
 				customProfile.ReadXml(reader);
