@@ -611,8 +611,6 @@ namespace Braveren.NGStudio.Api.Import
 		DigitalVideo,
 		DigitalCamera,
 		DvdBd,
-		StopMotion,
-		Capture,
-		FileDevice
+		StopMotion
 	}
 }
