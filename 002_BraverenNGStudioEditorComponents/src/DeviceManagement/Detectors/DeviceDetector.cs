@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
+using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 
 namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
@@ -42,6 +44,19 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
             {
                 DeviceChanged(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>
+        /// True when a WM_DEVICECHANGE message tells that a device interface of the class arrived
+        /// or was removed.
+        /// </summary>
+        protected static bool IsInterfaceArrivalOrRemoval(IntPtr wParam, IntPtr lParam, Guid interfaceClass)
+        {
+            DbtHookAction action = (DbtHookAction)(int)wParam;
+
+            return (action == DbtHookAction.DbtDeviceArrival || action == DbtHookAction.DbtDeviceRemoveComplete) &&
+                Marshal.ReadInt32(lParam, 4) == Win32Import.DBT_DEVTYP_DEVICEINTERFACE &&
+                ((DEV_BROADCAST_DEVICEINTERFACE)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_DEVICEINTERFACE))).dbcc_classguid == interfaceClass;
         }
 
         /// <summary>

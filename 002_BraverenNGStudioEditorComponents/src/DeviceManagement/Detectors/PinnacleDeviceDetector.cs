@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
@@ -103,16 +102,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
 
         private bool OnDeviceChanging(int msg, IntPtr wParam, IntPtr lParam)
         {
-            DbtHookAction action = (DbtHookAction)(int)wParam;
-
-            if ((action == DbtHookAction.DbtDeviceArrival || action == DbtHookAction.DbtDeviceRemoveComplete) &&
-                Marshal.ReadInt32(lParam, 4) == Win32Import.DBT_DEVTYP_DEVICEINTERFACE)
+            if (IsInterfaceArrivalOrRemoval(wParam, lParam, CaptureInterfaceClass))
             {
-                DEV_BROADCAST_DEVICEINTERFACE broadcastInterface = (DEV_BROADCAST_DEVICEINTERFACE)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_DEVICEINTERFACE));
-                if (broadcastInterface.dbcc_classguid == CaptureInterfaceClass)
-                {
-                    UpdateDevices();
-                }
+                UpdateDevices();
             }
 
             return false;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.Device.Wpd;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
@@ -65,16 +64,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
 
 		private bool OnDeviceChanging(int msg, IntPtr wParam, IntPtr lParam)
 		{
-			DbtHookAction action = (DbtHookAction)(int)wParam;
-
-			if ((action == DbtHookAction.DbtDeviceArrival || action == DbtHookAction.DbtDeviceRemoveComplete) &&
-				Marshal.ReadInt32(lParam, 4) == Win32Import.DBT_DEVTYP_DEVICEINTERFACE)
+			if (IsInterfaceArrivalOrRemoval(wParam, lParam, WpdInterfaceClass))
 			{
-				DEV_BROADCAST_DEVICEINTERFACE broadcastInterface = (DEV_BROADCAST_DEVICEINTERFACE)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_DEVICEINTERFACE));
-				if (broadcastInterface.dbcc_classguid == WpdInterfaceClass)
-				{
-					RaiseDeviceChanged(this, EventArgs.Empty);
-				}
+				RaiseDeviceChanged(this, EventArgs.Empty);
 			}
 
 			return false;
