@@ -10,6 +10,8 @@ using Braveren.NGStudio.Api.Import;
 using Braveren.NGStudio.EditorComponents.ControlPanelComponents;
 using Braveren.NGStudio.EditorComponents.Import;
 using Braveren.NGStudio.JohanssonTools;
+using Braveren.PinnacleServices;
+using Braveren.PinnacleServices.Commands.Sequence;
 
 namespace ImportHost
 {
@@ -39,7 +41,16 @@ namespace ImportHost
 			PublicInterface.Publish<IPixieHandler>(features);
 			PublicInterface.Publish<IPixieHelper>(features);
 			PublicInterface.Publish<IDesktop>(desktop);
-			PublicInterface.Publish<IImporterControlPanelModel>(new ImporterControlPanelModel());
+			// The host's library folders, where imported media and stop-motion projects go until the user chooses others.
+			string library = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ImportHost");
+			PublicInterface.Publish<IImporterControlPanelModel>(new ImporterControlPanelModel
+			{
+				TargetVideoPath = Path.Combine(library, "Video"),
+				TargetAudioPath = Path.Combine(library, "Audio"),
+				TargetImagePath = Path.Combine(library, "Pictures"),
+				TargetProjectPath = Path.Combine(library, "Projects"),
+				StopMotionProjectFolder = Path.Combine(library, "Projects")
+			});
 			PublicInterface.Publish<IImporterInvisibleControlPanelModel>(new ImporterInvisibleControlPanelModel());
 			PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettings(Path.Combine(dataFolder, "Documents")));
 			PublicInterface.Publish<ICommandSequenceManager>(new CommandSequenceManager());
@@ -50,6 +61,19 @@ namespace ImportHost
 			PublicInterface.Publish<Braveren.PinnacleServices.IFileMetaDataAccess>(new Braveren.PinnacleServices.FileMetaDataAccess());
 			PublicInterface.Publish<Braveren.ULServices.IULSCloudConnector>(new Braveren.ULServices.ULSCloudConnector());
 			ClassTypeImplementingInterface.Publish<Braveren.PinnacleServices.AssetDb.IAssetDbAddTagPathCmd>(typeof(Braveren.PinnacleServices.AssetDb.AssetDbAddTagPathCmd));
+			// The host's editor: its documents, the player of a document, the library and the commands that edit documents.
+			PublicInterface.Publish<IDocumentManager>(new DocumentManager());
+			PublicInterface.Publish<Braveren.PinnacleServices.AssetWatcherService.IAssetMessageTransceiver>(new Braveren.PinnacleServices.AssetWatcherService.AssetMessageTransceiver());
+			PublicInterface.Publish<IRichLibraryModel>(new RichLibraryModel());
+			ClassTypeImplementingInterface.Publish<IBasePlayerModel>(typeof(BasePlayerModel));
+			ClassTypeImplementingInterface.Publish<ISequenceStopMotionInsertFrame>(typeof(SequenceStopMotionInsertFrame));
+			ClassTypeImplementingInterface.Publish<ISequenceStopMotionDeleteFrame>(typeof(SequenceStopMotionDeleteFrame));
+			ClassTypeImplementingInterface.Publish<ISequenceStopMotionReplaceClip>(typeof(SequenceStopMotionReplaceClip));
+			ClassTypeImplementingInterface.Publish<ISequenceStopMotionDealCropCommand>(typeof(SequenceStopMotionDealCropCommand));
+			ClassTypeImplementingInterface.Publish<ISequenceStopMotionSmoothCommand>(typeof(SequenceStopMotionSmoothCommand));
+			ClassTypeImplementingInterface.Publish<ISetVideoFormatCommand>(typeof(SetVideoFormatCommand));
+			ClassTypeImplementingInterface.Publish<Braveren.PinnacleServices.Commands.Documents.ISaveDocumentCommand>(typeof(Braveren.PinnacleServices.Commands.Documents.SaveDocumentCommand));
+			ClassTypeImplementingInterface.Publish<Braveren.PinnacleServices.Commands.IObjectSetMetadataCommand>(typeof(Braveren.PinnacleServices.Commands.ObjectSetMetadataCommand));
 
 			ImportExtenderRegistration importer = new ImportExtenderRegistration();
 			string[] depending, publishing;

@@ -1,7 +1,10 @@
-// Stand-in for the host API's preview player model (Braveren.NGStudio.Api). It lives in this assembly because it is a
-// model of the host's MVC framework (IModel). The host publishes its implementation; none is published here, so
-// ClassTypeImplementingInterface makes no player.
+// Stand-in for the host API's player models (Braveren.NGStudio.Api). They live in this assembly because they are models
+// of the host's MVC framework (IModel). The host publishes the preview player; none is published here, so
+// ClassTypeImplementingInterface makes none. The player of a document (BasePlayerModel) plays nothing: there is no
+// playback engine here.
+using System.Windows.Input;
 using Braveren.AppFramework.WPF;
+using Braveren.PinnacleServices;
 
 namespace Braveren.NGStudio.Api
 {
@@ -16,5 +19,50 @@ namespace Braveren.NGStudio.Api
 		void SetFile(string filePath);
 		void Play();
 		void Stop();
+	}
+
+	/// <summary>The player of a document: it keeps the document set on it and its end, and never plays.</summary>
+	public class BasePlayerModel : Model, IBasePlayerModel
+	{
+		public IPlayer Player { get; } = new DocumentPlayer();
+		public IDocument Document { get; private set; }
+		public bool ForceRescaleForPreview { get; set; }
+		public PlaybackQuality PlaybackQualityMode { get; set; }
+		public MTime EndPos { get; set; }
+		public bool EnableDoubleClick { get; set; }
+		public ICommand FullScreenCommand { get { return null; } }
+
+		public bool IsPlaying
+		{
+			get { return false; }
+		}
+
+		public bool IsFullScreen
+		{
+			get { return false; }
+		}
+
+		public void SetDocument(IDocument document)
+		{
+			Document = document;
+			OnPropertyChanged("Document");
+		}
+
+		public void Play()
+		{
+		}
+
+		class DocumentPlayer : IPlayer
+		{
+			public MTime End { get; set; }
+
+			public void Seek(double position, bool scrub)
+			{
+			}
+
+			public void Pause()
+			{
+			}
+		}
 	}
 }

@@ -1,4 +1,5 @@
-// Stand-in for the host framework's core (Braveren.AppFramework): the service registry, the settings store and the debug log.
+// Stand-in for the host framework's core (Braveren.AppFramework): the service registry, the settings store, the command
+// sequences that run the edits of documents, and the debug log.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -263,6 +264,12 @@ namespace Braveren.AppFramework
 
 	public delegate void EventHandlerT<T>(T e);
 
+	/// <summary>A host command that edits the host's documents; a command sequence runs it.</summary>
+	public interface IEditCommand
+	{
+		void Execute();
+	}
+
 	/// <summary>Runs host commands (undoable edits) one after the other.</summary>
 	public interface ICommandSequence
 	{
@@ -283,8 +290,8 @@ namespace Braveren.AppFramework
 		ICommandSequence CreateCommandSequence(string name, bool shared, ICommandNotificationDispatcher dispatcher);
 	}
 
-	/// <summary>The host's command sequences. Their commands are edits of the host's documents and asset database, which
-	/// hold nothing here: a sequence takes each command and changes nothing.</summary>
+	/// <summary>The host's command sequences: each runs the edits of documents given to it at once, one after the other (it
+	/// keeps no undo history); another command (of the asset database, which holds no tags here) changes nothing.</summary>
 	public class CommandSequenceManager : ICommandSequenceManager
 	{
 		public ICommandSequence CreateCommandSequence(string name, ICommandNotificationDispatcher dispatcher)
@@ -301,10 +308,15 @@ namespace Braveren.AppFramework
 		{
 			public void Execute(object command)
 			{
+				IEditCommand edit = command as IEditCommand;
+				if (edit != null)
+					lock (this)
+						edit.Execute();
 			}
 
 			public void ExecuteAsync(object command, EventHandler completed, object state)
 			{
+				Execute(command);
 				if (completed != null)
 					completed(this, EventArgs.Empty);
 			}

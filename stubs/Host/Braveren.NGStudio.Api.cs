@@ -1,7 +1,7 @@
 // Stand-in for the host application's API (Braveren.NGStudio.Api): the media import access of its asset database and the
 // types that go with it. MediaImportAccess records the imported files in the asset database and refuses a prepared file
 // that is not there. The codec activation (a licence check) stays in force: every file's codec is locked and activation
-// is refused.
+// is refused. The media library (RichLibraryModel) keeps its project bins and what it was asked to open in the editor.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -289,6 +289,29 @@ namespace Braveren.NGStudio.Api
 	{
 		void AddFilesToProjectBin(List<string> files, string projectBinName);
 		void OpenItemsInEditor(List<Braveren.PinnacleServices.AssetDb.IDbObject> items, object editor, Braveren.PinnacleServices.MTime position);
+	}
+
+	/// <summary>The host's media library: the files of each project bin, and the items it was asked to open in the editor
+	/// (there is no editor here to open them in).</summary>
+	public class RichLibraryModel : IRichLibraryModel
+	{
+		public readonly Dictionary<string, List<string>> ProjectBins = new Dictionary<string, List<string>>();
+		public readonly List<Braveren.PinnacleServices.AssetDb.IDbObject> ItemsOpenedInEditor = new List<Braveren.PinnacleServices.AssetDb.IDbObject>();
+
+		public void AddFilesToProjectBin(List<string> files, string projectBinName)
+		{
+			List<string> bin;
+			if (!ProjectBins.TryGetValue(projectBinName, out bin))
+			{
+				ProjectBins.Add(projectBinName, bin = new List<string>());
+			}
+			bin.AddRange(files.Except(bin));
+		}
+
+		public void OpenItemsInEditor(List<Braveren.PinnacleServices.AssetDb.IDbObject> items, object editor, Braveren.PinnacleServices.MTime position)
+		{
+			ItemsOpenedInEditor.AddRange(items);
+		}
 	}
 
 	public class ImportStatusEventArgs : EventArgs

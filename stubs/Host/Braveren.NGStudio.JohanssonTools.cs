@@ -1,5 +1,5 @@
 // Stand-in for the host application's tools (Braveren.NGStudio.JohanssonTools): registration check, feature switches, project-bin tag,
-// video format kinds and asset type ids.
+// video format kinds and presets, and asset type ids.
 namespace Braveren.NGStudio.JohanssonTools
 {
 	public static class BraverenStudio
@@ -84,8 +84,17 @@ namespace Braveren.NGStudio.JohanssonTools
 			public Braveren.PinnacleServices.VideoFormat VideoFormat { get; set; }
 		}
 
-		/// <summary>The host's list of sequence formats (the host fills it).</summary>
-		public static readonly System.Collections.Generic.List<Preset> Presets = new System.Collections.Generic.List<Preset>();
+		/// <summary>The host's list of sequence formats: 16:9 full HD and 4:3 SD, at 25 and 30 frames per second.</summary>
+		public static readonly System.Collections.Generic.List<Preset> Presets = new System.Collections.Generic.List<Preset>
+		{
+			NewPreset(1920, 1080, 25), NewPreset(1920, 1080, 30), NewPreset(640, 480, 25), NewPreset(640, 480, 30)
+		};
+
+		static Preset NewPreset(int pixelX, int pixelY, int framesPerSecond)
+		{
+			Braveren.PinnacleServices.VideoFormat format = new Braveren.PinnacleServices.VideoFormat { FrameLength = 1.0 / framesPerSecond, PixelX = pixelX, PixelY = pixelY };
+			return new Preset { Size = pixelX + "x" + pixelY, Framerate = framesPerSecond + " fps", VideoSourceInfo = new SourceInfo { VideoFormat = format } };
+		}
 
 		/// <summary>Larger than full HD (1920x1080).</summary>
 		public static bool IsUltraHighDefinition(Braveren.PinnacleServices.VideoFormat videoFormat)

@@ -26,4 +26,12 @@ namespace Braveren.PinnacleServices.AssetWatcherService
 	{
 		void TriggerSelectionChangeEnded();
 	}
+
+	/// <summary>The library's selection messages: there is no library view here to hear that a selection change ended.</summary>
+	public class AssetMessageTransceiver : IAssetMessageTransceiver
+	{
+		public void TriggerSelectionChangeEnded()
+		{
+		}
+	}
 }

@@ -1,7 +1,11 @@
 // Stand-in for the host's sequence-editing commands (Braveren.PinnacleServices.Commands.Sequence) that the stop-motion
-// screen runs on its sequence: insert, delete and replace frames, crop, smooth, set the video format.
+// screen runs on its sequence: insert, delete and replace frames (the clips of track 1), crop, smooth, set the video
+// format. Each acts on the open document's sequence (see DocumentManager); no effect is rendered here: the crop keeps its
+// size actions on the clips, the smooth sets the pictures' lengths.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Braveren.AppFramework;
 
 namespace Braveren.PinnacleServices.Commands.Sequence
 {
@@ -98,5 +102,135 @@ namespace Braveren.PinnacleServices.Commands.Sequence
 	{
 		VideoFormat VideoFormat { get; set; }
 		void SetObject(uint objectId);
+	}
+
+	/// <summary>A stop-motion command: it edits the clips of the frames' track (track 1) of its sequence, if that is open.</summary>
+	public abstract class StopMotionCommand : ISequenceCommand, IEditCommand
+	{
+		uint _sequenceId;
+
+		public void SetSequence(uint sequenceId)
+		{
+			_sequenceId = sequenceId;
+		}
+
+		/// <summary>How the edit merges into the undo history; no history is kept here.</summary>
+		public void SetEditMode(SequenceEditMode editMode)
+		{
+		}
+
+		public void Execute()
+		{
+			SequenceObject sequence = DocumentManager.FindOpenSequence(_sequenceId);
+			if (sequence == null || sequence.GetTrackCount() < 2)
+			{
+				return;
+			}
+			List<SequenceClip> clips = new List<SequenceClip>(sequence.Tracks[1].Clips);
+			Edit(clips);
+			sequence.SetClips(1, clips);
+		}
+
+		protected abstract void Edit(List<SequenceClip> clips);
+	}
+
+	/// <summary>Inserts a clip per file at nPos, each FramesPerImage frames long.</summary>
+	public class SequenceStopMotionInsertFrame : StopMotionCommand, ISequenceStopMotionInsertFrame
+	{
+		public int nPos { get; set; }
+		public double FrameLenth { get; set; }
+		public int FramesPerImage { get; set; }
+		public IList<string> FileList { get; set; }
+
+		protected override void Edit(List<SequenceClip> clips)
+		{
+			clips.InsertRange(Math.Max(0, Math.Min(nPos, clips.Count)), FileList.Select(file => new SequenceClip(file, FramesPerImage * FrameLenth)).ToList());
+		}
+	}
+
+	public class SequenceStopMotionDeleteFrame : StopMotionCommand, ISequenceStopMotionDeleteFrame
+	{
+		public List<int> DeleteList { get; set; }
+
+		protected override void Edit(List<SequenceClip> clips)
+		{
+			foreach (int index in DeleteList.Where(index => index >= 0 && index < clips.Count).Distinct().OrderByDescending(index => index))
+			{
+				clips.RemoveAt(index);
+			}
+		}
+	}
+
+	/// <summary>Puts a clip of the new file, ImageDuration frames long, in the place of each clip named.</summary>
+	public class SequenceStopMotionReplaceClip : StopMotionCommand, ISequenceStopMotionReplaceClip
+	{
+		public double FrameLenth { get; set; }
+		public int ImageDuration { get; set; }
+		public List<ReplaceParam> ReplaceList { get; set; }
+
+		protected override void Edit(List<SequenceClip> clips)
+		{
+			foreach (ReplaceParam replace in ReplaceList.Where(replace => replace.nClipIndex >= 0 && replace.nClipIndex < clips.Count))
+			{
+				clips[replace.nClipIndex] = new SequenceClip(replace.newFileName, ImageDuration * FrameLenth);
+			}
+		}
+	}
+
+	public class SequenceStopMotionDealCropCommand : StopMotionCommand, ISequenceStopMotionDealCropCommand
+	{
+		public List<DealCropParam> Params { get; set; }
+		public MTime KeySnapTolerance { get; set; }
+		public Guid Property { get; set; }
+
+		protected override void Edit(List<SequenceClip> clips)
+		{
+			foreach (DealCropParam crop in Params.Where(crop => crop.ClipIndex < clips.Count))
+			{
+				clips[(int)crop.ClipIndex].SizeActions = crop.Actions;
+			}
+		}
+	}
+
+	/// <summary>Each picture named lasts its clip and its transition (FramesPerImage frames in all, smooth or not).</summary>
+	public class SequenceStopMotionSmoothCommand : StopMotionCommand, ISequenceStopMotionSmoothCommand
+	{
+		public MTime KeySnapTolerance { get; set; }
+		public OperatorId SmoothEffect { get; set; }
+		public bool DoSmooth { get; set; }
+		public OperatorInterpolationAction[] Action { get; set; }
+		public MTime FrameLenth { get; set; }
+		public MTime TransitionDuration { get; set; }
+		public MTime ClipDuration { get; set; }
+		public List<int> ImageList { get; set; }
+
+		protected override void Edit(List<SequenceClip> clips)
+		{
+			foreach (int index in ImageList.Where(index => index >= 0 && index < clips.Count))
+			{
+				clips[index].Duration = ClipDuration.Seconds + TransitionDuration.Seconds;
+			}
+		}
+	}
+
+	public class SetVideoFormatCommand : ISetVideoFormatCommand, IEditCommand
+	{
+		uint _objectId;
+
+		public VideoFormat VideoFormat { get; set; }
+
+		public void SetObject(uint objectId)
+		{
+			_objectId = objectId;
+		}
+
+		public void Execute()
+		{
+			SequenceObject sequence = DocumentManager.FindOpenSequence(_objectId);
+			if (sequence != null)
+			{
+				sequence.VideoFormat = VideoFormat;
+			}
+		}
 	}
 }

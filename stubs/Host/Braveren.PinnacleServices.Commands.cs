@@ -1,4 +1,6 @@
 // Stand-in for the host's object commands (Braveren.PinnacleServices.Commands), run through a command sequence.
+using Braveren.AppFramework;
+
 namespace Braveren.PinnacleServices.Commands
 {
 	/// <summary>Stores the metadata (XML) on a document object.</summary>
@@ -6,5 +8,27 @@ namespace Braveren.PinnacleServices.Commands
 	{
 		string Metadata { get; set; }
 		void SetObject(uint objectId);
+	}
+
+	/// <summary>Stores the metadata on the sequence of an open document, under its root element's name.</summary>
+	public class ObjectSetMetadataCommand : IObjectSetMetadataCommand, IEditCommand
+	{
+		uint _objectId;
+
+		public string Metadata { get; set; }
+
+		public void SetObject(uint objectId)
+		{
+			_objectId = objectId;
+		}
+
+		public void Execute()
+		{
+			SequenceObject sequence = DocumentManager.FindOpenSequence(_objectId);
+			if (sequence != null)
+			{
+				sequence.SetMetadata(Metadata);
+			}
+		}
 	}
 }

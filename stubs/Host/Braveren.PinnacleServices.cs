@@ -1,11 +1,15 @@
 // Stand-in for the host's services (Braveren.PinnacleServices): file metadata access, the asset database (a record per
-// imported file), and the document, sequence and time types of the host's editor (interfaces: nothing is open here).
+// imported file), and the documents of the host's editor: sequence documents made new, opened from a file saved before,
+// copied, saved and closed, their tracks of clips (a file's media for a length of time), video format and metadata. The
+// editor is not rebuilt: nothing is played, rendered or shown here; a document is saved as a plain XML file of its own.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml;
+using System.Xml.Linq;
 
 namespace Braveren.PinnacleServices
 {
@@ -194,6 +198,19 @@ namespace Braveren.PinnacleServices
 		public int? PixelX { get; set; }
 		public int? PixelY { get; set; }
 		public StereoscopicType StereoscopicType { get; set; }
+
+		/// <summary>The same format: the same frame length, size and stereoscopic type.</summary>
+		public override bool Equals(object obj)
+		{
+			VideoFormat other = obj as VideoFormat;
+			return other != null && other.FrameLength.Seconds == FrameLength.Seconds && other.PixelX == PixelX && other.PixelY == PixelY
+				&& other.StereoscopicType == StereoscopicType;
+		}
+
+		public override int GetHashCode()
+		{
+			return FrameLength.Seconds.GetHashCode() ^ (PixelX ?? 0) ^ ((PixelY ?? 0) << 16);
+		}
 	}
 
 	public enum PlaybackQuality { Normal, Max }
@@ -300,6 +317,392 @@ namespace Braveren.PinnacleServices
 		void CloseDocument(uint documentId);
 		/// <summary>The class id of the document kind that the file holds.</summary>
 		void QueryDocumentClass(string filePath, out string classId);
+	}
+
+	/// <summary>
+	/// The host's documents: each holds a sequence, made new, opened from a file saved before (a document's root element
+	/// is "Sequence": its video format, metadata, and per track its clips' files and lengths), or copied. Ids of documents
+	/// and objects are unique among all; edits made by commands find their sequence by its object id.
+	/// </summary>
+	public class DocumentManager : IDocumentManager
+	{
+		readonly Dictionary<uint, SequenceDocument> _documents = new Dictionary<uint, SequenceDocument>();
+		uint _lastId;
+
+		/// <summary>The sequence of that object id among the documents open in the published manager; null when none.</summary>
+		public static SequenceObject FindOpenSequence(uint objectId)
+		{
+			DocumentManager manager = Braveren.AppFramework.PublicInterface.Get<IDocumentManager>() as DocumentManager;
+			if (manager == null)
+			{
+				return null;
+			}
+			lock (manager._documents)
+			{
+				return manager._documents.Values.Select(document => document.Sequence).FirstOrDefault(sequence => sequence.ObjectId == objectId);
+			}
+		}
+
+		public bool IsDocumentOpen(string filePath)
+		{
+			lock (_documents)
+			{
+				return _documents.Values.Any(document => document.FilePath != null && string.Equals(Path.GetFullPath(document.FilePath), Path.GetFullPath(filePath), StringComparison.OrdinalIgnoreCase));
+			}
+		}
+
+		/// <summary>The document of a file saved before (recovery copies are not kept here); uint.MaxValue when the file holds none.</summary>
+		public uint OpenDocument(string filePath, bool openRecovery)
+		{
+			XElement root = Load(filePath);
+			return root == null ? uint.MaxValue : Add(SequenceObject.FromXml(NextId(), root), filePath);
+		}
+
+		/// <summary>A new document of an empty sequence with the tracks and video format; the audio format is not kept.</summary>
+		public uint NewSequenceDocument(uint trackCount, VideoFormat videoFormat, Braveren.NGStudio.ImportCore.AudioFormat audioFormat, string filePath)
+		{
+			SequenceObject sequence = new SequenceObject(NextId(), videoFormat);
+			for (uint i = 0; i < trackCount; i++)
+			{
+				sequence.Tracks.Add(new SequenceTrack());
+			}
+			return Add(sequence, filePath);
+		}
+
+		public uint CopyDocument(uint documentId)
+		{
+			SequenceDocument document = GetDocument(documentId) as SequenceDocument;
+			return document == null ? uint.MaxValue : Add(document.Sequence.Copy(NextId()), null);
+		}
+
+		public IDocument GetDocument(uint documentId)
+		{
+			lock (_documents)
+			{
+				SequenceDocument document;
+				return _documents.TryGetValue(documentId, out document) ? document : null;
+			}
+		}
+
+		/// <summary>
+		/// Writes the document to the file (and its folder, if missing); false when it can't, or when the file is there and
+		/// is not to be overwritten. A test save removes the file again; a save that is no copy makes it the document's file.
+		/// </summary>
+		public bool SaveDocument(uint documentId, string filePath, bool asCopy, bool overwrite, bool isTest)
+		{
+			SequenceDocument document = GetDocument(documentId) as SequenceDocument;
+			if (document == null || (!overwrite && File.Exists(filePath)))
+			{
+				return false;
+			}
+			try
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
+				document.Sequence.ToXml().Save(filePath);
+			}
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+			{
+				return false;
+			}
+			if (isTest)
+			{
+				File.Delete(filePath);
+			}
+			else if (!asCopy)
+			{
+				document.FilePath = filePath;
+			}
+			return true;
+		}
+
+		public void CloseDocument(uint documentId)
+		{
+			lock (_documents)
+			{
+				_documents.Remove(documentId);
+			}
+		}
+
+		/// <summary>"Sequence" for a file of a sequence document; empty for any other file.</summary>
+		public void QueryDocumentClass(string filePath, out string classId)
+		{
+			XElement root = Load(filePath);
+			classId = root == null ? string.Empty : root.Name.LocalName;
+		}
+
+		uint NextId()
+		{
+			lock (_documents)
+			{
+				return ++_lastId;
+			}
+		}
+
+		uint Add(SequenceObject sequence, string filePath)
+		{
+			uint documentId = NextId();
+			lock (_documents)
+			{
+				_documents.Add(documentId, new SequenceDocument(documentId, sequence, filePath));
+			}
+			return documentId;
+		}
+
+		/// <summary>The root element of a sequence document's file; null when the file is missing or holds none.</summary>
+		static XElement Load(string filePath)
+		{
+			try
+			{
+				XElement root = XElement.Load(filePath);
+				return root.Name == "Sequence" ? root : null;
+			}
+			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is XmlException)
+			{
+				return null;
+			}
+		}
+	}
+
+	/// <summary>An open document: its sequence, and the changes made to it since the last Refresh (told by Changed).</summary>
+	public class SequenceDocument : IDocument
+	{
+		readonly List<ObjectChangedInfo> _changes = new List<ObjectChangedInfo>();
+
+		public SequenceDocument(uint documentId, SequenceObject sequence, string filePath)
+		{
+			DocumentId = documentId;
+			Sequence = sequence;
+			FilePath = filePath;
+			sequence.Document = this;
+		}
+
+		public uint DocumentId { get; private set; }
+		public SequenceObject Sequence { get; private set; }
+		public string FilePath { get; set; }
+		public event EventHandler<DocumentChangedEventArgs> Changed;
+
+		public uint RootObjectId
+		{
+			get { return Sequence.ObjectId; }
+		}
+
+		public IObjectSnapshot GetObject(uint objectId)
+		{
+			return objectId == Sequence.ObjectId ? Sequence : null;
+		}
+
+		/// <summary>The changes made since the last call (they are made at once here, so never null).</summary>
+		public List<ObjectChangedInfo> Refresh()
+		{
+			lock (_changes)
+			{
+				List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>(_changes);
+				_changes.Clear();
+				return changes;
+			}
+		}
+
+		public void OnChanged(ObjectChangedInfo change)
+		{
+			lock (_changes)
+			{
+				_changes.Add(change);
+			}
+			Changed?.Invoke(this, new DocumentChangedEventArgs());
+		}
+	}
+
+	/// <summary>A sequence: its tracks of clips, its video format, and its metadata (XML, by its root element's name).</summary>
+	public class SequenceObject : ISequence, IObjectSnapshot, IQueryInterface
+	{
+		readonly Dictionary<string, string> _metadata = new Dictionary<string, string>();
+
+		public SequenceObject(uint objectId, VideoFormat videoFormat)
+		{
+			ObjectId = objectId;
+			VideoFormat = videoFormat;
+		}
+
+		public uint ObjectId { get; private set; }
+		public VideoFormat VideoFormat { get; set; }
+		public List<SequenceTrack> Tracks { get; } = new List<SequenceTrack>();
+		public SequenceDocument Document { get; set; }
+
+		public uint GetTrackCount()
+		{
+			return (uint)Tracks.Count;
+		}
+
+		public ITrack GetTrack(uint trackIndex)
+		{
+			return trackIndex < Tracks.Count ? Tracks[(int)trackIndex] : null;
+		}
+
+		/// <summary>The id of the track's entry in the sequence (tracks are not moved here: its place plus one).</summary>
+		public uint GetTrackEntryId(uint trackIndex)
+		{
+			return trackIndex + 1;
+		}
+
+		public bool GetVideoFormat(ref VideoFormat videoFormat)
+		{
+			if (VideoFormat == null)
+			{
+				return false;
+			}
+			videoFormat = VideoFormat;
+			return true;
+		}
+
+		public string GetMetadata(string tag)
+		{
+			string metadata;
+			return _metadata.TryGetValue(tag, out metadata) ? metadata : null;
+		}
+
+		/// <summary>Keeps the metadata under the name of its root element.</summary>
+		public void SetMetadata(string metadata)
+		{
+			_metadata[XElement.Parse(metadata).Name.LocalName] = metadata;
+		}
+
+		public T As<T>() where T : class
+		{
+			return this as T;
+		}
+
+		/// <summary>Gives the track its new clips and tells the document what became of each: removed, moved or added.</summary>
+		public void SetClips(uint trackIndex, List<SequenceClip> clips)
+		{
+			List<SequenceClip> old = Tracks[(int)trackIndex].Clips;
+			List<ListElementChange> changes = new List<ListElementChange>();
+			for (int i = 0; i < old.Count; i++)
+			{
+				int at = clips.IndexOf(old[i]);
+				if (at != i)
+				{
+					changes.Add(new ListElementChange { ChangeType = at < 0 ? ListElementChangeType.Removed : ListElementChangeType.Moved, OldIndex = (uint)i, NewIndex = (uint)(at < 0 ? i : at) });
+				}
+			}
+			for (int i = 0; i < clips.Count; i++)
+			{
+				if (!old.Contains(clips[i]))
+				{
+					changes.Add(new ListElementChange { ChangeType = ListElementChangeType.Added, OldIndex = (uint)i, NewIndex = (uint)i });
+				}
+			}
+			Tracks[(int)trackIndex].Clips = clips;
+			SequenceElementChange trackChange = new SequenceElementChange { ElementId = GetTrackEntryId(trackIndex), ChildListChanges = changes };
+			Document?.OnChanged(new ObjectChangedInfo { ObjectId = ObjectId, CustomChangeInfo = new List<object> { new SequenceChangeInfo { Changes = new List<SequenceElementChange> { trackChange } } } });
+		}
+
+		public SequenceObject Copy(uint objectId)
+		{
+			SequenceObject copy = new SequenceObject(objectId, VideoFormat);
+			copy.Tracks.AddRange(Tracks.Select(track => new SequenceTrack { Clips = track.Clips.Select(clip => clip.Copy()).ToList() }));
+			foreach (KeyValuePair<string, string> metadata in _metadata)
+			{
+				copy._metadata.Add(metadata.Key, metadata.Value);
+			}
+			return copy;
+		}
+
+		public XElement ToXml()
+		{
+			VideoFormat format = VideoFormat;
+			return new XElement("Sequence",
+				format == null ? null : new XElement("VideoFormat", new XAttribute("FrameLength", format.FrameLength.Seconds),
+					format.PixelX == null ? null : new XAttribute("PixelX", format.PixelX), format.PixelY == null ? null : new XAttribute("PixelY", format.PixelY),
+					new XAttribute("StereoscopicType", format.StereoscopicType)),
+				new XElement("Metadata", _metadata.Values.Select(metadata => XElement.Parse(metadata))),
+				Tracks.Select(track => new XElement("Track", track.Clips.Select(clip => new XElement("Clip", new XAttribute("File", clip.FilePath), new XAttribute("Duration", clip.Duration.Seconds))))));
+		}
+
+		public static SequenceObject FromXml(uint objectId, XElement root)
+		{
+			XElement format = root.Element("VideoFormat");
+			SequenceObject sequence = new SequenceObject(objectId, format == null ? null : new VideoFormat
+			{
+				FrameLength = (double)format.Attribute("FrameLength"),
+				PixelX = (int?)format.Attribute("PixelX"),
+				PixelY = (int?)format.Attribute("PixelY"),
+				StereoscopicType = (StereoscopicType)Enum.Parse(typeof(StereoscopicType), (string)format.Attribute("StereoscopicType"))
+			});
+			foreach (XElement metadata in root.Elements("Metadata").Elements())
+			{
+				sequence._metadata[metadata.Name.LocalName] = metadata.ToString(SaveOptions.DisableFormatting);
+			}
+			sequence.Tracks.AddRange(root.Elements("Track").Select(track => new SequenceTrack
+			{
+				Clips = track.Elements("Clip").Select(clip => new SequenceClip((string)clip.Attribute("File"), (double)clip.Attribute("Duration"))).ToList()
+			}));
+			return sequence;
+		}
+	}
+
+	/// <summary>A track: its clips one after the other from time 0.</summary>
+	public class SequenceTrack : ITrack
+	{
+		public List<SequenceClip> Clips { get; set; } = new List<SequenceClip>();
+
+		public uint GetClipCount()
+		{
+			return (uint)Clips.Count;
+		}
+
+		public IBaseClip GetClip(uint clipIndex)
+		{
+			return clipIndex < Clips.Count ? Clips[(int)clipIndex] : null;
+		}
+
+		/// <summary>The clip's in (0) or out (1) time: the length of the clips before it, and its own for the out time.</summary>
+		public double GetClipTime(uint clipIndex, int inOut)
+		{
+			int end = (int)Math.Min(clipIndex + (inOut == 1 ? 1u : 0u), (uint)Clips.Count);
+			return Clips.Take(end).Sum(clip => clip.Duration.Seconds);
+		}
+
+		public MTime GetDuration(uint clipIndex)
+		{
+			return clipIndex < Clips.Count ? Clips[(int)clipIndex].Duration : MTime.Zero;
+		}
+	}
+
+	/// <summary>
+	/// A clip: a file's media for a length of time. Its media is the file's record in the asset database, recorded when
+	/// the clip is made if it is not yet, as the host links a clip's media. The crop command keeps its size actions on it.
+	/// </summary>
+	public class SequenceClip : IBaseClip, IMediaExtern, IQueryInterface
+	{
+		public SequenceClip(string filePath, MTime duration)
+		{
+			FilePath = filePath;
+			Duration = duration;
+			AssetDb.IAssetDbImport import = Braveren.AppFramework.PublicInterface.Get<AssetDb.IAssetDbImport>();
+			AssetDb.IAssetDbQuery query = Braveren.AppFramework.PublicInterface.Get<AssetDb.IAssetDbQuery>();
+			AssetDb.DbFileRecord record = null;
+			uint objectId;
+			if (import != null && import.ImportFile(filePath, true, new AssetWatcherService.ImportInfo(), ref record)
+				&& query.FindRecord(new AssetDb.DbFileRecordKeyPattern(filePath), out objectId))
+			{
+				MediaGuid = ((AssetDb.AssetDatabase.DbObject)query.GetDbObject(objectId)).MediaGuid;
+			}
+		}
+
+		public string FilePath { get; private set; }
+		public MTime Duration { get; set; }
+		public Guid MediaGuid { get; private set; }
+		public Commands.Sequence.OperatorInterpolationAction[] SizeActions { get; set; }
+
+		public SequenceClip Copy()
+		{
+			return (SequenceClip)MemberwiseClone();
+		}
+
+		public T As<T>() where T : class
+		{
+			return this as T;
+		}
 	}
 
 	public enum ParameterType { RatioDouble }

@@ -181,6 +181,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             return task;
         }
 
+        public override void Activate(MediaDevice device)
+        {
+            base.Activate(device);
+            // A stop-motion session starts on a new, empty project.
+            InitialEnviroment();
+        }
+
         public override void Deactivate()
         {
             FireDeactivatingEvent();
