@@ -79,6 +79,19 @@ namespace X_ImportComponents.Tests
 		}
 
 		[Fact]
+		public void AStopMotionRunWithoutFramesStillFinishes()
+		{
+			ManualResetEvent finished = new ManualResetEvent(false);
+			_importManager.NotifyImportFinish += (action, isImportCompleted) => finished.Set();
+
+			_importManager.EnqueueTask(null);
+			_importManager.Start();
+
+			Assert.True(finished.WaitOne(20000));
+			Assert.False(_importManager.IsRunning);
+		}
+
+		[Fact]
 		public void FilesImportedBeforeAreSkippedOrCopiedAgainAsTheSettingsSay()
 		{
 			string[] files = TestHost.Files(_source, "again.jpg");

@@ -139,8 +139,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 					}
 					task = _currentTask = _tasks.Dequeue();
 				}
-				unimportedFiles.AddRange(task.PerformImport());
-				ImportPath = task.ImportPath;
+				// The stop-motion screen queues its task even when it has no frames (null): the
+				// import still finishes, and its finish takes the project in.
+				if (task != null)
+				{
+					unimportedFiles.AddRange(task.PerformImport());
+					ImportPath = task.ImportPath;
+				}
 			}
 
 			bool isImportCompleted;

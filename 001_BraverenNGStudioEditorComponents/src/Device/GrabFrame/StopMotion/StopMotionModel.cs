@@ -184,8 +184,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
         public override void Activate(MediaDevice device)
         {
             base.Activate(device);
-            // A stop-motion session starts on a new, empty project.
-            InitialEnviroment();
+            // A session with no project open starts on a new, empty one.
+            if (Document == null)
+            {
+                InitialEnviroment();
+            }
         }
 
         public override void Deactivate()
