@@ -12,6 +12,7 @@ using Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
+using Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.ItemDuplicationManagement;
 using Braveren.NGStudio.EditorComponents.Import.TaskManagement;
@@ -63,6 +64,7 @@ namespace X_ImportComponents.Tests
 
 			tape.EndCaptureTime = new TimeCode(25 * 50, TimeCode.SystemPAL);
 			Assert.Equal(DurationCaptureType.Unknown, tape.DurationType);
+			new TargetDriveModel(); // the import screen's target drive, which the capture watches for low space
 			CaptureManager capture = new CaptureManager();
 			capture.Device = tape;
 			capture.Settings = new CaptureSettings { FolderPath = TestHost.Folder("tape") };
