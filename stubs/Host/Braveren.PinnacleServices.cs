@@ -347,7 +347,7 @@ namespace Braveren.PinnacleServices
 		{
 			lock (_documents)
 			{
-				return _documents.Values.Any(document => document.FilePath != null && string.Equals(Path.GetFullPath(document.FilePath), Path.GetFullPath(filePath), StringComparison.OrdinalIgnoreCase));
+				return _documents.Values.Any(document => document.FilePath != null && AssetDb.AssetDatabase.SamePath(document.FilePath, filePath));
 			}
 		}
 
@@ -893,7 +893,8 @@ namespace Braveren.PinnacleServices.AssetDb
 			return _types.TryGetValue(typeName, out type) ? (uint)type : 0;
 		}
 
-		static bool SamePath(string a, string b)
+		/// <summary>The same file, whatever the case of its letters or the form of its path.</summary>
+		internal static bool SamePath(string a, string b)
 		{
 			return string.Equals(System.IO.Path.GetFullPath(a), System.IO.Path.GetFullPath(b), StringComparison.OrdinalIgnoreCase);
 		}
