@@ -684,6 +684,9 @@ namespace Braveren.NGStudio.EditorComponents.Import
                     case DeviceType.Wia:
                         view = FindView(Device.Wia.WiaView.ViewId, false);
                         break;
+                    case DeviceType.Wpd:
+                        view = FindView(Device.Wpd.WpdView.ViewId, false);
+                        break;
                     case DeviceType.Controllable:
                     case DeviceType.SDigital:
                     case DeviceType.Webcam:

@@ -143,8 +143,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
 
         /// <summary>
         /// True for device types that supply their own file names (files, folders, cards, transfer
-        /// manager). For these the text box shows the full composed ImportFileName until it gets
-        /// focus.
+        /// manager, portable devices, scan for media). For these the text box shows the full
+        /// composed ImportFileName until it gets focus.
         /// </summary>
         private bool IsImport
         {
@@ -157,7 +157,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
                              device.Type == DeviceType.Hdd ||
                              device.Type == DeviceType.Volume ||
                              device.Type == DeviceType.Cloud ||
-                             device.Type == DeviceType.Wia);
+                             device.Type == DeviceType.Wia ||
+                             device.Type == DeviceType.Wpd ||
+                             device.Type == DeviceType.ScanForMedia);
                 }
 
                 return false;

@@ -10,7 +10,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.FileSystem
 {
     /// <summary>
     /// Tree provider over the local file system: a synthetic root holding the special folders and
-    /// then the drives, each loading its subfolders and media files through FSFolderItem.
+    /// then the drives, each loading its subfolders and media files through FSFolderItem, and
+    /// last the portable devices' nodes from their own trees.
     /// </summary>
     public class FSTreeShellProvider : TreeShellProvider
     {
@@ -75,6 +76,16 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.FileSystem
                 {
                     ReportLoading(driveInfo.Name);
                     root.Children.Add(new FSFolderItem(driveInfo.Name, driveInfo.Name, root, FolderType.drive, this));
+                }
+            }
+
+            // The portable devices follow the drives. Each device node keeps its own provider, so
+            // selecting it sets that device's DisplayedFolder, which ShellControl watches.
+            foreach (WpdModel wpdModel in wpdModelList)
+            {
+                foreach (FolderItem deviceItem in wpdModel.TreeShellProvider.Root.Children)
+                {
+                    root.Children.Add(deviceItem);
                 }
             }
             return root;
