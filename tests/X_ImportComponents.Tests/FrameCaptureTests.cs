@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 using Braveren.NGStudio.Api.CyriRel;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.Api.Import.ImportManagement;
@@ -44,6 +45,14 @@ namespace X_ImportComponents.Tests
 				files.UpdateFrameFiles(frame, path, index, framesCount, true);
 			}
 			return path;
+		}
+
+		/// <summary>Runs what is queued on this thread's dispatcher, as the UI thread does when idle.</summary>
+		static void RunQueued()
+		{
+			DispatcherFrame frame = new DispatcherFrame();
+			Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+			Dispatcher.PushFrame(frame);
 		}
 
 		static GalrozaDeviceInfo Engine(string name, Guid driver)
@@ -128,11 +137,14 @@ namespace X_ImportComponents.Tests
 			string first = Grab(files, 0, 1);
 			string last = Grab(files, 1, 2);
 			string middle = Grab(files, 1, 3);
+			Assert.Empty(saved); // told once the caller's work on the frame is done
+			RunQueued();
 			Assert.Equal(new[] { FrameUpdateType.Appending, FrameUpdateType.Appending, FrameUpdateType.Insertion }, saved.Select(e => e.UpdateType).ToArray());
 
 			long size = files.GetFramesTotalSize();
 			files.UpdateFrameFiles(null, middle, 1, 2, false);
 			files.UpdateFrameFiles(null, last, 1, 1, false);
+			RunQueued();
 			Assert.Equal(FrameUpdateType.RemoveFromMiddle, saved[3].UpdateType);
 			Assert.Equal(FrameUpdateType.RemoveFromEnd, saved[4].UpdateType);
 			Assert.False(File.Exists(middle));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Windows.Threading;
 using Braveren.NGStudio.EditorComponents.Import.Win32DllImport;
 
 namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
@@ -11,7 +12,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
   /// Keeps the files of the grabbed frames in the temporary folder: writes each new frame as a
   /// JPEG file, deletes the file of a removed frame, and builds the AVI of the frames on demand.
   /// Every file written stays listed until DeleteMediaFiles, so files of an earlier session are
-  /// deleted even after Clear.
+  /// deleted even after Clear. Made on the UI thread, whose dispatcher raises CurrentFrameSaved.
   /// </summary>
   public class MediaFilesUtil
   {
@@ -22,6 +23,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
     private string _aviFilePath;
     private bool _isAviOutdated = true;
     private int _framerate = 30;
+    private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
 
     /// <summary>
     /// The AVI is &lt;tmpDir&gt;\&lt;filesPrefix&gt;.avi until SetAviFilePath names another.
@@ -59,10 +61,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
       }
       _isAviOutdated = true;
 
-      if (CurrentFrameSaved != null)
+      // Raised on the UI thread once the caller's work on the frame is done: stop motion puts the
+      // frame into its list only when its insert command has run, after this call.
+      _dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
       {
-        CurrentFrameSaved(this, new FrameSavedEventArgs(updateType, frameIndex));
-      }
+        if (CurrentFrameSaved != null)
+        {
+          CurrentFrameSaved(this, new FrameSavedEventArgs(updateType, frameIndex));
+        }
+      }));
     }
 
     /// <summary>

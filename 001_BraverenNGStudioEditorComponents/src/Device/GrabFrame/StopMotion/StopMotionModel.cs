@@ -184,10 +184,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
         public override void Activate(MediaDevice device)
         {
             base.Activate(device);
-            // A session with no project open starts on a new, empty one.
+            // A session with no project open starts on a new, empty one. An open project's strip,
+            // emptied on leaving (ClearData, queued), is rebuilt from it once that clear has run.
             if (Document == null)
             {
                 InitialEnviroment();
+            }
+            else
+            {
+                _dispatcher.BeginInvoke(DispatcherPriority.Send, new Action(RebuildFramesFromSequence));
             }
         }
 
@@ -1786,6 +1791,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             }
             FireFramesUpdatedEvent();
             FireImportSizeChangedEvent();
+            ChangeModelActionState(Frames.Count > 0);
             if (Frames.Count > 0)
             {
                 CurrentFrame = Frames[0];
