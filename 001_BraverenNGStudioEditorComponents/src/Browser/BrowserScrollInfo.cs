@@ -232,9 +232,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             }
             else
             {
-                // A hard jump applies the offset at once with no animation, and the target is left
-                // where it was.
+                // A hard jump applies the offset at once with no animation, and moves the target
+                // with it.
                 _horizontalOffset = offset;
+                _horizontalOffsetTarget = offset;
                 CoerceScrollData ();
                 InvalidateMeasure();
             }
@@ -253,6 +254,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             else
             {
                 _verticalOffset = offset;
+                _verticalOffsetTarget = offset;
                 CoerceScrollData ();
                 InvalidateMeasure ();
             }
@@ -353,12 +355,24 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             {
                 _horizontalOffset = (_horizontalOffset + 0.5f * _viewportSize.Width) / _extentSize.Width * newWidth - 0.5f * _viewportSize.Width;
                 _horizontalOffset = Math.Max (0.0f, _horizontalOffset);
+
+                if (_horizontalOffsetTarget > 0)
+                {
+                    _horizontalOffsetTarget = (_horizontalOffsetTarget + 0.5f * _viewportSize.Width) / _extentSize.Width * newWidth - 0.5f * _viewportSize.Width;
+                    _horizontalOffsetTarget = Math.Max (0.0f, _horizontalOffsetTarget);
+                }
             }
 
             if (_extentSize.Height > 0 && _canVerticallyScroll && _verticalOffset > 0)
             {
                 _verticalOffset = (_verticalOffset + 0.5f * _viewportSize.Height) / _extentSize.Height * newHeight - 0.5f * _viewportSize.Height;
                 _verticalOffset = Math.Max (0.0f, _verticalOffset);
+
+                if (_verticalOffsetTarget > 0)
+                {
+                    _verticalOffsetTarget = (_verticalOffsetTarget + 0.5f * _viewportSize.Height) / _extentSize.Height * newHeight - 0.5f * _viewportSize.Height;
+                    _verticalOffsetTarget = Math.Max (0.0f, _verticalOffsetTarget);
+                }
             }
 
             _extentSize.Width = newWidth;
