@@ -511,7 +511,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
         [MethodImpl(MethodImplOptions.Synchronized)]
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return this._items as IEnumerator;
+            return ((IEnumerable)this._items).GetEnumerator();
         }
         #endregion
     }
