@@ -301,7 +301,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
         private string GetExtensionsString(List<string> extList)
         {
             // Each extension gets a "*" prefix and the trailing ", " is cut, e.g. [".mp3", ".wav"]
-            // gives "*.mp3, *.wav". An empty list makes Remove throw ArgumentOutOfRangeException.
+            // gives "*.mp3, *.wav". An empty list gives an empty string.
             StringBuilder sb = new StringBuilder();
             foreach (string ext in extList)
             {
@@ -309,7 +309,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             }
 
             string str = sb.ToString();
-            return str.Remove(str.Length - 2, 2);
+            return str.Length < 2 ? str : str.Remove(str.Length - 2, 2);
         }
         #endregion
 
