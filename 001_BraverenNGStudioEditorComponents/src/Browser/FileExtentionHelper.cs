@@ -207,8 +207,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
         // Convert extensions list to string.
         private string GetExtensionsString(List<string> extList)
         {
-            // Same format as FileExtHelper, e.g. "*.mp3, *.wav". An empty list makes Remove throw
-            // ArgumentOutOfRangeException.
+            // Same format as FileExtHelper, e.g. "*.mp3, *.wav". An empty list gives an empty
+            // string.
             StringBuilder sb = new StringBuilder();
             foreach (string ext in extList)
             {
@@ -216,7 +216,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             }
 
             string str = sb.ToString();
-            return str.Remove(str.Length - 2, 2);
+            return str.Length < 2 ? str : str.Remove(str.Length - 2, 2);
         }
         #endregion
     }
