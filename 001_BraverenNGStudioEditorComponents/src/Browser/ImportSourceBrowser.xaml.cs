@@ -164,7 +164,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             // Same row width rule as GetItemRect; Math.Max keeps at least one column so the index
             // division below never divides by zero when the panel is narrower than a child.
             int childrenPerRow = Math.Max( 1, ( int )Math.Floor( virtualPanel.RenderSize.Width / virtualPanel.ChildSize.Width ) );
-            Rect targetRect = GetChildRect( GetPanelItemIndex( item ), childrenPerRow, 0.0 );
+            Rect targetRect = GetChildRect( virtualPanel.GetPaddedIndex( GetPanelItemIndex( item ) ), childrenPerRow, 0.0 );
 
             if( scrollViewer.ScrollableHeight <= 0.0 )
             {
@@ -426,6 +426,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                 return ret;
             }
 
+            b = virtualPanel.GetPaddedIndex( b );
+            e = virtualPanel.GetPaddedIndex( e );
+
             // When begin equals end, sign is 0 and the loop breaks on its first pass after adding
             // that single item.
             int sign = Math.Sign( e - b );
@@ -437,7 +440,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                 {
                     BrowserItemModel item = null;
                     item = virtualPanel.GetItemForPaddedItemIndex( i ) as BrowserItemModel;
-                    ret.Add( item.Id );
+                    if( item != null )
+                    {
+                        ret.Add( item.Id );
+                    }
                 }
 
                 if( i == e )
@@ -488,6 +494,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             out FrameworkElement targetControl, out string targetItem )
         {
             int curIdx = GetPanelItemIndex( srcItem );
+            if( curIdx >= 0 )
+            {
+                curIdx = virtualPanel.GetPaddedIndex( curIdx );
+            }
             VirtualizingTilePanel panel = virtualPanel;
             switch( navPoint )
             {
@@ -530,6 +540,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                     {
                         VisualItemPair<FrameworkElement, string> pair = navParam as VisualItemPair<FrameworkElement, string>;
                         int refIdx = GetPanelItemIndex( pair.DataItem as string );
+                        if( refIdx >= 0 )
+                        {
+                            refIdx = panel.GetPaddedIndex( refIdx );
+                        }
 
                         if( refIdx < curIdx )
                         {
