@@ -188,11 +188,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             var compareResult = dateTimeX.CompareTo(dateTimeY);
             if (compareResult == 0)
             {
-                // When both names are null or empty, the left side is null and CompareTo throws. A
+                // When both names are null or empty, string.Compare orders them without throwing. A
                 // null y name with a non-empty x name sorts x after.
                 if (!string.IsNullOrEmpty(x.Record.DisplayName) || string.IsNullOrEmpty(y.Record.DisplayName))
                 {
-                    return x.Record.DisplayName.CompareTo(y.Record.DisplayName);
+                    return string.Compare(x.Record.DisplayName, y.Record.DisplayName);
                 }
             }
 
@@ -211,7 +211,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             {
                 if (!string.IsNullOrEmpty(x.Record.DisplayName) || string.IsNullOrEmpty(y.Record.DisplayName))
                 {
-                    return y.Record.DisplayName.CompareTo(x.Record.DisplayName);
+                    return string.Compare(y.Record.DisplayName, x.Record.DisplayName);
                 }
             }
 
