@@ -363,13 +363,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                     foreach (var wpdModel in (TreeShellProvider as FSTreeShellProvider).wpdModelList)
                     {
                         // Fill the per-device list once, so the loop can compare by index; devices
-                        // added later to wpdModelList have no slot.
+                        // added later to wpdModelList get their slot in the loop.
                         _wpdFolderItemList.Add(wpdModel.TreeShellProvider.DisplayedFolder);
                     }
                 }
                 while (true)
                 {
-                    if (_stopWatchThread)
+                    if (_stopWatchThread || _threadWatch != Thread.CurrentThread)
                     {
                         break;
                     }
@@ -394,6 +394,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                             for (int i = 0; i < wpdModelList.Count; i++)
                             {
                                 WpdModel item2 = wpdModelList[i];
+                                if (i >= _wpdFolderItemList.Count)
+                                {
+                                    _wpdFolderItemList.Add(item2 != null && item2.TreeShellProvider != null ? item2.TreeShellProvider.DisplayedFolder : null);
+                                }
                                 if (item2 != null && item2.TreeShellProvider != null && item2.TreeShellProvider.DisplayedFolder != null)
                                 {
                                     FolderItem currentItem = item2.TreeShellProvider.DisplayedFolder;
@@ -447,7 +451,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                             _threadFull.IsBackground = true;
                             _threadFull.Start(sourceModel);
                         }
-                        if (_stopWatchThread)
+                        if (_stopWatchThread || _threadWatch != Thread.CurrentThread)
                         {
                             break;
                         }
@@ -464,7 +468,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
         /// </summary>
         private void FullSelectedFolder(object param)
         {
-            if (_stopFullThread || _folderItem == null || param == null)
+            FolderItem folderItem = _folderItem;
+            int wpdNumber = _currentWpdNumber;
+            if (_stopFullThread || folderItem == null || param == null)
             {
                 return;
             }
@@ -483,13 +489,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                     return;
                 }
                 List<IImportObject> addList = new List<IImportObject>();
-                if (!string.IsNullOrEmpty(_folderItem.Identifier))
+                if (!string.IsNullOrEmpty(folderItem.Identifier))
                 {
                     int index = 0;
-                    _folderItem.IsMediaItemsLoaded = false;
+                    folderItem.IsMediaItemsLoaded = false;
                     // Work on a copy so that changes to MediaItems during the loop do not break
                     // the enumeration.
-                    List<ImportRecord> list = new List<ImportRecord>(_folderItem.MediaItems);
+                    List<ImportRecord> list = new List<ImportRecord>(folderItem.MediaItems);
                     int count = list.Count;
                     foreach (ImportRecord record in list)
                     {
@@ -498,11 +504,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                             break;
                         }
                         IImportObject awrapperImportObject = null;
-                        if (TreeShellProvider is FSTreeShellProvider && _folderItem is WpdFolderItem)
+                        if (TreeShellProvider is FSTreeShellProvider && folderItem is WpdFolderItem)
                         {
                             // Device folders must be turned into objects by their own device
-                            // provider, chosen by _currentWpdNumber.
-                            awrapperImportObject = (TreeShellProvider as FSTreeShellProvider).wpdModelList[_currentWpdNumber].TreeShellProvider.CreateImportObject(record);
+                            // provider, chosen by the device index taken when the listing began.
+                            awrapperImportObject = (TreeShellProvider as FSTreeShellProvider).wpdModelList[wpdNumber].TreeShellProvider.CreateImportObject(record);
                         }
                         else
                         {
@@ -537,7 +543,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
                 if (ImportControlPanelAdapter.Instance.IgnoreDuplication == IgnoreDuplicationMode.IgnoreDuplication)
                 {
                     int index = 0;
-                    int count = _folderItem.MediaItems.Count;
+                    int count = folderItem.MediaItems.Count;
                     foreach (IImportObject braverenWrapperImportObject in addList)
                     {
                         if (_stopFullThread)
