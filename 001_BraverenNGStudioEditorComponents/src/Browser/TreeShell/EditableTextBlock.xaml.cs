@@ -157,8 +157,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell
             }
             else if (e.Key == Key.Escape)
             {
-                IsInEditMode = false;
                 Text = _oldText;
+                IsInEditMode = false;
                 e.Handled = true;
             }
         }
