@@ -34,7 +34,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell
 		private void OnTextAccepted(string arg)
 		{
 			FolderItem folder = tree.SelectedItem as FolderItem;
-			// Empty names are ignored. Access-denied and already-exists errors are shown as modal
+			// Empty names are ignored. Access-denied and I/O errors are shown as modal
 			// errors. Without an IErrorHandler they become InvalidOperationException.
 			if (folder != null && !string.IsNullOrEmpty(arg))
 			{
@@ -61,6 +61,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell
 							throw new InvalidOperationException("IErrorHandler implementation is not found");
 						}
 						errorHandler.ReportModalError(null, "Import", LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.FolderAlreadyExists"), LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.Header"));
+					}
+					else
+					{
+						var errorHandler = PublicInterface.Get<IErrorHandler>();
+						if (errorHandler == null)
+						{
+							throw new InvalidOperationException("IErrorHandler implementation is not found");
+						}
+						errorHandler.ReportModalError(null, "Import", e.Message, LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.Header"));
 					}
 				}
 			}
