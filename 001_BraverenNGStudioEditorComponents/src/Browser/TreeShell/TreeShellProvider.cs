@@ -375,11 +375,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell
 
             // Both a CancelAsync and StopCreateCheckedList end up here as Cancelled. On success
             // the model gets the whole collected list and the folder takes the new value with
-            // propagation. On cancel the folder only goes back to its old value, without
+            // propagation. On cancel or error the folder only goes back to its old value, without
             // propagation.
             _worker.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs bwArgs)
                                               {
-                                                  if (!bwArgs.Cancelled)
+                                                  if (!bwArgs.Cancelled && bwArgs.Error == null)
                                                   {
                                                       SourceModel.SetCheckItems(_listCheckedFiles, setCheck, true);
                                                       _folder.SetIsChecked(_newValue, true, true);
