@@ -18,7 +18,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls
 		public static DependencyProperty ShowPopupProperty = DependencyProperty.Register("ShowPopup", typeof(bool), typeof(BraverenItemControl), new FrameworkPropertyMetadata(false));
 		public static DependencyProperty PopupContentProperty = DependencyProperty.Register("PopupContent", typeof(object), typeof(BraverenItemControl), new FrameworkPropertyMetadata(null));
 		public static DependencyProperty SeletectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(BraverenItemControl), new FrameworkPropertyMetadata(null, OnSelectedItemPropertyChanged));
-		public static DependencyProperty SeletectedIndexProperty = DependencyProperty.Register("SeletectedIndex", typeof(int), typeof(BraverenItemControl), new FrameworkPropertyMetadata(-1, OnSelectedIndexPropertyChanged));
+		public static DependencyProperty SeletectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(BraverenItemControl), new FrameworkPropertyMetadata(-1, OnSelectedIndexPropertyChanged));
 		public static DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(BraverenItemControl), new FrameworkPropertyMetadata(null));
 		public static DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(object), typeof(BraverenItemControl), new FrameworkPropertyMetadata(null));
 		public static readonly DependencyProperty PopupButtonToolTipCaptionProperty = DependencyProperty.Register("PopupButtonToolTipCaption", typeof(object), typeof(BraverenItemControl), new FrameworkPropertyMetadata(null));
