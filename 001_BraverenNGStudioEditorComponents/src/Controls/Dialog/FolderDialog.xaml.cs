@@ -162,7 +162,12 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.Dialog
                 // the file has already been created.
                 if (File.Exists(testFile))
                 {
-                    File.Delete(testFile);
+                    try
+                    {
+                        File.Delete(testFile);
+                    }
+                    catch (IOException) { }
+                    catch (UnauthorizedAccessException) { }
                 }
 
                 // When access is denied the dialog stays open so the user can pick another folder.
