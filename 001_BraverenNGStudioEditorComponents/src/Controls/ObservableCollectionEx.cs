@@ -31,13 +31,23 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls
             base.OnCollectionChanged(e);
         }
 
+        protected override void ClearItems()
+        {
+            Unsubscribe(this);
+            base.ClearItems();
+        }
+
+        private void Element_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            ContainedElementChanged((T)sender, e);
+        }
+
         private void Subscribe(IList iList)
         {
             if (iList != null)
             {
                 foreach (T element in iList)
-                    element.PropertyChanged += (x, y) => 
-                    ContainedElementChanged(element, y);
+                    element.PropertyChanged += Element_PropertyChanged;
             }
         }
 
@@ -46,8 +56,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls
             if (iList != null)
             {
                 foreach (T element in iList)
-                    element.PropertyChanged -= (x, y) =>
-                    ContainedElementChanged(element, y);
+                    element.PropertyChanged -= Element_PropertyChanged;
             }
         }
 
