@@ -323,6 +323,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls {
         private void OnDurationTimecodeClearButtonClick(object sender, RoutedEventArgs e) {
             this._durationTimecodeTextBox.ClearTimeCode();
             this._endTimecodeTextBox.ClearTimeCode();
+
+            if (!this.StartTimecode.IsEmpty) {
+                this._input = Field.Start;
+            } else {
+                this._input = Field.None;
+            }
+
+            this._destination = Field.None;
+
             if (this.ResetEndTimecode != null) {
                 ResetEndTimecode(this, EventArgs.Empty);
             }
