@@ -175,8 +175,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls.VideoControls
             // gives 750x545.
             System.Windows.Size size = new System.Windows.Size
             {
-                Width = this.ActualWidth - this._audioBorder.ActualWidth - this._audioBorder.Margin.Left,
-                Height = this.ActualHeight - this._durCtrl.ActualHeight - this._durCtrl.Margin.Top
+                Width = System.Math.Max(0, this.ActualWidth - this._audioBorder.ActualWidth - this._audioBorder.Margin.Left),
+                Height = System.Math.Max(0, this.ActualHeight - this._durCtrl.ActualHeight - this._durCtrl.Margin.Top)
             };
 
             // With no device and no stop motion model, the unfitted size is used as it is.
