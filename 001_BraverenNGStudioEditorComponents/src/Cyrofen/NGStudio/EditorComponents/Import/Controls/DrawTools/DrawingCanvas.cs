@@ -462,6 +462,11 @@ namespace Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools
         {
             this.Focusable = true;
 
+            if (!this.GraphicsList.Contains(DrawingCanvasModel.CameraFocus))
+            {
+                this.GraphicsList.Add(DrawingCanvasModel.CameraFocus);
+            }
+
             // Model and its StopMotionModel must both be set by Loaded.
             DrawingCanvasModel.CameraFocus.AutoFocusChanged = new GraphicsFocus.AutoFocusChangedEventHandler(this.Model.StopMotionModel.AutoFocusChanged);
             DrawingCanvasModel.CameraFocus.InitializeFocusModel(Model.StopMotionModel.CurrentPinnacleDevice);
