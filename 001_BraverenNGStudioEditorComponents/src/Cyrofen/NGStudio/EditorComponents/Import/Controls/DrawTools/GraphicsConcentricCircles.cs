@@ -126,12 +126,17 @@ namespace Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools
             // The center is kept at the same relative position when the canvas is resized; an
             // empty or zero Area gives a division by zero here and a NaN center, which Draw then
             // skips.
-            double dx = (CenterPoint.X / Area.Width) * canvas.Width;
-            double dy = (CenterPoint.Y / Area.Height) * canvas.Height;
-            CenterPoint = new Point(dx, dy);
-            // Area must be updated after the center is scaled, since the scaling uses the old
-            // size.
-            Area = canvas;
+            // A zero-size canvas (minimised or collapsed) keeps the last center and Area, so the
+            // position can be restored when the canvas grows again.
+            if (canvas.Width != 0 && canvas.Height != 0)
+            {
+                double dx = (CenterPoint.X / Area.Width) * canvas.Width;
+                double dy = (CenterPoint.Y / Area.Height) * canvas.Height;
+                CenterPoint = new Point(dx, dy);
+                // Area must be updated after the center is scaled, since the scaling uses the old
+                // size.
+                Area = canvas;
+            }
 
             if (isRefresh)
             {
