@@ -52,6 +52,7 @@ namespace Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools
         private CanonFocusModel _canonFocus;
         private NikonFocusModel _nikonFocus;
         private bool _isDisableFocusThreadEnd = false;
+        private volatile Thread _disableFocusThread;
         private DispatcherTimer _dFocusTimer;
 
         /// <summary>
@@ -740,7 +741,7 @@ namespace Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools
         private void DisableFocusThread()
         {
             bool isDisable = false;
-            while (!_isDisableFocusThreadEnd)
+            while (!_isDisableFocusThreadEnd && _disableFocusThread == Thread.CurrentThread)
             {
                 if (_canonFocus != null)
                 {
@@ -899,6 +900,7 @@ namespace Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools
             }
             _isDisableFocusThreadEnd = false;
             Thread thd = new Thread(new ThreadStart(DisableFocusThread));
+            _disableFocusThread = thd;
             thd.Start();
 
         }
