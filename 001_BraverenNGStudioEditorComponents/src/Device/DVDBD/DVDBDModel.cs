@@ -402,7 +402,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
             if (DVDBDReadingEvent != null)
             {
                 // Invoke with Send priority runs the handlers synchronously on the captured
-                // thread, even when called from the loading thread's finally block.
+                // thread.
                 _dispatcher.Invoke(DispatcherPriority.Send, new ThreadStart( 
                       ()=>
                         {
@@ -628,6 +628,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
         private void TitlesLoadingThreadProcessing()
         {
             ResDebug.wPrintf(918u, 0u, "DVDBDModel.TitlesLoadingThreadProcessing START\n");
+            Thread loadingThread = Thread.CurrentThread;
             try
             {
                 List<IImportObject> itemsToAdd = new List<IImportObject>();
@@ -656,9 +657,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
                 if (itemsToAdd.Count == 0) { return; }
                 // The list is replaced and all titles are checked in one UI-thread call, after
                 // every title has been queried off that thread.
-                _dispatcher.Invoke(DispatcherPriority.Loaded, new ThreadStart(
+                _dispatcher.BeginInvoke(DispatcherPriority.Loaded, new ThreadStart(
                                             delegate
                                             {
+                                                if (_titlesLoadingThread != loadingThread) { return; }
                                                 _sourceModel.ClearAll();
                                                 _sourceModel.AddItems(itemsToAdd);
                                                 _sourceModel.SetCheckedAssetItemView(true, null);
@@ -675,7 +677,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.DVDBD
             finally
             {
                 // Runs on every exit path so listeners always leave the reading state.
-                FireReadingEndEvent();
+                _dispatcher.BeginInvoke(DispatcherPriority.Loaded, new ThreadStart(
+                                            delegate
+                                            {
+                                                FireReadingEndEvent();
+                                            }));
             }
             ResDebug.wPrintf(918u, 0u, "DVDBDModel.TitlesLoadingThreadProcessing END\n");
         }
