@@ -194,8 +194,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
         #endregion
         #region public method
         /// <summary>
-        /// The name is queued even when camera selection failed, so it may pair with a later
-        /// transfer.
+        /// The name is queued only when camera selection succeeds, and is withdrawn when the shot
+        /// fails.
         /// </summary>
         public uint TakePhoto(string deviceName, string imageName)
         {
@@ -217,7 +217,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
                     ret = SetCurrentCamera();
                 }
 
-                AddDownloadImageName(imageName);
+                if (ret == EDSDK.EDS_ERR_OK)
+                {
+                    AddDownloadImageName(imageName);
+                }
 
                 // The shutter is fully pressed without autofocus and then always released;
                 // TakePicture is tried only when the press fails.
@@ -231,6 +234,12 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
                     if (ret != EDSDK.EDS_ERR_OK)
                     {
                         ret = EDSDK.EdsSendCommand(_currentCamera, EDSDK.CameraCommand_TakePicture, 0);
+                    }
+                    if (ret != EDSDK.EDS_ERR_OK)
+                    {
+                        _downloadMutex.WaitOne();
+                        _imageNameList.Remove(imageName);
+                        _downloadMutex.ReleaseMutex();
                     }
                 }
             }
