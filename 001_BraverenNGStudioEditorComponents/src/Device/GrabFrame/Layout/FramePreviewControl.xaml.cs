@@ -161,11 +161,12 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Layout
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             // Handler is attached on Loaded and removed on Unloaded, so the control does not keep
-            // reacting to count changes while it is out of the tree. Changes made before the first
-            // Loaded are not applied to visibility until the count changes again.
+            // reacting to count changes while it is out of the tree. Visibility is refreshed on each
+            // Loaded, so changes made while out of the tree are applied.
             DependencyPropertyDescriptor
                 .FromProperty(VisibleImagesCountProperty, typeof(FramePreviewControl)).AddValueChanged(this,
                 OnVisibleImagesCountChanged);
+            UpdateFramesVisibility();
         }
 
         /// <summary>
