@@ -287,6 +287,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Layout
             // on from their index.
             if (count >= this.FramesCount || count == 0)
             {
+                while (this.EmptyFrames.Count <= Math.Max(count, this.VisibleFramesCount))
+                {
+                    this.EmptyFrames.Add(new FrameItem(null, String.Empty, null, null, 0, 0));
+                }
+
                 for (var i = 0; i < this.VisibleFramesCount; i++)
                 {
                     this.EmptyFrames[i].Title = String.Empty;
