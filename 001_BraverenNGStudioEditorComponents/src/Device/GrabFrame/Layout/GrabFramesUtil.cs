@@ -58,25 +58,34 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Layout
         {
             // Copies the WPF pixels into a GDI+ bitmap in premultiplied ARGB, matching the format
             // of the locked buffer.
-            Bitmap bitmapMemorySource = new Bitmap(source.PixelWidth,
+            if (source.Format != System.Windows.Media.PixelFormats.Pbgra32)
+                source = new FormatConvertedBitmap(source, System.Windows.Media.PixelFormats.Pbgra32, null, 0);
+
+            using (Bitmap bitmapMemorySource = new Bitmap(source.PixelWidth,
                source.PixelHeight,
-               PixelFormat.Format32bppPArgb);
+               PixelFormat.Format32bppPArgb))
+            {
+                var detLock = bitmapMemorySource.LockBits(
+                    new Rectangle(Point.Empty, bitmapMemorySource.Size),
+                    ImageLockMode.WriteOnly,
+                    PixelFormat.Format32bppPArgb);
 
-            var detLock = bitmapMemorySource.LockBits(
-                new Rectangle(Point.Empty, bitmapMemorySource.Size),
-                ImageLockMode.WriteOnly,
-                PixelFormat.Format32bppPArgb);
+                try
+                {
+                    // Int32Rect.Empty copies the whole image. The buffer size is height times stride of
+                    // the locked bits.
+                    source.CopyPixels(System.Windows.Int32Rect.Empty,
+                        detLock.Scan0,
+                        detLock.Height * detLock.Stride,
+                        detLock.Stride);
+                }
+                finally
+                {
+                    bitmapMemorySource.UnlockBits(detLock);
+                }
 
-            // Int32Rect.Empty copies the whole image. The buffer size is height times stride of
-            // the locked bits.
-            source.CopyPixels(System.Windows.Int32Rect.Empty,
-                detLock.Scan0,
-                detLock.Height * detLock.Stride,
-                detLock.Stride);
-
-            bitmapMemorySource.UnlockBits(detLock);
-
-            return GetThumbnailFrame(bitmapMemorySource, thumbnailWidth, thumbnailHeight);
+                return GetThumbnailFrame(bitmapMemorySource, thumbnailWidth, thumbnailHeight);
+            }
         }
 
         public static CachedBitmap GetThumbnailFrame(Bitmap source, int thumbnailWidth, int thumbnailHeight)
