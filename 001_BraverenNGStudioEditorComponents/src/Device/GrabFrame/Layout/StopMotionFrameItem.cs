@@ -585,6 +585,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Layout
         /// </summary>
         public static void StartManagerThread()
         {
+            lock (_lock)
+            {
+                nExist = 0;
+            }
+            bClose = false;
             var reloadThumThread = new System.Threading.Thread(new System.Threading.ThreadStart(ReloadThumbnailManager));
             reloadThumThread.SetApartmentState(System.Threading.ApartmentState.STA);
             reloadThumThread.Start();
