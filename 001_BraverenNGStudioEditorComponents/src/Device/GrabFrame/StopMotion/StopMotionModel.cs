@@ -2141,13 +2141,24 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             {
                 OnSequenceStore(_tmpSaveDocument,GetSequence(_tmpSaveDocument),CommandSequence);
             }
+            string backupName = null;
             if (File.Exists(dstName))
             {
+                backupName = Path.Combine(Path.GetTempPath(), Path.GetFileName(dstName) + ".bak");
+                File.Copy(dstName, backupName, true);
                 File.Delete(dstName);
             }
             if (docMng.SaveDocument(_tmpSaveDocument.DocumentId, dstName, false, true, false))
             {
                 CheckAndInsertFileToDb(dstName, false);
+            }
+            else if (backupName != null)
+            {
+                File.Copy(backupName, dstName, true);
+            }
+            if (backupName != null)
+            {
+                File.Delete(backupName);
             }
             docMng.CloseDocument(_tmpSaveDocument.DocumentId);
             _tmpSaveDocument = null;
@@ -2240,7 +2251,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             }
             var changeInfos = Document.Refresh();
             // An empty change list means nothing in the sequence needs to be mirrored into Frames.
-            if (changeInfos.Count == 0)
+            if (changeInfos == null || changeInfos.Count == 0)
             {
                 return;
             }
