@@ -1041,6 +1041,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.VideoDevice
             // when the delegate runs, because the device may have been deactivated in between.
             _dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(delegate()
             {
+                if (ControllableDevice == null)
+                {
+                    return;
+                }
+
                 switch (deviceState)
                 {
                     case PlaybackDeviceState.FastRewind:
