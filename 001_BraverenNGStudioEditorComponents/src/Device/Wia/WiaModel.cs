@@ -351,9 +351,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
         {
             if (_initializationThread != null)
             {
-                // Only a thread in the Running state is aborted. Join waits for the abort to
+                // Only a thread that is still alive is aborted. Join waits for the abort to
                 // finish before the device is deactivated.
-                if (_initializationThread.ThreadState == ThreadState.Running)
+                if (_initializationThread.IsAlive)
                 {
                     _initializationThread.Abort();
                     _initializationThread.Join();
@@ -425,9 +425,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.Wia
 
         private void OnDeviceRefresh(object sender, EventArgs e)
         {
-            // Reload happens before Refresh, and it throws if the refresh arrives while the tree
-            // shell provider is still null, for example during initialization.
-            TreeShellProvider.Reload();
+            // Reload happens before Refresh. It is skipped while the tree shell provider is still
+            // null, for example during initialization.
+            ITreeShellProvider provider = TreeShellProvider;
+            if (provider != null)
+            {
+                provider.Reload();
+            }
             Refresh(Device);
         }
         #endregion
