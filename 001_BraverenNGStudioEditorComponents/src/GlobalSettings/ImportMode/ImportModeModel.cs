@@ -151,9 +151,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
             }
             else 
             {
-                // Writes the field directly, so no PropertyChanged is raised when the flag turns
+                // Goes through the property, so PropertyChanged is raised when the flag turns
                 // false.
-                _isCaptureDevice = false;
+                this.IsCaptureDevice = false;
             }
         }
 
