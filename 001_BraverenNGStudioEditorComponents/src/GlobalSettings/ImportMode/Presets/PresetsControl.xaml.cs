@@ -98,6 +98,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode.Pr
                     }
 
                     _videoResolutionCombo.Items.Clear();
+                    _videoResolutionCombo.IsEnabled = true;
                     var captureSizeList = _device.GetCaptureSizeList();
                     var videoResolution = _device.CaptureSize;
                     int selectIndex = 0, tempIndex = 0;
