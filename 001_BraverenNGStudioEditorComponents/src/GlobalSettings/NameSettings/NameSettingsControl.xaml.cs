@@ -115,9 +115,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
         private ITaskManager _taskManager;
 
         /// <summary>
-        /// Event subscriptions are made once here and released in OnUnloaded, so the control holds
-        /// handlers on the shared task manager and control panel adapter only between construction
-        /// and unload.
+        /// Event subscriptions are made here, released in OnUnloaded and made again in OnLoaded, so
+        /// the control holds handlers on the shared task manager and control panel adapter only
+        /// while loaded.
         /// </summary>
         public NameSettingsControl()
         {
@@ -349,6 +349,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            _taskManager.StateChanged -= OnTaskManagerStateChanged;
+            _taskManager.StateChanged += OnTaskManagerStateChanged;
+            ImportControlPanelAdapter.Instance.PropertyChanged -= OnControlPanelPropertyChanged;
+            ImportControlPanelAdapter.Instance.PropertyChanged += OnControlPanelPropertyChanged;
+            Model.CurrentDeviceChanger.CurrentDeviceEndChange -= OnCurrentDeviceEndChange;
+            Model.CurrentDeviceChanger.CurrentDeviceEndChange += OnCurrentDeviceEndChange;
+            UpdateNameSettingsBinding();
+            UpdateControlVisibility();
+            UpdateAutoCompleteEnableMode();
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
