@@ -20,7 +20,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings
             string resultText = string.Empty;
             // Picks the localized pattern by name type. Only one branch passes the prefix as a
             // format argument.
-            if (filenameType != FilenameType.Original)
+            if (filenameType == FilenameType.Original)
             {
                 resultText = string.Format(
                                 LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.GlobalSettings.NameSettings.ResultTextMultiValueConverter.Convert.ResultOrigignalFilenamePattern"),
