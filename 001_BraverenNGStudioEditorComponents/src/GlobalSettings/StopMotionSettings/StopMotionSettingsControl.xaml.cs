@@ -32,6 +32,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSet
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            ImportControlPanelAdapter.Instance.PropertyChanged -= OnControlPanelPropertyChanged;
+            ImportControlPanelAdapter.Instance.PropertyChanged += OnControlPanelPropertyChanged;
             this.UpdateControlVisibility();
             // The cached string is seeded along with the text so TextChanged has a valid value to
             // fall back to.
@@ -86,11 +88,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSet
 
 		private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
-			// The subscription is removed from the current DataContext, not from e.OldValue, so it
-			// only detaches the right model when both are the same object.
+			// The subscription is removed from the previous model held in e.OldValue.
 			if (e.OldValue is StopMotionSettingsModel )
 			{
-				(this.DataContext as StopMotionSettingsModel).CurrentDeviceChanger.CurrentDeviceEndChange -= OnCurrentDeviceEndChange;
+				(e.OldValue as StopMotionSettingsModel).CurrentDeviceChanger.CurrentDeviceEndChange -= OnCurrentDeviceEndChange;
 			}
 
 			if (this.DataContext is StopMotionSettingsModel)
