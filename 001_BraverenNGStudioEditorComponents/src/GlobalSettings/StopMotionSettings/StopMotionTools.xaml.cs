@@ -36,6 +36,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSet
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            ImportControlPanelAdapter.Instance.PropertyChanged -= OnControlPanelPropertyChanged;
+            ImportControlPanelAdapter.Instance.PropertyChanged += OnControlPanelPropertyChanged;
             this.UpdateControlVisibility();
         }
 
