@@ -308,10 +308,6 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
             // A non-string argument turns into null, which AddNewTag ignores.
             string newTag = tagObj as string;
             AddNewTag(newTag);
-
-            AddProjectBinsTag(newTag);
-
-            SendAddTagExecuted(newTag);
         }
 
         /// <summary>
