@@ -730,6 +730,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 
 		void OnLoaded(object sender, RoutedEventArgs e)
 		{
+			if(Model != null)
+			{
+				Register(true);
+			}
 			UpdateUI();
 		}
 
