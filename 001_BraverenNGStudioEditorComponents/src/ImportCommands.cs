@@ -395,12 +395,18 @@ namespace Braveren.NGStudio.EditorComponents.Import
             {
                 if (FileUtil.IsUncPath(files[0]))
                 {
-                    BraverenMessageBox.Show(
-                           Application.Current.MainWindow,
-                           LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.ImportCommands.InvalidNetworkPath"),
-                           LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.Header"),
-                           MessageBoxButton.OK,
-                           MessageBoxImage.Exclamation);
+                    Application.Current.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Windows.Threading.DispatcherOperationCallback(
+                          delegate
+                         {
+                             BraverenMessageBox.Show(
+                                    Application.Current.MainWindow,
+                                    LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.ImportCommands.InvalidNetworkPath"),
+                                    LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.Header"),
+                                    MessageBoxButton.OK,
+                                    MessageBoxImage.Exclamation);
+                             return null;
+                         })
+                      , null);
                     return;
                 }
 
@@ -527,6 +533,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
             else
             {
                 // The stop flag is cleared here so the next batch is not stopped at once.
+                ImportCommands.filesImportThread.Remove(files);
                 ImportCommands.isBreakImport = false;
                 access.EndJob(false, null, false);
             }
