@@ -131,8 +131,14 @@ namespace Braveren.NGStudio.EditorComponents.Import
                 MyView.Shutdown();
             }
 
-            // A model that refuses to close keeps the window open; the handlers removed above stay
-            // detached in that case.
+            // A model that refuses to close keeps the window open; the handlers removed above are
+            // attached again in that case.
+            if (!_isClosed)
+            {
+                importModel.ImportClose += OnImportControlClose;
+                _importControl.ImportControlDragMove += new EventHandler(OnImportControlDragMove);
+                _importControl.InternalSizeChanged += OnImportControlInternalSizeChanged;
+            }
             e.Cancel = !_isClosed;
         }
 
