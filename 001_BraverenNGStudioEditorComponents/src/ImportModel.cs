@@ -1096,15 +1096,15 @@ namespace Braveren.NGStudio.EditorComponents.Import
 		/// </summary>
 		private void UEIPReportImporter()
 		{
-			// The null check covers _deviceManager, but CurrentDevice itself is dereferenced
-			// before its own null check below.
+			// The null check covers _deviceManager; CurrentDevice is checked where it is read
+			// below.
 			if ((_currentDeviceModel == null) || (_deviceManager == null))
 			{
 				return;
 			}
 
 			DeviceReportInformation reportInfo = new DeviceReportInformation();
-			reportInfo._Name = _deviceManager.CurrentDevice.SelectedItem != null ? _deviceManager.CurrentDevice.SelectedItem.ToString() : string.Empty;
+			reportInfo._Name = _deviceManager.CurrentDevice != null && _deviceManager.CurrentDevice.SelectedItem != null ? _deviceManager.CurrentDevice.SelectedItem.ToString() : string.Empty;
 			if ("" == reportInfo._Name && _deviceManager.CurrentDevice != null)
 				reportInfo._Name = _deviceManager.CurrentDevice.Name;
 			
