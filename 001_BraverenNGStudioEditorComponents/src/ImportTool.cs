@@ -38,7 +38,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
 		/// <summary>
 		/// Returns the open flag as it stands on exit: false after a normal close, after a blocked
-		/// start, or after an error once the dialog had closed.
+		/// start, or after an error.
 		/// </summary>
 		public bool Open(ImportMode importMode, bool johanssonUIMode)
 		{
@@ -64,8 +64,12 @@ namespace Braveren.NGStudio.EditorComponents.Import
                 if (importModel != null && importModel.ImportManager != null && importModel.ImportManager.IsRunning)
                 {
                     ShowError();
-                    // _dialogIsOpen is not set yet here, so false is returned unless a previous
-                    // call left the dialog marked open.
+                    if (mine != null)
+                    {
+                        mine.Activate();
+                    }
+                    // _dialogIsOpen is not set yet here, so false is returned unless the dialog is
+                    // already open.
                     return _dialogIsOpen;
                 }
 
@@ -143,8 +147,10 @@ namespace Braveren.NGStudio.EditorComponents.Import
             }
             catch (Exception ex)
             {
-                // The exception is only logged; the closed event still fires and the clipboard
-                // manager is still reactivated below.
+                // The exception is logged and the open state is reset; the closed event still fires
+                // and the clipboard manager is still reactivated below.
+                _dialogIsOpen = false;
+                SetActivationToEditors(true);
                 string exceptionDetail =
                     string.Format("==========================================={0}Import Tool Error: {0}{0}{1}{0}{0}{2}{0}{0}{3}{0}==========================================={0}",
                     Environment.NewLine, ex.GetType().ToString(), ex.Message, ex.StackTrace);
