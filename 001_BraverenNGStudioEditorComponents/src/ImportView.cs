@@ -596,11 +596,11 @@ namespace Braveren.NGStudio.EditorComponents.Import
                         string captionString = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Device.StopMotion.FramesDeleteCaption");
                         validationResult = ShowMessageBox(captionString, errorMessage, true, ErrorModalResponse.Cancel);
 
-                        // Confirming the discard toggles auto capture, which stops it when it is
-                        // running.
-                        if (validationResult == true)
+                        // Confirming the discard toggles auto capture off when it is running.
+                        var grabModel = device as GrabFrameBaseModel;
+                        if (validationResult == true && grabModel.IsAutoCapture && grabModel.CaptureState == AutoCaptureState.Running)
                         {
-                            (device as GrabFrameBaseModel).AutoCapture();
+                            grabModel.AutoCapture();
                         }
                     }
                 }
