@@ -104,7 +104,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.DVSource
         /// </summary>
         private void SetupControls()
         {
-            if (_videoModel.Device.IsCapturing)
+            if (_videoModel.Device != null && _videoModel.Device.IsCapturing)
             {
                 _userControl.VideoStandardControl.IsEnabled = false;
             }
