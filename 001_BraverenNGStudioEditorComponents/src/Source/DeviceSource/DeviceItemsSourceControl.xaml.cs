@@ -295,16 +295,17 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.DeviceSource
         /// </summary>
         private void UpdatePopupContent()
         {
-            if (WebcamSelectedItem == null)
+            MediaDevice device = _webcamSelectedItem ?? _currentDeviceChanger.CurrentDevice;
+            if (device == null)
             {
                 PopupContent = null;
                 return;
             }
             // Content is cleared before being set again so the ContentControl reloads it even when
             // the control is the same; device types without a registered control get no popup.
-            if (PopupControls.ContainsKey(_webcamSelectedItem.Type))
+            if (PopupControls.ContainsKey(device.Type))
             {
-                FrameworkElement control = PopupControls[_webcamSelectedItem.Type];
+                FrameworkElement control = PopupControls[device.Type];
 
                 PopupContent = null;
                 PopupContent = control;
