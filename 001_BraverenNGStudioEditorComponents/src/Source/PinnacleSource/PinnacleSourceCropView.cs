@@ -164,6 +164,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.PinnacleSource
                 int maxValue = _videoSettings.CropTop.Max - Convert.ToInt32(_cropBottomString) - 1;
                 maxValue = (maxValue / 4) * 4;
 
+                if (_userControl._cropTopComboBox.Text == string.Empty)
+                {
+                    return;
+                }
+
                 var newCropText = _userControl._cropTopComboBox.Text.TrimStart("0".ToArray());
                 if (newCropText == string.Empty)
                 {
@@ -221,6 +226,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.PinnacleSource
 
                 maxValue = (maxValue / 4) * 4;
 
+                if (_userControl._cropBottomComboBox.Text == string.Empty)
+                {
+                    return;
+                }
+
                 var newCropText = _userControl._cropBottomComboBox.Text.TrimStart("0".ToArray());
                 if (newCropText == string.Empty)
                 {
@@ -267,6 +277,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.PinnacleSource
                 int maxValue = _videoSettings.CropLeft.Max - Convert.ToInt32(_cropRightString) - 1;
                 maxValue = (maxValue / 4) * 4;
 
+                if (_userControl._cropLeftComboBox.Text == string.Empty)
+                {
+                    return;
+                }
+
                 var newCropText = _userControl._cropLeftComboBox.Text.TrimStart("0".ToArray());
                 if (newCropText == string.Empty)
                 {
@@ -311,6 +326,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.PinnacleSource
             {
                 int maxValue = _videoSettings.CropLeft.Max - Convert.ToInt32(_cropLeftString) - 1;
                 maxValue = (maxValue / 4) * 4;
+
+                if (_userControl._cropRightComboBox.Text == string.Empty)
+                {
+                    return;
+                }
 
                 var newCropText = _userControl._cropRightComboBox.Text.TrimStart("0".ToArray());
                 if (newCropText == string.Empty)
