@@ -44,6 +44,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.PinnacleSource
             }
             else
             {
+                slider.IsEnabled = true;
                 slider.Minimum = parameter.Min;
                 slider.Maximum = parameter.Max;
                 slider.SmallChange = parameter.Step;
