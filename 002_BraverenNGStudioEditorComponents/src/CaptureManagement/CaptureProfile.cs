@@ -234,7 +234,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.CaptureManagement
             this.ApplyFromDictionary(inputProfile._customizedData);
 
             this.AudioEncodingFormats = new List<CyriRel.AudioEncodingFormat>(inputProfile.AudioEncodingFormats);
-            if (!this.AudioEncodingFormats.Contains(this.AudioEncodingFormat))
+            if (this.AudioEncodingFormats.Count > 0 && !this.AudioEncodingFormats.Contains(this.AudioEncodingFormat))
             {
                 this.AudioEncodingFormat = this.AudioEncodingFormats[0];
             }
