@@ -72,13 +72,25 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.CancelAutop
 
         int IHWEventHandler.Initialize(IntPtr initCmdLine)
         {
-            EventLog.WriteEntry("VideoCameraAutoplayHandler", "IHWEventHandler Initialize fired");
+            try
+            {
+                EventLog.WriteEntry("VideoCameraAutoplayHandler", "IHWEventHandler Initialize fired");
+            }
+            catch (Exception)
+            {
+            }
             return 0;
         }
 
         int IHWEventHandler.HandleEvent(StringBuilder deviceId, StringBuilder altDeviceId, StringBuilder eventType)
         {
-            EventLog.WriteEntry("VideoCameraAutoplayHandler", "IHWEventHandler HandleEvent fired");
+            try
+            {
+                EventLog.WriteEntry("VideoCameraAutoplayHandler", "IHWEventHandler HandleEvent fired");
+            }
+            catch (Exception)
+            {
+            }
 
             // Content is always reported as BlankCD; only the event type and device ids come from
             // the call. None of the StringBuilder arguments may be null.
@@ -94,7 +106,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.CancelAutop
 
         int IHWEventHandler.HandleEventWithContent(IntPtr deviceId, IntPtr altDeviceId, IntPtr eventType, IntPtr pDataObject)
         {
-            EventLog.WriteEntry("VideoCameraAutoplayHandler", "IHWEventHandler HandleEventWithContent fired");
+            try
+            {
+                EventLog.WriteEntry("VideoCameraAutoplayHandler", "IHWEventHandler HandleEventWithContent fired");
+            }
+            catch (Exception)
+            {
+            }
             return 0;
         }
 
