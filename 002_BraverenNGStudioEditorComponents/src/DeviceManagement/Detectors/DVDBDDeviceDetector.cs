@@ -58,6 +58,15 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
         }
 
         /// <summary>
+        /// Rescans without the lock: the device's handler of DeviceChanged waits on the UI thread,
+        /// which would then wait on a rescan thread that holds the lock.
+        /// </summary>
+        public override void Refresh()
+        {
+            UpdateDevices();
+        }
+
+        /// <summary>
         /// Ignores the arrival flag, so disc removals and arrivals both lead to a full rescan.
         /// </summary>
         protected override bool UpdateDevices(bool deviceArrival)

@@ -72,7 +72,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
 
         public override void Refresh()
         {
-            UpdateDevices(true);
+            lock (_devices)
+            {
+                UpdateDevices(true);
+            }
         }
 
         /// <summary>
