@@ -158,7 +158,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 				foreach (string pathToFile in dirList)
 				{
 					// _fileIndexSnapshotPattern - a regular expression pattern to find file index
-					string mask = fileNamePrefix + string.Format("_{0}", fileIndexSnapshotPattern);
+					string mask = Regex.Escape(fileNamePrefix) + string.Format("_{0}", fileIndexSnapshotPattern);
 					Match match = Regex.Match(pathToFile, mask);
 					if (match.Success)
 					{
