@@ -154,8 +154,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
             string destinationPath = base.GenerateFilePath(false);
 
             // get file path
-            if (String.IsNullOrEmpty(destinationPath))
-                destinationPath = GetFolderByType(fileType);
+            if (String.IsNullOrEmpty(destinationPath) && !String.IsNullOrEmpty(GetFolderByType(fileType)))
+                destinationPath = Path.Combine(GetFolderByType(fileType), Path.GetFileName(sourceFileName));
 
             // if file is exist in target folder - autoname it
             if (File.Exists(destinationPath))
