@@ -184,6 +184,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
                         {
                             break;
                         }
+                        fsDest.Close();
+                        Marshal.FreeHGlobal(nread);
+                        throw new MediaImportException("Title stream read failed: " + destFilePath);
                     }
 
                     int cb = Marshal.ReadInt32(nread);
