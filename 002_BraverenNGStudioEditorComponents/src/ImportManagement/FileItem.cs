@@ -107,8 +107,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 				isExist = ((checkResult & FileImportCheckResult.DuplicateInBin) | (checkResult & FileImportCheckResult.DuplicateInContainer)) != FileImportCheckResult.Pass;
 			}
 
-			// When both checks are enabled, this container result overwrites the database result
-			// instead of combining with it.
+			// When both checks are enabled, this container result is combined with the database result.
 			if (this.DuplicationContainerCheck)
 			{
 				DeviceDuplicationContainer container = this._itemDuplicationChanger.GetDuplicationContainer(this._device);
@@ -127,7 +126,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
 					string itemIdentifier = Path.GetFileName(this._fileInfo.FullName);
 					// Folder and file name must be built the same way as in
 					// AddIgnoreDuplicateItem, or recorded items will not match.
-					isExist = container.ItemExist(folder, itemIdentifier);
+					isExist = isExist || container.ItemExist(folder, itemIdentifier);
 				}
 			}
 			return isExist;
@@ -316,6 +315,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
                 logString.AppendFormat("ImportManagement.FileItem.Copy(): Files process exception: {0}\r\n", ex.Message);
                 logString.AppendLine(ex.StackTrace);
                 ResDebug.wPrintf(915u, 6u, logString.ToString());
+                throw new MediaImportException("File copy failed, target: " + dstFile);
             }
             return fileInfo;
 		}
