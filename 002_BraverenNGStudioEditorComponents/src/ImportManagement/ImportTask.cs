@@ -371,9 +371,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
                         animation.Name = filePath.Substring(0, i + 1);
                         animation.DigitsCount = filePath.Length - extension.Length - i - 1;
                         animation.Extension = extension;
-                        // Convert.ToUInt32 throws OverflowException when the digit run is larger
-                        // than uint.MaxValue.
-                        itemIndex = Convert.ToUInt32(filePath.Substring(i + 1, animation.DigitsCount));
+                        // A digit run larger than uint.MaxValue is not taken as a frame number.
+                        if (!UInt32.TryParse(filePath.Substring(i + 1, animation.DigitsCount), out itemIndex))
+                        {
+                            return false;
+                        }
                         return true; // because we now reached non-digit character
                     }
                 }
