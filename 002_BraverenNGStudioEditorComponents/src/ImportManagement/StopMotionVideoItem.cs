@@ -78,7 +78,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
             int framesCount = GetFramesCount();
             // Integer repeats per frame, e.g. a video rate of 30 and a playback rate of 7 give 4.
             // A playback rate of zero divides by zero here, and a playback rate above the video
-            // rate gives 0, after which DivRem throws.
+            // rate gives 0.
             int speedCoeff = (int)(Math.Truncate((double)_videoFramerate / _playbackFramerate));
             
             /// необходимо для воспроизведения фреймрейта, не кратного 30
@@ -101,9 +101,9 @@ namespace Braveren.NGStudio.EditorComponents.Import.ImportManagement
                     size_ += finfo.Length * speedCoeff;
 
                     int remainder;
-                    // k is reset to the balance at the start of every group of speedCoeff frames,
-                    // so the first balance frames of each group get one extra copy.
-                    Math.DivRem(i, speedCoeff, out remainder);
+                    // k is reset to the balance at the start of every group of _playbackFramerate frames
+                    // (one second of playback), so the first balance frames of each group get one extra copy.
+                    Math.DivRem(i, _playbackFramerate, out remainder);
                     if (remainder == 0)
                         k = balance;
                     if (k > 0)
