@@ -57,7 +57,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Utils
             if (_framesList != null && _framesList.Count > index)
             {
                 MemoryStream stream = GetFrame(_framesList[index]);
-                Bitmap bmpFrame = new Bitmap(stream);
+                Bitmap bmpFrame;
+                using (Bitmap decoded = new Bitmap(stream))
+                {
+                    bmpFrame = new Bitmap(decoded);
+                }
                 stream.Close();
                 stream.Dispose();
                 return bmpFrame;
@@ -179,6 +183,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Utils
             _file.Seek(_framesOffset + pos.Start, SeekOrigin.Begin);
             _file.Read(arr, 0, pos.Length);
             ms.Write(arr, 0, pos.Length);
+            ms.Position = 0;
             return ms;
         }
 
