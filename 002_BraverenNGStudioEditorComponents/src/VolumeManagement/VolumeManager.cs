@@ -152,7 +152,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.VolumeManagement
             }
             else
             {
-                return _notInitializedVolumeControls.Remove(volumeControl);
+                return _notInitializedVolumeControls.Remove(volumeControl) || DeintializeVolumeControl(volumeControl);
             }
         }
 
@@ -175,7 +175,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.VolumeManagement
             // would otherwise break the enumeration.
             foreach (IVolumeControl volumeControl in _volumeControls.ToList())
             {
-                UnregisterVolumeControl(volumeControl);
+                DeintializeVolumeControl(volumeControl);
             }
         }
 
@@ -208,8 +208,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.VolumeManagement
         {
             foreach (IVolumeControl volumeControl in _volumeControls)
             {
+                volumeControl.VolumeChanged -= volumeControl_VolumeChanged;
                 volumeControl.Volume = Volume;
                 volumeControl.IsMuted = Mute;
+                volumeControl.VolumeChanged += volumeControl_VolumeChanged;
             }
         }
 
