@@ -390,14 +390,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement
                 // never waits on device updates.
                 lock (this)
                 {
-				    _currentDeviceBeginChange += new EventHandler(value);
+				    _currentDeviceBeginChange += value;
                 }
             }
             remove
             {
                 lock (this)
                 {
-				    _currentDeviceBeginChange -= new EventHandler(value);
+				    _currentDeviceBeginChange -= value;
                 }
             }
 		}
@@ -409,14 +409,14 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement
             {
                 lock (this)
                 {
-						_currentDeviceEndChange += new EventHandler(value);
+						_currentDeviceEndChange += value;
                 }
             }
             remove
             {
                 lock (this)
                 {
-				    _currentDeviceEndChange -= new EventHandler(value);
+				    _currentDeviceEndChange -= value;
                 }
             }
         }
