@@ -364,6 +364,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
 
         void OnLoaded(object sender, RoutedEventArgs e)
         {
+            Register(true);
+            Model.UpdateImportSettings();
             // Items are rebuilt on every load, so a reload does not leave duplicate entries; watch
             // capture is offered only in JohanssonUIMode.
             ImportModeItemControl.Items.Clear();
@@ -428,7 +430,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
 
 		/// <summary>
 		/// Dropping the model subscriptions here keeps the model from holding an unloaded control;
-		/// a later DataContext change subscribes again.
+		/// OnLoaded subscribes again.
 		/// </summary>
 		private void OnUnloaded(object sender, RoutedEventArgs e)
 		{

@@ -183,6 +183,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.Metadata
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            ImportControlPanelAdapter.Instance.PropertyChanged -= OnControlPanelPropertyChanged;
+            ImportControlPanelAdapter.Instance.PropertyChanged += OnControlPanelPropertyChanged;
+            Model.CurrentDeviceChanger.CurrentDeviceEndChange -= OnCurrentDeviceEndChange;
+            Model.CurrentDeviceChanger.CurrentDeviceEndChange += OnCurrentDeviceEndChange;
             UpdateControlVisibility();
         }
 
