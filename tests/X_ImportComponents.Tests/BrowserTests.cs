@@ -71,6 +71,24 @@ namespace X_ImportComponents.Tests
 		}
 
 		[Fact]
+		public void ItemsOfTheSameTimeWithoutANameAreAddedInEitherOrder()
+		{
+			foreach (bool reversed in new[] { false, true })
+			{
+				ImportSourceModel model = new ImportSourceModel(null);
+				model.IsReversedSortBrowser = reversed;
+				ImportFileRecord first = Record("first.mp4", ImportItemAssetType.Video, 3, 10);
+				ImportFileRecord second = Record("second.mp4", ImportItemAssetType.Video, 3, 20);
+				first.DisplayName = null;
+				second.DisplayName = null;
+
+				model.AddItems(new List<IImportObject> { new ImportFileObject(first), new ImportFileObject(second) });
+
+				Assert.Equal(2, model.AssetItemView.Count);
+			}
+		}
+
+		[Fact]
 		public void OnlyPicturesAudioAndVideoAddToTheSize()
 		{
 			CheckCollection items = new CheckCollection();
@@ -133,6 +151,15 @@ namespace X_ImportComponents.Tests
 			Assert.Equal("New folder (2)", FileNameUtils.GenerateNextFolderName(parent, "New folder"));
 			Directory.CreateDirectory(Path.Combine(parent, "New folder (7)"));
 			Assert.Equal("New folder (8)", FileNameUtils.GenerateNextFolderName(parent, "New folder"));
+		}
+
+		[Fact]
+		public void ANumberedFileOfANameWithBracketsTakesTheNextFreeNumber()
+		{
+			string folder = TestHost.Folder("captures");
+			TestHost.Files(folder, "Trip (1).avi", "Trip (1)_001.avi");
+
+			Assert.Equal("Trip (1)_002.avi", FileNameUtils.GenerateNextFileName(folder, "Trip (1)", ".avi"));
 		}
 
 		[Fact]

@@ -86,6 +86,38 @@ namespace X_ImportComponents.Tests
 		}
 
 		[Fact]
+		public void AProfileWithoutAudioFormatsIsApplied()
+		{
+			CaptureProfile stored = new CaptureProfile { VideoBitrate = 8000000 };
+			stored.SetAudioEncodingFormats(new int[0]);
+			CaptureProfile applied = new CaptureProfile();
+
+			applied.ApplyFromProfile(stored);
+
+			Assert.Equal(8000000, applied.VideoBitrate);
+			Assert.Empty(applied.AudioEncodingFormats);
+		}
+
+		int _deviceChanges;
+
+		void OnCurrentDeviceEndChange(object sender, EventArgs e)
+		{
+			_deviceChanges++;
+		}
+
+		[Fact]
+		public void ARemovedDeviceChangeHandlerIsNoLongerCalled()
+		{
+			DeviceManager devices = new DeviceManager(new Win32Hook());
+			devices.CurrentDeviceEndChange += OnCurrentDeviceEndChange;
+			devices.CurrentDevice = devices.Devices.First();
+			devices.CurrentDeviceEndChange -= OnCurrentDeviceEndChange;
+			devices.CurrentDevice = devices.Devices.Last();
+
+			Assert.Equal(1, _deviceChanges);
+		}
+
+		[Fact]
 		public void ADiscTitleReadNeedsTheRegistration()
 		{
 			string dvd = TestHost.Folder("dvd");

@@ -133,6 +133,32 @@ namespace X_ImportComponents.Tests
 		}
 
 		[Fact]
+		public void AFileThatCouldNotBeReadIsListedAsNotImported()
+		{
+			string[] files = TestHost.Files(_source, "locked.mp4");
+			System.Collections.IList unimported = null;
+			_importManager.GotUnimportedFiles += (sender, e) => unimported = e.NewItems;
+
+			using (File.Open(files[0], FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+			{
+				Import(Settings(), files);
+			}
+
+			Assert.Equal(new[] { Path.Combine(_target, "locked.mp4") }, unimported.Cast<string>());
+			Assert.DoesNotContain(Path.Combine(_target, "locked.mp4"), TestHost.MediaImportAccess.ImportedFiles);
+		}
+
+		[Fact]
+		public void APictureNamedWithALongNumberIsNoAnimationFrame()
+		{
+			string[] files = TestHost.Files(_source, "photo_1714567890123.png");
+
+			var items = ImportTask.GetItemsAsAnimationImport(files.Select(file => (ImportItem)new FileItem(file, _device, Settings())).ToList());
+
+			Assert.Equal(new[] { "photo_1714567890123.png" }, items.Select(item => item.FileName));
+		}
+
+		[Fact]
 		public void DateSubfoldersAndNameRulesBuildTheDestination()
 		{
 			string file = TestHost.Files(_source, "day.jpg")[0];
