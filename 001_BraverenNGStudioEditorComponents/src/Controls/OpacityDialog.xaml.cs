@@ -11,7 +11,7 @@ using System.Windows.Threading;
 namespace Braveren.NGStudio.EditorComponents.Import.Controls
 {
     /// <summary>
-    /// Interaction logic for OpacityControl.xaml
+    /// Interaction logic for OpacityDialog.xaml
     /// </summary>
     public partial class OpacityDialog : BraverenWindow, System.ComponentModel.INotifyPropertyChanged
     {
