@@ -596,13 +596,13 @@ namespace Braveren.NGStudio.EditorComponents.Import
 
 		/// <summary>
 		/// Prepares the work for the current TaskMode and returns false when nothing can run.
-		/// Import, StopMotion, ScanAndImoprt and Snapshot enqueue the device model's import task;
+		/// Import, StopMotion, ScanAndImport and Snapshot enqueue the device model's import task;
 		/// Capture sets up the capture manager; DownloadAndImport enqueues a download task followed by an import
 		/// task.
 		/// </summary>
 		public bool InitializeTask()
 		{
-			if (_taskManager.Mode == TaskMode.Import || (_taskManager.Mode == TaskMode.StopMotion) || (_taskManager.Mode == TaskMode.ScanAndImoprt) || (_taskManager.Mode == TaskMode.Snapshot))
+			if (_taskManager.Mode == TaskMode.Import || (_taskManager.Mode == TaskMode.StopMotion) || (_taskManager.Mode == TaskMode.ScanAndImport) || (_taskManager.Mode == TaskMode.Snapshot))
 			{
 				// _currentDeviceModel is dereferenced without a null check, so a device model must
 				// have been activated before a task of these modes is initialised.
@@ -1053,7 +1053,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
 				{
 					UEIPReportImporter();
 					CheckSelectedProjectBins();
-					if (TaskManager.Mode == TaskMode.ScanAndImoprt || TaskManager.Mode== TaskMode.Import)
+					if (TaskManager.Mode == TaskMode.ScanAndImport || TaskManager.Mode== TaskMode.Import)
 					{
 						//订阅不成功的文件添加事件
 						ImportManager.GotUnimportedFiles -= OnUnimportedFiles;

@@ -33,11 +33,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.TaskManagement
     Capture = 2,
     StopMotion = 3,
     Snapshot = 4,
-    /// <summary>
-    /// Members carry explicit numbers, so the misspelled name can be renamed without changing its
-    /// value, but the number must stay.
-    /// </summary>
-    ScanAndImoprt = 5,
+    ScanAndImport = 5,
 	DownloadAndImport = 6
   }
 

@@ -92,7 +92,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.TaskManagement
                         case TaskMode.Capture:
                             result = manager.IsRunning ? StopCapture : StartCapture;
                             break;
-                        case TaskMode.ScanAndImoprt:
+                        case TaskMode.ScanAndImport:
                             result = manager.IsRunning ? StopImport : ScanAndImport;
                             break;
                     }
@@ -107,7 +107,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.TaskManagement
             ITaskManager manager = GetManager();
             if (manager != null)
             {
-                if (_mode == TaskMode.ScanAndImoprt)
+                if (_mode == TaskMode.ScanAndImport)
                 {
                     return LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.TaskManagement.ScanImport.CustomToolTip.Content");
                 }
@@ -148,7 +148,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.TaskManagement
                 case TaskMode.Import:
                 case TaskMode.StopMotion:
                 case TaskMode.Snapshot:
-                case TaskMode.ScanAndImoprt:
+                case TaskMode.ScanAndImport:
                 case TaskMode.DownloadAndImport:
                     manager = _importManager;
                     break;
@@ -202,7 +202,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.TaskManagement
                 }
                 else if (mediaDevice is ScanForMediaDevice)
                 {
-                    mode = TaskMode.ScanAndImoprt;
+                    mode = TaskMode.ScanAndImport;
                 }
             }
 
