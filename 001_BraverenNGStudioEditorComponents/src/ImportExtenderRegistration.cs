@@ -213,11 +213,11 @@ namespace Braveren.NGStudio.EditorComponents.Import
             PublicInterface.Publish<IImportTool>(_importTool);
 
             //Commands
-            ResourceDictionary impormtCommands = new ResourceDictionary();
+            ResourceDictionary importCommands = new ResourceDictionary();
             // The "ImportEditorCommands" key must exist in this XAML; if it is missing or holds a
             // different type, the cast gives null.
-            impormtCommands.Source = new Uri("pack://application:,,,/X_ImportComponents;Component/ImportCommands.xaml");
-            CommandRegistry.AddCommands(impormtCommands["ImportEditorCommands"] as ViewCommandList, typeof(ImportCommands));
+            importCommands.Source = new Uri("pack://application:,,,/X_ImportComponents;Component/ImportCommands.xaml");
+            CommandRegistry.AddCommands(importCommands["ImportEditorCommands"] as ViewCommandList, typeof(ImportCommands));
 
 
             //Localization

@@ -110,10 +110,10 @@ namespace Braveren.NGStudio.EditorComponents.Import
                 _userControl.SetStopMotionToolsView(modelViewManager.UIElement);
             }
 
-            var deviceItemsSoyrceView = FindView("DeviceItemsSourceView", false);
-            if (deviceItemsSoyrceView != null)
+            var deviceItemsSourceView = FindView("DeviceItemsSourceView", false);
+            if (deviceItemsSourceView != null)
             {
-                _userControl.SetDeviceItemsSourceView(deviceItemsSoyrceView.UIElement);
+                _userControl.SetDeviceItemsSourceView(deviceItemsSourceView.UIElement);
             }
 
             _userControl.DataContext = Model;

@@ -241,16 +241,16 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
       var taskManager = sender as TaskManager;
       if (taskManager.Mode == TaskMode.Snapshot || taskManager.Mode == TaskMode.StopMotion)
       {
-        PreviewControl.Dispatcher.BeginInvoke(new ThreadStart(UpdatePreivew), null);
+        PreviewControl.Dispatcher.BeginInvoke(new ThreadStart(UpdatePreview), null);
       }
     }
 
     private void OnVideoSignalDetected(object sender, EventArgs e)
     {
-      UpdatePreivew();
+      UpdatePreview();
     }
 
-    private void UpdatePreivew()
+    private void UpdatePreview()
     {
       if (PreviewControl != null)
       {

@@ -677,12 +677,12 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSet
         public void OpenStopMotionProject()
         {
             StopMotionModel model = GetStopMotionModel();
-            ImportModel improtModel = GetImportModel();
-            if (model != null && improtModel != null && !string.IsNullOrEmpty(improtModel.StopMotionProjectFilePath))
+            ImportModel importModel = GetImportModel();
+            if (model != null && importModel != null && !string.IsNullOrEmpty(importModel.StopMotionProjectFilePath))
             {
-                model.OpenProject(improtModel.StopMotionProjectFilePath, true);
+                model.OpenProject(importModel.StopMotionProjectFilePath, true);
                 // The path is cleared after opening, so the same project is opened only once.
-                improtModel.StopMotionProjectFilePath = string.Empty;
+                importModel.StopMotionProjectFilePath = string.Empty;
             }
         }
 
@@ -733,10 +733,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.StopMotionSet
 
         public StopMotionModel GetStopMotionModel()
         {
-            ImportModel improtModel = GetImportModel();
-            if (improtModel == null)
+            ImportModel importModel = GetImportModel();
+            if (importModel == null)
                 return null;
-            return improtModel.FindModel(typeof(StopMotionModel), false) as StopMotionModel;
+            return importModel.FindModel(typeof(StopMotionModel), false) as StopMotionModel;
         }
         /// <summary>
         /// The ruler and concentric circles share one speed label. Other tool states fall back to

@@ -78,11 +78,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                 // An empty or null root gives null, whatever the subfolder type.
                 if (!string.IsNullOrEmpty(destinationRoot))
                 {
-                    string newFoldePath = destinationRoot;
+                    string newFolderPath = destinationRoot;
                     switch (subfolderType)
                     {
                         case SubfolderType.Root:
-                            newFoldePath = destinationRoot;
+                            newFolderPath = destinationRoot;
                             break;
 
                         case SubfolderType.Custom:
@@ -90,7 +90,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                             // "D:\Media" and "Clips" give "D:\Media\Clips".
                             if (!string.IsNullOrEmpty(subfolderNewName))
                             {
-                                newFoldePath = Path.Combine(destinationRoot, subfolderNewName);
+                                newFolderPath = Path.Combine(destinationRoot, subfolderNewName);
                             }
                             break;
 
@@ -101,11 +101,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                             // Date-based types append the localized text for the enum value as a
                             // folder name, not an actual date.
                             string dir = LocalizationHelper.GetStringForValue(subfolderType);
-                            newFoldePath = Path.Combine(destinationRoot, dir);
+                            newFolderPath = Path.Combine(destinationRoot, dir);
                             break;
                     }
 
-                    destValue = newFoldePath;
+                    destValue = newFolderPath;
                 }
             }
 
