@@ -19,11 +19,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.Controls
         /// Shared instance created on first use of the type; DisplayDialog shows a fresh dialog
         /// each time rather than this one.
         /// </summary>
-        private static OpacityDialog _instanse = new OpacityDialog();
+        private static OpacityDialog _instance = new OpacityDialog();
 
-        public static OpacityDialog Instanse
+        public static OpacityDialog Instance
         {
-            get { return _instanse; }
+            get { return _instance; }
         }
 
         public double ImagesOpacity { get; set; }

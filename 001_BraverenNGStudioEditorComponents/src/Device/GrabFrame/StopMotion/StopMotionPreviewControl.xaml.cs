@@ -303,7 +303,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
 
         private void _opacityControl_Click(object sender, RoutedEventArgs e)
         {
-            OpacityDialog.Instanse.DisplayDialog();
+            OpacityDialog.Instance.DisplayDialog();
         }
 
         private void _opacityMuteButton_Click(object sender, RoutedEventArgs e)

@@ -102,7 +102,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             InitScreenOnionControl();
             // The opacity dialog binds to the full-screen onion control, so that control must be
             // initialised before it becomes the DataContext.
-            OpacityDialog.Instanse.DataContext = _fullScreenOnionControl;
+            OpacityDialog.Instance.DataContext = _fullScreenOnionControl;
         }
 
         protected override void OnFramesUpdated(object sender, EventArgs e)
