@@ -304,7 +304,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement
 					detector = new StopMotionDetector(capture);
 					}
 					break;
-				//SOF-35781 Support Cloud Import in NGs
+				//Support Cloud Import in NGs
 				case DeviceType.Cloud:
 					detector = new CloudDetector();
 					break;

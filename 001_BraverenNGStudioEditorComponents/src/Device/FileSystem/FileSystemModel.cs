@@ -359,7 +359,6 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
                 // the new sizes when the enabled state is re-evaluated.
                 this.FireModelActionStateChangedEvent();
 
-                // Defect(1267019)
                 this.SetImportModeItemAction();
             }
         }
@@ -434,7 +433,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
         }
 
         /// <summary>
-        /// To Set ImportMode ItemAction.For Defect(1267019).
+        /// To Set ImportMode ItemAction.
         /// </summary>
         private void SetImportModeItemAction()
         {
@@ -700,7 +699,6 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
                     // and that folder still lists a file with the same display name. Files that
                     // disappeared since checking are dropped.
                     if (folder != null)
-                    //// Add if Condition check For Bug(epr #959041) and Defect(891414)
                     {
                         // Setting this flag to false marks the folder as needing a reload, so
                         // MediaItems are read again rather than taken from an earlier load.

@@ -27,7 +27,6 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.FileSystem
             System.DateTime start = System.DateTime.Now;
             FileSystemView v = new FileSystemView();
             System.TimeSpan tempTime = System.DateTime.Now - start;
-            // Bug 927529 & 1247052.
             DebugLog.Trace(DebugLog.TraceUser, CyriRel.DebugLog.VerboseLevel, string.Format("[Call Time(MS)] {0}\n", "FileSystemViewFactory.Create " + tempTime.TotalMilliseconds));
             return v;
         }

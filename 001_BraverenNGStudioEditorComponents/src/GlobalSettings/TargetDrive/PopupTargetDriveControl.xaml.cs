@@ -154,7 +154,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
             // removing the earlier ones.
             NewFolderTextBox.TextChanged += OnTextBoxTextChanged;
 
-            // 379232 - Sometimes the user doesn't explicitly exit the edit box before choosing an item from the drop-down so the 
+            // Sometimes the user doesn't explicitly exit the edit box before choosing an item from the drop-down so the 
             // resulting path doesn't have the correct folder.  Add a LostFocus handler as well as a TextChanged handler,
             NewFolderTextBox.LostFocus += new RoutedEventHandler(OnNewFolderTextBoxLostFocus);
         }

@@ -66,7 +66,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
             SetTreeViewItemSelection(true);
 		}
 
-        // #435344 - Only want one tag selected at any time
+        // Only want one tag selected at any time
         private void SetTreeViewItemSelection(bool selected)
         {
             // Selection is driven through the enclosing TreeViewItem, so the TreeView's own
@@ -98,7 +98,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 			// focus where it is.
 			if (e.PropertyName == "IsCurrentItem")
 			{
-				if (tag.IsCurrentItem) // #332766 - Only do this if it's selected
+				if (tag.IsCurrentItem) // Only do this if it's selected
 					this.Focus();
 
 			}
