@@ -667,7 +667,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser
             if (picture.IsReady)
             {
                 FullScreen.FullScreenWindow window = new FullScreen.FullScreenWindow();
-                window.Owner = System.Windows.Window.GetWindow((DependencyObject)this);
+                window.Owner = System.Windows.Window.GetWindow(this);
                 window.ShowInTaskbar = false;
                 window.Picture = picture;
                 window.ShowDialog();

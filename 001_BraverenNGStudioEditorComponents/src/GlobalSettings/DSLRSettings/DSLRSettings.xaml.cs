@@ -202,7 +202,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.DSLRSettings
                 // The Nikon path treats a value as a position in the returned string list. The
                 // selection handlers write SelectedIndex back as a decimal string, and Undo writes
                 // the saved positions the same way.
-                Aperture.SelectedIndex = (int)valueDefault;
+                Aperture.SelectedIndex = valueDefault;
                 Aperture.IsEnabled = (0x01 == enable) ? true : false;
                 if (isSetDefaultValue)   _apertureDefaultProp = (uint)valueDefault;
             }
@@ -217,7 +217,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.DSLRSettings
             if (ShutterSpeeds.Length != 0)
             {
                 ShutterSpeed.ItemsSource = ShutterSpeeds;
-                ShutterSpeed.SelectedIndex = (int)valueDefault;
+                ShutterSpeed.SelectedIndex = valueDefault;
                 ShutterSpeed.IsEnabled = (0x01 == enable) ? true : false;
                 if (isSetDefaultValue) _shutterSpeedDefaultProp = (uint)valueDefault;
             }
@@ -232,7 +232,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.DSLRSettings
             if (ISOs.Length != 0)
             {
                 ISO.ItemsSource = ISOs;
-                ISO.SelectedIndex = (int)valueDefault;
+                ISO.SelectedIndex = valueDefault;
                 ISO.IsEnabled = (0x01 == enable) ? true : false;
                 if (isSetDefaultValue) _isoDefaultProp = (uint)valueDefault;
             }
@@ -247,7 +247,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.DSLRSettings
             if (WhiteBalances.Length != 0)
             {
                 WhiteBalance.ItemsSource = WhiteBalances;
-                WhiteBalance.SelectedIndex = (int)valueDefault;
+                WhiteBalance.SelectedIndex = valueDefault;
                 WhiteBalance.IsEnabled = (0x01 == enable) ? true : false;
                 if (isSetDefaultValue)  _whitebalanceDefaultProp = (uint)valueDefault;
             }
@@ -262,7 +262,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.DSLRSettings
             if (EVs.Length != 0)
             {
                 EV.ItemsSource = EVs;
-                EV.SelectedIndex = (int)valueDefault;
+                EV.SelectedIndex = valueDefault;
                 EV.IsEnabled = (0x01 == enable) ? true : false;
                 if (isSetDefaultValue) _evDefaultProp = (uint)valueDefault;
             }
@@ -299,7 +299,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.DSLRSettings
                     _device.SetCameraSetting((int)NikonSettings.ImageQuality, Quality[0]);
                 }
                 ImageQuality.ItemsSource = Quality.ToArray();
-                ImageQuality.SelectedIndex = (int)valueDefault;
+                ImageQuality.SelectedIndex = valueDefault;
                 ImageQuality.IsEnabled = (0x01 == enable) ? true : false;
                 if (isSetDefaultValue) _imageQualityDefaultProp = (uint)valueDefault;
             }
@@ -314,7 +314,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.DSLRSettings
             if (MeteringModes.Length != 0)
             {
                 MeteringMode.ItemsSource = MeteringModes;
-                MeteringMode.SelectedIndex = (int)valueDefault;
+                MeteringMode.SelectedIndex = valueDefault;
                 MeteringMode.IsEnabled = (0x01 == enable) ? true : false;
                 if (isSetDefaultValue) _meteringModeDefaultProp = (uint)valueDefault;
             }

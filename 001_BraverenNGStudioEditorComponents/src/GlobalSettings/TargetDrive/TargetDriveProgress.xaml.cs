@@ -32,7 +32,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
 
     public static DependencyProperty ProgressValueProperty =
       DependencyProperty.Register("ProgressValue", typeof(int), typeof(TargetDriveProgress),
-        new FrameworkPropertyMetadata((int)0));
+        new FrameworkPropertyMetadata(0));
 
     /// <summary>
     /// Registered with default metadata only; no callback or coercion applies, so any int is stored
@@ -40,7 +40,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
     /// </summary>
     public static DependencyProperty ImportProgressValueProperty =
       DependencyProperty.Register("ImportProgressValue", typeof(int), typeof(TargetDriveProgress),
-        new FrameworkPropertyMetadata((int)0));
+        new FrameworkPropertyMetadata(0));
 
     public static DependencyProperty FolderNameProperty =
       DependencyProperty.Register("FolderName", typeof(string), typeof(TargetDriveProgress),

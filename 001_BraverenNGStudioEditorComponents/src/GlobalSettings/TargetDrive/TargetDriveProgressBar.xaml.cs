@@ -10,11 +10,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
     #region Dependency properties
     public static DependencyProperty ProgressValueProperty =
       DependencyProperty.Register("ProgressValue", typeof(int), typeof(TargetDriveProgressBar),
-        new FrameworkPropertyMetadata((int)0));
+        new FrameworkPropertyMetadata(0));
 
     public static DependencyProperty ImportProgressValueProperty =
       DependencyProperty.Register("ImportProgressValue", typeof(int), typeof(TargetDriveProgressBar),
-        new FrameworkPropertyMetadata((int)0));
+        new FrameworkPropertyMetadata(0));
 
     /// <summary>
     /// Defaults to false, so low space is not signalled until a caller sets it.

@@ -183,7 +183,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Source.PinnacleSource
 
             // A selection that is not an AspectRatio makes aspr null, and null is passed on.
             AspectRatio aspr = _userControl.AspectRatioControl.SelectedItem as AspectRatio;
-            _videoModel.Device.AspectRatio = (AspectRatio)aspr;
+            _videoModel.Device.AspectRatio = aspr;
         }
 
         /// <summary>

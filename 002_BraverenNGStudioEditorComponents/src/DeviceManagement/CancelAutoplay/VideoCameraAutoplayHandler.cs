@@ -47,9 +47,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.CancelAutop
             if (num != 0)
                 Marshal.ThrowExceptionForHR(num);
 
-            // 1 | 2 is ROTFLAGS_REGISTRATIONKEEPSALIVE | ROTFLAGS_ALLOWANYCLIENT from the base
-            // class.
-            m_RegisterNumber = runningObjectTable.Register(1 | 2, this, moniker);
+            m_RegisterNumber = runningObjectTable.Register(ROTFLAGS_REGISTRATIONKEEPSALIVE | ROTFLAGS_ALLOWANYCLIENT, this, moniker);
         }
 
         /// <summary>

@@ -511,7 +511,7 @@ namespace Cyrofen.NGStudio.EditorComponents.Import.Controls.DrawTools
                     graphicsList.RemoveAt( graphicsList.Count - 1 );
                 }
             }
-            else if ((int)this.Tool > 1 && (int)this.Tool < 7 && graphicsList.Count > 0)
+            else if (this.Tool > ToolType.Pointer && this.Tool < ToolType.Max && graphicsList.Count > 0)
             {
                 graphicsList.RemoveAt( graphicsList.Count - 1 );
             }
