@@ -11,8 +11,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
             // default conversion.
             if (value != null && destinationType == typeof(string))
             {
-                var stringValue = GetValueText(value);
-                return stringValue;
+                return GetValueText(value);
             }
             return base.ConvertTo(context, culture, value, destinationType);
         }
@@ -24,8 +23,7 @@ namespace Braveren.NGStudio.EditorComponents.Import
             var key = string.Format("{0}/{1}-toolTip", type.FullName, value.ToString());
             // When no translation exists, the key itself is shown, so missing entries stay visible
             // in the UI.
-            var localizedString = LocalizationHelper.ContainsString(key) ? LocalizationHelper.GetString(key) : key;
-            return localizedString;
+            return LocalizationHelper.ContainsString(key) ? LocalizationHelper.GetString(key) : key;
         }
     }
 }

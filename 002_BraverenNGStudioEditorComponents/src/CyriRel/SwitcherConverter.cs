@@ -24,8 +24,7 @@ namespace CyriRel
 			string valueTextKey = string.Format("{0}/{1}",valueType.FullName,value.ToString());
             // A missing localisation falls back to the raw key, so the result is never null for a
             // non-null value.
-            string result = (LocalizationHelper.ContainsString(valueTextKey) == true) ? LocalizationHelper.GetString(valueTextKey) : valueTextKey;
-			return result;
+            return (LocalizationHelper.ContainsString(valueTextKey) == true) ? LocalizationHelper.GetString(valueTextKey) : valueTextKey;
 		}
 
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, System.Type destinationType) {

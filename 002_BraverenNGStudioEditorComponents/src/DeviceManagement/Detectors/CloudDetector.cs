@@ -32,8 +32,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
         /// </summary>
         public override IEnumerable<MediaDevice> GetDevices()
         {
-            var devices = new List<MediaDevice>() { _device };
-            return devices;
+            return new List<MediaDevice>() { _device };
         }
 
         public override void Register()

@@ -38,8 +38,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Detectors
         /// </summary>
         public override IEnumerable<MediaDevice> GetDevices()
         {
-            var devices = new List<MediaDevice>() {_device};
-            return devices;
+            return new List<MediaDevice>() {_device};
         }
 
         /// <summary>

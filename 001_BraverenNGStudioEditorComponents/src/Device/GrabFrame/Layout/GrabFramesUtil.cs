@@ -103,8 +103,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.Layout
             pThumbnail.Dispose();
 
             // DelayCreation defers decoding until the bitmap is first used.
-            CachedBitmap bitmap = new CachedBitmap(bmp, BitmapCreateOptions.DelayCreation, BitmapCacheOption.Default);
-            return bitmap;
+            return new CachedBitmap(bmp, BitmapCreateOptions.DelayCreation, BitmapCacheOption.Default);
         }
 
         /// <summary>

@@ -1152,8 +1152,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame.StopMotion
             uint nrTracks = 1;
             string tempFilename = Path.Combine(Path.GetTempPath(), "StopMotionSaveTemp.AXP");
             uint docid = docMgr.NewSequenceDocument(nrTracks, VideoFormat, format, tempFilename);
-            var doc = docMgr.GetDocument(docid);
-            return doc;
+            return docMgr.GetDocument(docid);
         }
 
        private void CreateEmptyMovie()
