@@ -53,24 +53,13 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell
 				}
 				catch (System.IO.IOException e)
 				{
-					if (e.Message.Contains("Cannot create a file when that file already exists"))
+					var errorHandler = PublicInterface.Get<IErrorHandler>();
+					if (errorHandler == null)
 					{
-						var errorHandler = PublicInterface.Get<IErrorHandler>();
-						if (errorHandler == null)
-						{
-							throw new InvalidOperationException("IErrorHandler implementation is not found");
-						}
-						errorHandler.ReportModalError(null, "Import", LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.FolderAlreadyExists"), LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.Header"));
+						throw new InvalidOperationException("IErrorHandler implementation is not found");
 					}
-					else
-					{
-						var errorHandler = PublicInterface.Get<IErrorHandler>();
-						if (errorHandler == null)
-						{
-							throw new InvalidOperationException("IErrorHandler implementation is not found");
-						}
-						errorHandler.ReportModalError(null, "Import", e.Message, LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.Header"));
-					}
+					string message = e.Message.Contains("Cannot create a file when that file already exists") ? LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.FolderAlreadyExists") : e.Message;
+					errorHandler.ReportModalError(null, "Import", message, LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Import.Browser.TreeShell.Warning.Header"));
 				}
 			}
 		}
