@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Threading;
 using Braveren.AppFramework;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import;
 using Braveren.NGStudio.EditorComponents.Import.Browser;
+using Braveren.NGStudio.EditorComponents.Import.Device.Wpd;
+using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.DeviceItems;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.ImportManagement;
@@ -139,6 +142,22 @@ namespace X_ImportComponents.Tests
 			File.Delete(copy);
 			imported.DeviceDuplicationCheck();
 			Assert.False(imported.IsDuplicated);
+		}
+
+		[Fact]
+		public void ADeviceFileIsCopiedToACacheOfItsOwnAndAFailedCopyEndsStopped()
+		{
+			WpdDevice phone = new WpdDevice("Phone", "phone");
+			IFilePathRequest first = new WpdImportRecord(new WpdFileDeviceItem(phone, "o1", "DCIM", "IMG_0001.jpg", 1, DateTime.Now), ImportItemAssetType.Picture).FilePathRequest;
+			IFilePathRequest second = new WpdImportRecord(new WpdFileDeviceItem(phone, "o2", "Camera", "IMG_0001.jpg", 1, DateTime.Now), ImportItemAssetType.Picture).FilePathRequest;
+			Assert.NotEqual(first.FilePath, second.FilePath);
+
+			// The stand-in reaches no device, so the copy fails.
+			ManualResetEvent ended = new ManualResetEvent(false);
+			first.StateChanged += (sender, e) => { if (first.State != FilePathRequestState.Running) ended.Set(); };
+			first.Start();
+			Assert.True(ended.WaitOne(5000));
+			Assert.Equal(FilePathRequestState.Stopped, first.State);
 		}
 
 		[Fact]

@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.Api.Import.ImportManagement;
 using Braveren.NGStudio.EditorComponents.Import.CaptureManagement;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement;
+using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.CancelAutoplay;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices;
 using Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Hook;
 using Braveren.NGStudio.ElromexTools;
@@ -115,6 +117,19 @@ namespace X_ImportComponents.Tests
 			devices.CurrentDevice = devices.Devices.Last();
 
 			Assert.Equal(1, _deviceChanges);
+		}
+
+		[Fact]
+		public void ACameraEventThatIsCancelledStopsAutoplay()
+		{
+			VideoCameraAutoplayHandler handler = new VideoCameraAutoplayHandler();
+			IHWEventHandler shell = handler;
+
+			// As the import editor asks while it is open.
+			handler.CancelAutoplayByDefault = true;
+			Assert.Equal(1, shell.HandleEvent(new StringBuilder("camera"), new StringBuilder(), new StringBuilder("DeviceArrival"))); // S_FALSE
+			handler.CancelAutoplayByDefault = false;
+			Assert.Equal(0, shell.HandleEvent(new StringBuilder("camera"), new StringBuilder(), new StringBuilder("DeviceArrival"))); // S_OK
 		}
 
 		[Fact]

@@ -85,6 +85,18 @@ namespace X_ImportComponents.Tests
 		}
 
 		[Fact]
+		public void StoredAudioSettingsPassOverADeviceWithoutAudioControl()
+		{
+			// The engine's stand-in makes no capturer, so the activated device gets no audio control.
+			PinnacleDevice webcam = PinnacleDevice.Create(Engine("Webcam", DeviceGuids.WEBCAM));
+			webcam.Activate();
+
+			webcam.AudioSettings = new AudioSettings { DeviceName = "Webcam", Volume = new DeviceParameter { Value = 70 }, Balance = new DeviceParameter() };
+
+			Assert.Null(webcam.AudioSettings);
+		}
+
+		[Fact]
 		public void SceneSplittingFallsBackToAMethodTheDeviceSupports()
 		{
 			SceneDetectionSettings scenes = new SceneDetectionSettings();

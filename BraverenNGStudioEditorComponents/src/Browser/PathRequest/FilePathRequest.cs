@@ -69,7 +69,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.PathRequest
       _wpdFileDeviceItem = wpdFileDeviceItem;
       _state = FilePathRequestState.Stopped;
 
-      _destinationDirectory = _settings.ExpandSymbolicPath("?{UserCompanyVersData}WpdCache/");
+      // Each item has a cache folder named after its identifier, so files of the same name from
+      // other folders or devices never share one copy.
+      _destinationDirectory = _settings.ExpandSymbolicPath("?{UserCompanyVersData}WpdCache/")
+        + string.Join("_", _wpdFileDeviceItem.Identifier.Split(Path.GetInvalidFileNameChars())) + "/";
       _filePath = string.Format("{0}{1}{2}", _destinationDirectory, _wpdFileDeviceItem.Name, 
         _wpdFileDeviceItem.Extension);
 
@@ -99,15 +102,29 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.PathRequest
     /// </summary>
     private void PerformThread()
     {
-      if(!File.Exists(_filePath))
+      try
       {
-        if(!Directory.Exists(_destinationDirectory))
+        if(!File.Exists(_filePath))
         {
-          Directory.CreateDirectory(_destinationDirectory);
+          if(!Directory.Exists(_destinationDirectory))
+          {
+            Directory.CreateDirectory(_destinationDirectory);
+          }
+          // The device writes a part file that takes the cache name only once it is whole, so a
+          // stopped or failed transfer leaves nothing that a later request takes as complete.
+          string partFilePath = _filePath + ".part";
+          File.Delete(partFilePath);
+          if(_wpdFileDeviceItem.Transfer(partFilePath))
+          {
+            File.Move(partFilePath, _filePath);
+          }
         }
-        _wpdFileDeviceItem.Transfer(_filePath);
       }
-      _state = FilePathRequestState.Complete;
+      catch(Exception e) when (!(e is ThreadAbortException))
+      {
+        // A device that is gone or a copy that fails leaves the request stopped, below.
+      }
+      _state = File.Exists(_filePath) ? FilePathRequestState.Complete : FilePathRequestState.Stopped;
 
       if(StateChanged != null)
       {
@@ -136,8 +153,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.PathRequest
     {
       if(_state == FilePathRequestState.Running)
       {
-        // Stop aborts the worker mid-transfer. A partly written file can then stay in the cache
-        // and be treated as complete on the next request.
+        // Stop aborts the worker mid-transfer; only its part file can stay behind, never a
+        // cached copy.
         _thread.Abort();
 
         _state = FilePathRequestState.Stopped;

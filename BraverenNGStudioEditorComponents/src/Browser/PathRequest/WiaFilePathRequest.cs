@@ -10,8 +10,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.PathRequest
 {
     /// <summary>
     /// Copies one device file into a local cache folder on a background thread and reports the
-    /// local path. The cache file name is the item name plus its extension, so items with the same
-    /// name share one cache file.
+    /// local path. The cache file name is the item name plus its extension, in a folder of the
+    /// item's own, so items with the same name never share one cache file.
     /// </summary>
     internal class WiaFilePathRequest : IFilePathRequest
     {
@@ -39,7 +39,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.PathRequest
         {
             _wiaFileDeviceItem = wiaFileDeviceItem;
             _state = FilePathRequestState.Stopped;
-            _destinationDirectory = _settings.ExpandSymbolicPath("?{UserCompanyVersData}WiaCache/");
+            _destinationDirectory = _settings.ExpandSymbolicPath("?{UserCompanyVersData}WiaCache/")
+                + string.Join("_", _wiaFileDeviceItem.Identifier.Split(Path.GetInvalidFileNameChars())) + "/";
             _filePath = string.Format("{0}{1}{2}", _destinationDirectory, _wiaFileDeviceItem.Name,_wiaFileDeviceItem.Extension);
             
             // A file already in the cache counts as complete without any transfer.
@@ -72,16 +73,30 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.PathRequest
         /// </summary>
         void PerformThread()
         {
-            if (!File.Exists(_filePath))
+            try
             {
-                if (!Directory.Exists(_destinationDirectory))
+                if (!File.Exists(_filePath))
                 {
-                    Directory.CreateDirectory(_destinationDirectory);
-                }
+                    if (!Directory.Exists(_destinationDirectory))
+                    {
+                        Directory.CreateDirectory(_destinationDirectory);
+                    }
 
-                _wiaFileDeviceItem.Transfer(_filePath);             
+                    // The device writes a part file that takes the cache name only once it is
+                    // whole, so a stopped or failed transfer leaves nothing taken as complete.
+                    string partFilePath = _filePath + ".part";
+                    File.Delete(partFilePath);
+                    if (_wiaFileDeviceItem.Transfer(partFilePath))
+                    {
+                        File.Move(partFilePath, _filePath);
+                    }
+                }
             }
-            _state = FilePathRequestState.Complete;
+            catch (Exception e) when (!(e is ThreadAbortException))
+            {
+                // A device that is gone or a copy that fails leaves the request stopped, below.
+            }
+            _state = File.Exists(_filePath) ? FilePathRequestState.Complete : FilePathRequestState.Stopped;
             if (StateChanged != null)
             {
                 StateChanged(this, EventArgs.Empty);
@@ -111,8 +126,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Browser.PathRequest
         {
             if (_state == FilePathRequestState.Running)
             {
-                // An aborted transfer can leave a partial file. A later request then sees it
-                // through File.Exists and treats it as complete.
+                // An aborted transfer can leave only its part file, never a cached copy.
                 _thread.Abort();
                 _state = FilePathRequestState.Stopped;
                 if (StateChanged != null)

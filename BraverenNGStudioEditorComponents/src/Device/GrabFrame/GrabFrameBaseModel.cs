@@ -168,6 +168,8 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
       AutoFocusChangedEvent += _device.AutoFocusChanged;
       _videoDeviceModel.SignalDetected += OnVideoSignalDetected;
       (FindRootModel() as ImportModel).TaskManager.StateChanged += OnTaskManagerStateChanged;
+      // A timed run of the earlier activation ends here with its timers, as its state does.
+      StopAutoCapture();
       CaptureState = AutoCaptureState.Start;
       IsAutoCaptureSettingEnable = true;
       SetDefaultImportFilesPrefix();
@@ -734,10 +736,12 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
         if (frameItem != null)
         {
           framesSet.Remove(frameItem);
+          UpdateMediaFiles(null, frameItem.FilePath, _frames.IndexOf(frameItem), false);
         }
       }
 
       _frames = framesSet;
+      ChangeModelActionState(_frames.Count > 0);
 
       // Time codes are rebuilt from the start because removed frames can be anywhere in the list.
       UpdateFramesTimeCode(0);
@@ -824,7 +828,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.Device.GrabFrame
         return;
       }
 
-      Current1FramePath = CurrentFrame.FilePath;
+      Current1FramePath = Frames[firstCurrentFrameIndex].FilePath;
     }
 
     protected virtual void ClearCurrentFramePathes()

@@ -95,11 +95,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.CancelAutop
             AutoplayEventArgs autoItemArgs = new AutoplayEventArgs(eventType.ToString(), AutoplayContent.BlankCD, deviceId.ToString(), altDeviceId.ToString());
             this.OnAutoplayDialogShowing(autoItemArgs);
 
-            // A cancelled event answers S_OK, anything else S_FALSE.
+            // A cancelled event answers S_FALSE, anything else S_OK.
             if (autoItemArgs.Cancel)
-                return S_OK;
+                return S_FALSE;
 
-            return S_FALSE;
+            return S_OK;
         }
 
         int IHWEventHandler.HandleEventWithContent(IntPtr deviceId, IntPtr altDeviceId, IntPtr eventType, IntPtr pDataObject)

@@ -343,8 +343,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.DeviceManagement.Devices
             {
                 lock (_lockObj)
                 {
-                    _audioControl.Balance.Value = value.Balance.Value;
-                    _audioControl.Volume.Value = value.Volume.Value;
+                    if (_audioControl != null)
+                    {
+                        _audioControl.Balance.Value = value.Balance.Value;
+                        _audioControl.Volume.Value = value.Volume.Value;
+                    }
                 }
             }
         }

@@ -243,8 +243,7 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
 
         /// <summary>
         /// Applies only when both ImportModeItem and DeleteOriginal are offered. Watch capture
-        /// forces DeleteOriginal and locks that choice; any other selection leaves the delete
-        /// choice as it was.
+        /// forces DeleteOriginal and locks that choice; any other selection unlocks it.
         /// </summary>
         void RefreshDeleteOriginalMode()
         {
@@ -259,6 +258,10 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.ImportMode
                     {
                         DeleteOriginalItemControl.SelectedItem = DeleteOriginalType.Yes;
                         DeleteOriginalItemControl.ChangeItemsState(false);
+                    }
+                    else
+                    {
+                        DeleteOriginalItemControl.ChangeItemsState(true);
                     }
                 }
                 else

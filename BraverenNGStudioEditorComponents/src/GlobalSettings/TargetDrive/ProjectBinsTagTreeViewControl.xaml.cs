@@ -80,10 +80,11 @@ namespace Braveren.NGStudio.EditorComponents.Import.GlobalSettings.TargetDrive
                 _selectionAdorner.ManualSelectionMode = SelectionAdornerSelectionMode.Click;
                 _selectionAdorner.IsNavigationEnabled = false;
 
-                selectModel.SelectionChanged += OnTagSelectionChanged;
                 // Clearing first means the remembered bin is reselected from scratch, not combined
-                // with a stale selection.
+                // with a stale selection; it is done before the handler is hooked, so it does not
+                // wipe the remembered bin.
                 selectModel.ClearSelectedItems(true);
+                selectModel.SelectionChanged += OnTagSelectionChanged;
                 // Restores the remembered bin, then copies the selection back into the stored
                 // setting; with no remembered bin nothing is selected and the setting becomes
                 // empty.
